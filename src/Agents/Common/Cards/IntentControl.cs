@@ -1,0 +1,10 @@
+using UnityEngine;
+using VisualMockup;
+
+namespace AlvoNia.Agents.Common.Cards
+{
+    public class IntentControl : MonoBehaviour
+    {
+        public TooltipControl tooltip;
+    }
+}

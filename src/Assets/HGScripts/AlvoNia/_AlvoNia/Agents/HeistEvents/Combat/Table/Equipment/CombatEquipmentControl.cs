@@ -1,0 +1,14 @@
+using Agents.Common.Animation;
+using Agents.HeistEvents.Combat;
+using AlvoNia.Agents.Common.Cards;
+using Agents.Common.Cards.CardInstance;
+using Agents.SharedModelData.Combat;
+using UnityEngine;
+
+namespace Agents.HeistEvents.Combat.Table.Equipment
+{
+    public class CombatEquipmentControl : AlvoNia.Agents.Common.Cards.EquipmentControl<CombatControl, CombatState, CALRIVAN.Generics.Model, CombatEquipmentView>
+    {
+        
+    }
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace Agents.Common.Cards.CardInstance
+{
+    public class CardAttachingAnimation : CardAnimation
+    {
+        public CardAttachingAnimation(CardInstanceControl card, float durationTime, Animation.Callback callback) : base(card, "Card Attaching Animation", durationTime, callback)
+        {
+        }
+
+        public override CardAnimationState Animate(float deltaTime)
+        {
+            var state = base.Animate(deltaTime);
+            return state;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using CALRIVAN.Serialization;
+
+namespace Agents.HeistEvents.Hacking.Nodes
+{
+    public class HackingNodeBarrierView : HackingNodeView
+    {
+    }
+}

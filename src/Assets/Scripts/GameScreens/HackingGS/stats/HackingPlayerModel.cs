@@ -1,0 +1,8 @@
+using Agents.Common;
+
+namespace Agents.HeistEvents.Hacking
+{
+    public class HackingPlayerModel : PlayerStatsModel
+    {
+    }
+}

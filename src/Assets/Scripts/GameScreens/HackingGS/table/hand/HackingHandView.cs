@@ -1,0 +1,8 @@
+using Agents.Common.Cards;
+
+namespace Agents.HeistEvents.Hacking.Table.Hand
+{
+    public class HackingHandView : HandView
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using Logic.Heist.Combat;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace Logic.Heist
+{
+    [Serializable]
+    public class HeistEventDefinition
+    {
+        public string eventName;
+        
+        public AssetReference scenePrefab;
+        
+        public CombatDefinition combatDefinition;
+        
+        public TextAsset graphDefinition;
+        
+        public List<AssetReference> sounds;
+    }
+}

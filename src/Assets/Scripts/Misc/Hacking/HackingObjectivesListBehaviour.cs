@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Agents.HeistEvents.Hacking.ObjectivesList
+{
+    public class HackingObjectivesListBehaviour : StateMachineBehaviour
+    {
+        override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
+    }
+}

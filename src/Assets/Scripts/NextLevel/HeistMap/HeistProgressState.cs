@@ -1,0 +1,37 @@
+using System;
+using Agents.DeckBuilder;
+using Agents.HeistEvents.Common;
+using Agents.HeistMap.Nodes;
+using Agents.HeistMap.ObjectivesList;
+using Agents.Main;
+using HG.Common;
+using CALRIVAN.Generics;
+using HG.Reflection;
+using CALRIVAN.Serialization;
+using AlvoNia.EventLoader.Attributes;
+using AlvoNia.MetaSerializationInspector;
+using AlvoNia.MetaSerializationInspector.Attributes;
+using AlvoNia.Miscellaneous;
+using Logic.Heist;
+using YamlDotNet.Serialization;
+using UnityEngine;
+
+namespace Agents.HeistMap
+{
+#nullable enable
+    [Serializable]
+    public class HeistObjective
+    {
+        public CALRIVAN.Serialization.HeistObjectiveKind kind;
+        public string? nodeName;
+        public string? heistId;
+        public int order;
+        public bool finished = false;
+
+        [NonSerialized]
+        public NodeItemControl? node;
+        [NonSerialized]
+        public ObjectivesListItemControl? listItem;
+    }
+#nullable disable
+}

@@ -1,0 +1,8 @@
+using CALRIVAN.Generics;
+
+namespace Agents.Hub
+{
+    public class HubView : View
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using CALRIVAN.Generics;
+
+namespace Agents.BlackMarket
+{
+    public class BlackMarketView : View
+    {
+        
+    }
+}

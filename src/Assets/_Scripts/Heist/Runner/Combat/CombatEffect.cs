@@ -1,0 +1,6 @@
+namespace Agents.HeistEvents.Combat
+{
+    public class CombatEffect
+    {
+    }
+}

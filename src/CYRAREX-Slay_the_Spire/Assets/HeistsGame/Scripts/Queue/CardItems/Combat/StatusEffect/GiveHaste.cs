@@ -1,0 +1,48 @@
+#nullable enable
+using System.Collections.Generic;
+using System.Linq;
+using Agents.Common.Cards;
+using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using Agents.Common.Cards.Combat;
+using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.Players;
+using Event = Agents.HeistEvents.Combat.Event;
+using CALRIVAN.Effects.Combat;
+
+namespace CALRIVAN.Queue.CardItems.Combat.StatusEffect
+{
+    public class GiveHaste : Item<CombatState>
+    {
+        public bool self;
+        public int points;
+
+        public override void Process(CombatState state)
+        {
+            var modifiers = state.QueueHandler().CardModifiers<HasteModifier>();
+            var finalValue = points;
+            foreach (var modifier in modifiers)
+            {
+                finalValue = modifier.Apply(finalValue);
+            }
+            if (self)
+            {
+                new HasteDefinition
+                {
+                    points = finalValue
+                }.Init(state.currentCombatPlayerControl);
+            }
+            else
+            {
+                var modifier = state.QueueHandler().CardModifiers<CombatPlayersModifier>().Last();
+                foreach (var target in modifier.players)
+                {
+                    new HasteDefinition
+                    {
+                        points = finalValue
+                    }.Init(target);
+                }
+            }
+            state.QueueItemCompleted();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using HG.I18n;
+using CALRIVAN.Generics;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace AlvoNia.Agents.UI.Components.Tabs
+{
+    [ExecuteAlways]
+    public class TabControl: Control
+    {
+        public TMP_Text text;
+        public Image image;
+        public string translationId;
+
+        void Awake()
+        {
+            DoTranslate();
+        }
+
+        void OnEnable()
+        {
+            DoTranslate();
+        }
+
+        public void SetText(string text)
+        {
+            this.text.text = text;
+        }
+
+        public void DoTranslate()
+        {
+            if (!string.IsNullOrEmpty(translationId))
+            {
+                SetText(translation.ById(translationId));
+            }
+        }
+    }
+}

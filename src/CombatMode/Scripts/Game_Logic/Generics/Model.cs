@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace CALRIVAN.Generics
+{
+  public class Model : MonoBehaviour
+  {
+    public virtual void Init()
+    {
+    }
+  }
+}

@@ -1,0 +1,6 @@
+namespace CALRIVAN.Messaging {
+    public class Message {
+        public Message() {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Agents.Common.Cards
+{
+    public abstract class HandView : CardView
+    {
+    }
+}

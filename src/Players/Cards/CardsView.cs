@@ -1,0 +1,6 @@
+namespace Agents.HeistEvents.Combat.Players.Cards
+{
+    public class CardsView : CALRIVAN.Generics.View
+    {
+    }
+}

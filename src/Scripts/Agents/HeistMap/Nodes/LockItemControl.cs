@@ -1,0 +1,7 @@
+namespace Agents.HeistMap.Nodes
+{
+    public class LockItemControl : NodeItemControl
+    {
+        
+    }
+}

@@ -1,0 +1,11 @@
+using CALRIVAN.Generics;
+using CALRIVAN.Serialization;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Agents.HeistMap.Team
+{
+    public class TeamIconView: View {
+        
+    }
+}

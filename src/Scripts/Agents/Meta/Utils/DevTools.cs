@@ -1,0 +1,18 @@
+using CALRIVAN.Generics;
+using UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Agents.Common.Utils
+{
+	public class DevTools : Control
+	{
+		void Start()
+		{
+			if (MainControl.development == false)
+			{
+				gameObject.SetActive(false);
+			}
+		}
+	}
+}

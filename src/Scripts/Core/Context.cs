@@ -1,0 +1,8 @@
+using Agents.HeistEvents.Combat.UserStates;
+using UnityEngine;
+
+namespace CALRIVAN {
+    public class Context : MonoBehaviour {
+        public Agents.HeistEvents.Combat.CombatState combatState;
+    }
+}

@@ -1,0 +1,8 @@
+using CALRIVAN.Generics;
+
+namespace Agents.HeistEvents.Combat
+{
+    public class CombatView : View
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Agents.HeistEvents.Dialogue
+{
+  public class DialogueAction : MonoBehaviour
+  {
+  }
+}

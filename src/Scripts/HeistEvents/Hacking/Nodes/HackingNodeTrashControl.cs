@@ -1,0 +1,12 @@
+using Agents.HeistEvents.Hacking.Nodes.Effects;
+
+namespace Agents.HeistEvents.Hacking.Nodes
+{
+  public class HackingNodeTrashControl : HackingNodeControl
+  {
+    public override void AddEffect(HackingNodeEffect effect)
+    {
+      // do nothing
+    }
+  }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace Input.Interaction {
+    public interface ISecondaryAction {
+        public void OnSecondaryAction() {
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Agents.HeistEvents.Dialogue;
+using Agents.Main;
+using Agents.Main.Shared.Alerts;
+using CALRIVAN.Serialization;
+using Logic.Graph.Connections;
+using Logic.Graph.Points;
+using Newtonsoft.Json;
+using Sirenix.Serialization;
+using UnityEngine;
+using OutPoint = Logic.Graph.Points.OutPoint;
+
+namespace Logic.Graph.Nodes.Dialogue
+{
+    public class DialogueAchievement : DialogueNode
+    {
+        public string achievementId;
+        
+        public override void Process(DialogueControl dialogue)
+        {
+            mainControl.TrackAchievement(this.achievementId, true);
+            dialogue.MoveToNode(OutPoints[0] as OutPoint);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Agents.HeistEvents.Dialogue;
+using Agents.Main;
+using Agents.Main.Shared.Alerts;
+using CALRIVAN.Serialization;
+using Logic.Graph.Connections;
+using Logic.Graph.Controller;
+using Logic.Graph.Nodes.Common;
+using Logic.Graph.Points;
+using Newtonsoft.Json;
+using Sirenix.Serialization;
+using UnityEngine;
+using OutPoint = Logic.Graph.Points.OutPoint;
+
+namespace Logic.Graph.Nodes.Dialogue
+{
+    public class DialogueExit : DialogueNode
+    {
+        public override void Process(DialogueControl dialogue)
+        {
+            dialogue.ExitDialogue(this.name);
+        }
+    }
+}

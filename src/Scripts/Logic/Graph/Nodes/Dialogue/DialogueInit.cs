@@ -1,0 +1,21 @@
+using Agents.HeistEvents.Dialogue;
+using Agents.Main;
+using Agents.Main.Shared.Alerts;
+using CALRIVAN.Serialization;
+using Logic.Graph.Connections;
+using Logic.Graph.Points;
+using Newtonsoft.Json;
+using Sirenix.Serialization;
+using UnityEngine;
+using OutPoint = Logic.Graph.Points.OutPoint;
+
+namespace Logic.Graph.Nodes.Dialogue
+{
+    public class DialogueInit : DialogueNode
+    {
+        public override void Process(DialogueControl dialogue)
+        {
+            dialogue.MoveToNode(OutPoints[0] as OutPoint);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Agents.Main;
+using CALRIVAN.Serialization;
+using Logic.Graph.Connections;
+using Logic.Graph.Controller;
+using Newtonsoft.Json;
+using Sirenix.Serialization;
+using UnityEngine;
+
+namespace Logic.Graph.Nodes.Map
+{
+    public class HeistAchievement : HeistMapNode
+    {
+        public string achievementId;
+
+        public override void EnterNode(HeistProgress heistProgress, HeistTeamState teamState, MainControl mainControl)
+        {
+            base.EnterNode(heistProgress, teamState, mainControl);
+            mainControl.TrackAchievement(this.achievementId, true);
+            FinishNode(heistProgress, teamState, mainControl);
+        }
+
+    }
+}

@@ -1,0 +1,26 @@
+using Agents.Main;
+using Agents.Main.Shared.Alerts;
+using CALRIVAN.Serialization;
+using Logic.Graph.Connections;
+using Logic.Heist;
+using Sirenix.Serialization;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Logic.Graph.Nodes.Map
+{
+    public class HeistExit : HeistMapNode
+    {
+        public override void EnterNode(HeistProgress heistProgress, HeistTeamState teamState, MainControl mainControl)
+        {
+            base.EnterNode(heistProgress, teamState, mainControl);
+            mainControl.GlobalProgress().CommitRun(mainControl, false);
+            mainControl.GlobalProgress().CommitHeist(mainControl);
+        }
+
+        public override bool IsSelectable(HeistProgress heistProgress)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System.Linq;
+using Agents.Main;
+using Agents.Main.Shared.Alerts;
+using CALRIVAN.Serialization;
+using Logic.Graph.Connections;
+using Sirenix.Serialization;
+using UnityEngine;
+
+namespace Logic.Graph.Nodes.Map
+{
+    // This was  created as a copy from HeistAlertnessJoin so its functioning can be changed without dealing with the other one
+    public class HeistValueSwitchJoin : HeistMapNode
+    {
+        private bool _anyActive;
+        private bool _anyVisible;
+
+        public override void UpdateNodeStates(HeistProgress heistProgress, HeistMapNode[] currentNodes, bool shouldBeActive, bool shouldBeVisible)
+        {
+            if(shouldBeActive) _anyActive = true;
+            if(shouldBeVisible) _anyVisible = true;
+        }
+        
+        public override void EnterNode(HeistProgress heistProgress, HeistTeamState teamState, MainControl mainControl)
+        {
+            base.EnterNode(heistProgress, teamState, mainControl);
+
+            FinishNode(heistProgress, teamState, mainControl);
+        }
+
+        public void ContinueUpdateNodeStates(HeistProgress heistProgress, HeistMapNode[] currentNodes, bool shouldBeActive, bool shouldBeVisible)
+        {
+            base.UpdateNodeStates(heistProgress, currentNodes, shouldBeActive && _anyActive, shouldBeVisible && _anyVisible);
+        }
+    }
+}

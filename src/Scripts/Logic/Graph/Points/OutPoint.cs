@@ -1,0 +1,4 @@
+namespace Logic.Graph.Points {
+  public class OutPoint : ConnectionPoint {
+   }
+}

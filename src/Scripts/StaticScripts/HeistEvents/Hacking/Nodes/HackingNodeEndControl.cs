@@ -1,0 +1,6 @@
+namespace Agents.HeistEvents.Hacking.Nodes
+{
+    public class HackingNodeEndControl : HackingNodeControl
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Agents.HeistEvents.Hacking.Nodes
+{
+    public class HackingNodeInitControl : HackingNodeControl
+    {
+    }
+}

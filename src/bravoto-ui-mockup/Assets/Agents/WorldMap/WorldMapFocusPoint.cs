@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Agents.WorldMap
+{
+    public class WorldMapFocusPoint : MonoBehaviour
+    {
+        public int index;
+    }
+}

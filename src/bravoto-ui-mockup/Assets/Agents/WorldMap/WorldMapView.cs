@@ -1,0 +1,8 @@
+using CALRIVAN.Generics;
+
+namespace Agents.WorldMap
+{
+    public class WorldMapView : View
+    {
+    }
+}

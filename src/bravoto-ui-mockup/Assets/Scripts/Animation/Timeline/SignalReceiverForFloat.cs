@@ -1,0 +1,4 @@
+namespace Animation.Timeline
+{
+    public class SignalReceiverForFloat : ParameterizedReceiver<float> { }
+}

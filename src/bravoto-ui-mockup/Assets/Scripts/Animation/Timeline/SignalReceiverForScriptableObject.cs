@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Animation.Timeline
+{
+    public class SignalReceiverForScriptableObject : ParameterizedReceiver<ScriptableObject> { }
+}

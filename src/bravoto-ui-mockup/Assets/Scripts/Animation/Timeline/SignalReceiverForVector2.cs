@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Animation.Timeline
+{
+    public class SignalReceiverForVector2 : ParameterizedReceiver<Vector2> { }
+}
