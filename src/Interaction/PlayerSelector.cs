@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Agents.Audio;
-using Agents.FMOD;
 using Agents.HeistEvents.Combat;
-using Agents.HeistEvents.Combat.Abilities.Core;
 using Agents.HeistEvents.Combat.Players;
 using Agents.HeistEvents.Combat.Players.Avatars.Instance;
 
 using Agents.Main;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -198,7 +195,7 @@ namespace CALRIVAN.Interaction {
 
     public override void FinishSelection(ISelector.SelectionEvent selectionEvent) {
       SelectionCompleteUnsubscribe(selectionEvent);
-      RootControl.avatarsControl.UpdateInteraction(enable: false);
+      RootControl.avatarsControl.UpdateInteraction(interactable: false);
       EndSelection();
 
       if (_gamepadBarState != null) {
@@ -448,7 +445,7 @@ namespace CALRIVAN.Interaction {
           throw new ArgumentOutOfRangeException();
       }
 
-      character.SetSelectable(newSelectable);
+      character.SetSelectable(newSelectable, RootModel.CurrentSideIsPlayer());
       if (newSelectable) {
         SelectablePlayers.Add(character);
       }

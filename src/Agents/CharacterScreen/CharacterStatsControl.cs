@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using Agents.UI.Components;
 using Agents.UI.ScreenHelpers;
+using Cards;
 using Logic.Heist;
 using UnityEngine;
 using UnityEngine.UI;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
+using static Agents.BlackMarket.BlackMarketControl;
 
 namespace AlvoNia.Agents.CharacterScreen
 {

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using Agents.Common.Cards.CardInstance;
 using Agents.Common;
-using Logic.Cards;
 namespace Agents.HeistEvents.Combat.Players.Cards
 {
     public class CombatCardsControl : CardsControl<CombatControl, CombatState, CALRIVAN.Generics.Model, CALRIVAN.Generics.View>

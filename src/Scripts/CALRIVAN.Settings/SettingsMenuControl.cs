@@ -5,7 +5,6 @@ using FMODUnity;
 using AlvoNia;
 using AlvoNia.Agents.UI.Components;
 using CALRIVAN;
-using HG.Config;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using TMPro;
@@ -13,7 +12,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using Antialiasing = HG.Config.Antialiasing;
+using Antialiasing = CALRIVAN.Config.Antialiasing;
 
 namespace Agents.SettingsMenu {
     public class SettingsMenuControl : ScreenControl {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using System;
 using Agents.HeistEvents.Combat;
-using Agents.HeistEvents.Combat.UserStates;
 using Agents.Main;
 using FMODUnity;
 using FMOD.Studio;

@@ -1,4 +1,3 @@
-using Agents.HeistEvents.Combat.UserStates;
 using UnityEngine;
 
 namespace CALRIVAN {

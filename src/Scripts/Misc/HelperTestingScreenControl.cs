@@ -58,7 +58,7 @@ namespace Agents.Misc {
             items = new GenericDictionary<string, LootItemControl>();
         }
 
-        public LootItemControl Get(Agents.Logic.Loot.LootType type, bool positive) {
+        public LootItemControl Get(Logic.Loot.LootType type, bool positive) {
             var key = type.ToString().ToLower() + "--" + (positive ? "positive" : "negative");
             return items[key];
         }

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Logic.Loot;
+using static Logic.Loot;
+using Cards;
 using UnityEngine;
 using Analytics = Unity.Services.Analytics;
 

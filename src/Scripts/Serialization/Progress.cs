@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Battle.Card;
-using Clues;
-using CALRIVAN.Expressions;
+using Cards;
 using Logic.Graph;
 using Logic.Graph.Nodes.Map;
 using UnityEngine;
@@ -73,7 +71,7 @@ namespace CALRIVAN.Serialization
             }
         }
 
-        public void InitRun(bool alertness)
+        public void InitRun(bool alertness = true)
         {
             runProgress = new RunProgress();
             runProgress.Merge(this);

@@ -5,7 +5,6 @@ using Logic.Graph;
 using Logic.Graph.Nodes.Common;
 using Logic.Graph.Nodes.Progress;
 using Logic.Heist;
-using Logic.Loot;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

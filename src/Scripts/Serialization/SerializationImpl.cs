@@ -1,6 +1,5 @@
 using Agents.Main;
 using UnityEngine;
-using Logic.Loot;
 
 namespace CALRIVAN.Serialization
 {

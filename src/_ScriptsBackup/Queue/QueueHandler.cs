@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
+using Cards;
 using FMODUnity;
 using System.Collections;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using Agents.HeistEvents.Choice;
-using Logic.Loot;
+using static Logic.Loot;
 
 namespace Logic.Graph.Nodes.Choice
 {

@@ -1,7 +1,6 @@
 using Agents.HeistEvents.Choice;
 using UnityEngine.UI.Extensions;
 using UnityEngine;
-using Utils;
 
 namespace Logic.Graph.Nodes.Choice
 {

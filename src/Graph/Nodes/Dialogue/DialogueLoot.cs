@@ -1,6 +1,6 @@
 using System;
 using Agents.HeistEvents.Dialogue;
-using Logic.Loot;
+using static Logic.Loot;
 
 namespace Logic.Graph.Nodes.Dialogue
 {

@@ -1,6 +1,6 @@
 using Agents.HeistEvents.Dialogue;
 using UnityEngine;
-using Logic.Loot;
+using static Logic.Loot;
 
 namespace Logic.Graph.Nodes.Dialogue
 {

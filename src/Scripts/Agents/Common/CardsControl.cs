@@ -6,7 +6,7 @@ using Agents.Common.Cards;
 using Agents.Common.Cards.CardInstance;
 using Agents.HeistEvents.Combat.Players;
 using Animation;
-using DG.Tweening;
+using Cards;
 using FMODUnity;
 using AlvoNia;
 using CALRIVAN.Generics;
@@ -16,7 +16,6 @@ using Unity.Services.Analytics;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Util;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
@@ -61,9 +60,9 @@ namespace Agents.Common {
             unqeuipCardQueue = new UpdateQueue<ICardsControl, CardInstanceControl>("Unequip Card Queue", this);
         }
 
-        public abstract void OnCardSelection(bool selected, CardInstanceControl selection, BaseEventData pointereventdata);
+        public virtual void OnCardSelection(bool selected, CardInstanceControl selection, BaseEventData pointereventdata) { }
 
-        public void GenerateCards(ICardsPlayerControl owner, CardDefinitionItem[] cardsToGenerate, string deckId) {
+        public void GenerateCards(ICardsPlayerControl owner, CardDefinitionItem[] cardsToGenerate, string deckId = null) {
             var isPlayer = playerStats.side == CardsBaseState.Side.Player;
             var deckData = isPlayer && deckId != null ? (PlayerDeckData?) MainControl.CurrentProgressScope().GetDeckData(deckId) : null;
 
@@ -94,7 +93,7 @@ namespace Agents.Common {
             }
         }
 
-        public void EvtDrawCard(CardInstanceControl specificCard, Callback callback) {
+        public void EvtDrawCard(CardInstanceControl specificCard, Callback callback = null) {
             Debug.Log("drawing card");
             if (deck.CardsCount() == 0) {
                 Reshuffle();
@@ -132,15 +131,15 @@ namespace Agents.Common {
             HandleCardRedirect(card, callback, ICardsControl.CardTarget.Hand);
         }
 
-        public void EvtMoveCardToGarbage(CardInstanceControl card, Callback callback) {
+        public void EvtMoveCardToGarbage(CardInstanceControl card, Callback callback = null) {
             HandleCardRedirect(card, callback, ICardsControl.CardTarget.Garbage);
         }
 
-        public void EvtMoveCardToGrave(CardInstanceControl card, Callback callback) {
+        public void EvtMoveCardToGrave(CardInstanceControl card, Callback callback = null) {
             HandleCardRedirect(card, callback, ICardsControl.CardTarget.Grave);
         }
 
-        public void EvtMoveCardToHand(CardInstanceControl card, Callback callback) {
+        public void EvtMoveCardToHand(CardInstanceControl card, Callback callback = null) {
             HandleCardRedirect(card, callback, ICardsControl.CardTarget.Hand);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Cards;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI.Extensions;

@@ -110,7 +110,7 @@ namespace Agents.Common {
                 _owner = owner;
             }
 
-            public abstract void Remove();
+            public virtual void Remove() => _owner.Model.RemoveEffect(this);
         }
     }
 }

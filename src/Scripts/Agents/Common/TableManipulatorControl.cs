@@ -2,12 +2,7 @@ using System.Linq;
 using Agents.Common.Cards;
 using CALRIVAN;
 using AlvoNia;
-using Agents.Common.Cards.Abstract;
-using Agents.Common.Cards.Control;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.DataModels;
-using Agents.Common.Cards.GeneralControl;
-using Agents.Common.Cards.Scoreboard;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using static UnityEngine.InputSystem.InputAction;
@@ -344,7 +339,7 @@ namespace Agents.Common
             currentCardsControl.Hand().DisableNavigation();
         }
 
-        public virtual void CardDeactivated(CardInstanceControl card, bool animate, Animation.Callback callback)
+        public virtual void CardDeactivated(CardInstanceControl card, bool animate, Animation.Callback callback = null)
         {
             currentCardsControl.Hand().CardDeactivated(card, animate, callback);
             currentCardsControl.Hand().NormalNavigation();

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
-using Agents.CoreEvents.Looping;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.Main;
 using AlvoNia;
-using AlvoNia.GamepadLayout;
-using CALRIVAN.Generics.ScreenControl;
+using static AlvoNia.GamepadLayout;
+using static CALRIVAN.Generics.ScreenControl;
 using CALRIVAN.Serialization;
 using TMPro;
 using UnityEngine;

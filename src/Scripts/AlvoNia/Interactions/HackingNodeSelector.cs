@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
-using Agents.CoreEvents.Looping;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Hacking;
 using Agents.HeistEvents.Hacking.Nodes;
 using Agents.Main;
 using AlvoNia;
 using AlvoNia.Agents.HeistEvents.Hacking.Nodes;
-using AlvoNia.GamepadLayout;
-using CALRIVAN.Generics.ScreenControl;
+using static AlvoNia.GamepadLayout;
+using static CALRIVAN.Generics.ScreenControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;

@@ -110,7 +110,7 @@ namespace Agents.HeistEvents.Combat
             bar.ById("common_inspect_card").SetEnabled(enabled);
         }
 
-        public override void SetActivatedCard(CardInstanceControl card, Callback callback)
+        public override void SetActivatedCard(CardInstanceControl card = null, Callback callback = null)
         {
             if (_activatedCard != null)
             {

@@ -8,13 +8,9 @@ using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.DeckScreen;
 using Agents.HeistEvents.Hacking.Cards;
 using Agents.HeistEvents.Hacking.ObjectivesList;
-using Agents.HeistEvents.Hacking.NodeEvents;
 using Agents.HeistEvents.Hacking.Nodes;
 using Agents.HeistEvents.Hacking.Table;
 using Agents.HeistEvents.Hacking.Dialog;
-using Agents.HeistEvents.Hacking.Table.Cards;
-using Agents.HeistEvents.Hacking.Table.Memory;
-using Agents.HeistEvents.Narrative.HackingIntro;
 using Agents.Misc;
 using Agents.UI;
 using Agents.UI.Components;
@@ -611,7 +607,7 @@ namespace Agents.HeistEvents.Hacking
         {
             node.ToggleTooltip(selected && Model.CurrentState() == CardsBaseState.State.TurnControl);
 
-            if (node.objectiveType != HackingNodeObjectiveView.ObjectiveType.Normal)
+            if (node.objectiveType != ObjectiveType.None)
             {
                 node.objectiveExpandedItem.SetActive(selected);
             }

@@ -1,4 +1,5 @@
 using CALRIVAN.Generics;
+using static CALRIVAN.Generics.ScreenControl;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 

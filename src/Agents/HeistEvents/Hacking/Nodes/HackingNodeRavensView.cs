@@ -1,4 +1,5 @@
 using Agents.HeistEvents.Hacking.Nodes;
+using Cards;
 using TMPro;
 using UnityEngine;
 

@@ -10,6 +10,7 @@ using UnityEngine.Events;
 using System.Collections.Generic;
 using System.Linq;
 using Combat;
+using static Combat.DeckDefinition;
 
 namespace Agents.DeckBuilder
 {

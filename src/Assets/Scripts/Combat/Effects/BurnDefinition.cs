@@ -1,5 +1,5 @@
 using System.Linq;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Queue.CardItems.Common.Misc;
 using Logic.Turn;

@@ -1,7 +1,8 @@
 using System.Linq;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
+using Cards;
 using Logic.Turn;
 
 namespace CALRIVAN.Effects.Combat

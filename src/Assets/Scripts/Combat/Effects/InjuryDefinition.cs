@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 

@@ -1,4 +1,4 @@
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Queue.CardItems.Common.Misc;
 

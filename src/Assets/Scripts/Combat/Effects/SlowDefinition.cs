@@ -1,5 +1,5 @@
 using System.Linq;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using Logic.Turn;

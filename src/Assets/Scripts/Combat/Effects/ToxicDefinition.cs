@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using Logic.Turn;

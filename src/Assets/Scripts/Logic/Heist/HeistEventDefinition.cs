@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Logic.Heist.Combat;
+using Combat;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 

@@ -8,6 +8,7 @@ using AlvoNia.Agents.Common.Cards;
 using CALRIVAN;
 using CALRIVAN.Effects.Combat;
 using CALRIVAN.Interaction;
+using CALRIVAN.Interaction.DeckCardSelector;
 using UnityEngine;
 
 namespace Logic.Player

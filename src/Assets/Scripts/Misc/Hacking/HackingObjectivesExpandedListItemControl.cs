@@ -2,7 +2,7 @@ using Agents.HeistEvents.Hacking.Nodes;
 using Agents.Misc;
 using Agents.UI.Components;
 using CALRIVAN.Generics;
-using Logic.Loot;
+using static Logic.Loot;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

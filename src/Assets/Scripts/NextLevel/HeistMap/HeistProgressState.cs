@@ -1,17 +1,10 @@
 using System;
 using Agents.DeckBuilder;
-using Agents.HeistEvents.Common;
 using Agents.HeistMap.Nodes;
 using Agents.HeistMap.ObjectivesList;
 using Agents.Main;
-using HG.Common;
 using CALRIVAN.Generics;
-using HG.Reflection;
 using CALRIVAN.Serialization;
-using AlvoNia.EventLoader.Attributes;
-using AlvoNia.MetaSerializationInspector;
-using AlvoNia.MetaSerializationInspector.Attributes;
-using AlvoNia.Miscellaneous;
 using Logic.Heist;
 using YamlDotNet.Serialization;
 using UnityEngine;

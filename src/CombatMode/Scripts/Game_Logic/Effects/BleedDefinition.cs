@@ -1,7 +1,6 @@
 using Agents.Common;
 using Agents.Common.Cards;
 using Agents.HeistEvents.Combat;
-using Agents.HeistEvents.Combat.Data.Status;
 using Agents.HeistEvents.Combat.Players;
 using Logic.Turn;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Agents.HeistEvents.Combat;
 using Cards;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 using CALRIVAN.Generics;
 using TMPro;
 using UnityEngine;

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.DataModels;
 using AlvoNia.Utilities.Misc;
 using CALRIVAN;
 using CALRIVAN.Generics;
-using UI.Cards;
 using UnityEngine;
 
 namespace Agents.Common.Cards

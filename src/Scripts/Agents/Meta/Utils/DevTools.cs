@@ -1,5 +1,4 @@
 using CALRIVAN.Generics;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,7 @@ using Agents.UI.ScreenHelpers;
 using AlvoNia;
 using AlvoNia.Agents.Common;
 using AlvoNia.Agents.UI.Components;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 using CALRIVAN.Generics;
 using TMPro;
 using UnityEngine;

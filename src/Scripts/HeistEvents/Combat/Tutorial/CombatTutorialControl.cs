@@ -1,5 +1,4 @@
 using Agents.Common.Cards.CardInstance;
-using HG.Fonts;
 using CALRIVAN.Generics;
 using Agents.UI.Components;
 using Animation;

@@ -1,6 +1,7 @@
 using Agents.UI.Components;
 using AlvoNia.Agents.HeistEvents.Hacking.Nodes;
 using Agents.HeistEvents.Hacking.Nodes.Effects;
+using Cards;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using AlvoNia.Agents.HeistEvents.Hacking.Nodes;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
+using Cards;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,18 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using Agents.HeistEvents.Combat.Players.Cards;
 using CALRIVAN.Effects.Combat;
+using Cards;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using static Agents.Common.ICardsControl;
 
 namespace CALRIVAN.Queue.CardItems.Combat.Misc
 {
-    public class PlaceholderItem : Agents.Common.Cards.CardInstance.Item
+    public class PlaceholderItem : Item
     {
         public override void Process(Agents.Common.CardsBaseState state)
         {
@@ -21,7 +22,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.Misc
         }
     }
 
-    public class ShuffleCardsTarget : Agents.Common.Cards.CardInstance.Item
+    public class ShuffleCardsTarget : Item
     {
         public CardTarget target;
 
@@ -54,7 +55,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.Misc
         }
     }
 
-    public class RandomNumberItem : Agents.Common.Cards.CardInstance.Item
+    public class RandomNumberItem : Item
     {
         public int minInclusive;
         public int maxExclusive;
@@ -153,7 +154,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.Misc
         }
     }
 
-    public class MoveCardSelectionToTarget : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class MoveCardSelectionToTarget : Item<CombatState>
     {
         public CardTarget target;
         private CombatState _state;
@@ -214,7 +215,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.Misc
         }
     }
 
-    public class MoveTargetPlayerCardsToGarbage : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class MoveTargetPlayerCardsToGarbage : Item<CombatState>
     {
         public enum Mode
         {
@@ -266,7 +267,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.Misc
         }
     }
 
-    public class PayAP : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class PayAP : Item<CombatState>
     {
         private CombatState _state;
 

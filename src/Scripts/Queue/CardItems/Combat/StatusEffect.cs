@@ -1,7 +1,7 @@
 using System;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Effects.Combat;
@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace CALRIVAN.Queue.CardItems.Combat.StatusEffect
 {
-    public class GiveStun : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class GiveStun : Item<CombatState>
     {
         public override void Process(CombatState state)
         {
@@ -31,7 +31,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.StatusEffect
         }
     }
 
-    public class GiveStealth : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class GiveStealth : Item<CombatState>
     {
         public bool self;
 
@@ -62,7 +62,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.StatusEffect
         }
     }
 
-    public class RemoveEffect : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class RemoveEffect : Item<CombatState>
     {
         public TargetEffect targetEffect;
         public bool self;
@@ -107,7 +107,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.StatusEffect
         }
     }
 
-    public class GiveToxic : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class GiveToxic : Item<CombatState>
     {
         public int points;
 

@@ -1,10 +1,7 @@
 using Agents.HeistEvents.Combat.Players.Avatars;
 using Agents.HeistEvents.Combat.Players.Avatars.Instance;
-using HG.CLT;
 using CALRIVAN.Generics;
-using HG.Server;
 using AlvoNia.Agents.Common.Cards;
-using AlvoNia.Agents.HeistEvents.Combat.Common.CardsControl;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;

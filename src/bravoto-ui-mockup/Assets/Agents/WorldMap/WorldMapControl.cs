@@ -4,7 +4,7 @@ using System.Linq;
 using Agents.Common;
 using Agents.WorldMap.MissionIcon;
 using Agents.WorldMap.MissionModal;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;

@@ -4,16 +4,11 @@ using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
 using Agents.HeistEvents.Combat;
-using Agents.HeistEvents.Combat.AbilityUnion;
-using Agents.HeistEvents.Combat.AbilityUnion.Abilities;
 using Agents.HeistEvents.Hacking.Nodes;
 using Agents.Misc;
 using Agents.UI.Components;
-using AlvoNia.GamepadLayout;
-using HG.Saves;
-using HG.Analytics;
+using static AlvoNia.GamepadLayout;
 using UnityEngine;
-using Animation = Agents.HeistEvents.Combat.AbilityUnion.Animation;
 
 namespace Agents.HeistEvents.Hacking
 {
@@ -123,7 +118,7 @@ namespace Agents.HeistEvents.Hacking
             this.MainGamepadBarState().ById("card_activate").SetEnabled(card != null && this.CurrentState() == CardsBaseState.State.TurnControl &&  this.CurrentSideIsPlayer());
         }
 
-        public override void SetActivatedCard(CardInstanceControl card, Animation.Callback callback)
+        public override void SetActivatedCard(CardInstanceControl card, Animation.Callback callback = null)
         {
             if (_activatedCard != null)
             {

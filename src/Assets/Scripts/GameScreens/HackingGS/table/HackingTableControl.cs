@@ -11,7 +11,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
-using Animation = Agents.HeistEvents.Combat.AbilityUnion.Animation;
 
 namespace Agents.HeistEvents.Hacking.Table
 {

@@ -2,12 +2,10 @@ using System.Collections;
 using Agents.Common;
 using Agents.HeistEvents.Combat;
 using Agents.UI.Components;
-using Paths;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.UI;
-using Animation = Agents.HeistEvents.Combat.AbilityUnion.Animation;
 
 namespace Agents.HeistEvents.Hacking.Table
 {

@@ -1,9 +1,9 @@
 using Agents.Common;
 using Agents.Main;
 using CALRIVAN.Generics;
+using static CALRIVAN.Generics.ScreenControl;
 using CALRIVAN.Serialization;
-using AlvoNia.GamepadLayout;
-using AlvoNia.MetaSerializationInspector;
+using static AlvoNia.GamepadLayout;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.EventSystems;

@@ -6,14 +6,13 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Cursor = UnityEngine.Cursor;
 using UnityEngine.UI;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 
 namespace Agents.MainMenu
 {
     using Agents.UI.ScreenHelpers;
     using CALRIVAN.Generics;
     using CALRIVAN.Serialization;
-    using Logic.Campaign;
 
     public class MainMenuControl : ScreenControl
     {

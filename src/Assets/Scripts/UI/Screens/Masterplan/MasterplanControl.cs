@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Agents.UI.Components;
 using AlvoNia.Agents.UI.Components;
 using CALRIVAN.Generics;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 
 namespace Agents.Masterplan
 {

@@ -8,11 +8,12 @@ using Agents.HeistEvents.Combat.Players;
 using Agents.Main;
 using Agents.UI.Components;
 using Agents.UI.ScreenHelpers;
+using Cards;
 using FMODUnity;
 using AlvoNia;
 using AlvoNia.Agents.Common;
 using AlvoNia.Agents.UI.Components;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using Logic.Heist;
@@ -275,6 +276,7 @@ namespace Agents.BlackMarket
             public CharacterState characterState;
             public int price;
             public bool newCyberware;
+            public Image icon;
         }
 
         private void InitCyberware()

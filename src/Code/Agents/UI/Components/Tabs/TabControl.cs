@@ -1,4 +1,3 @@
-using HG.I18n;
 using CALRIVAN.Generics;
 using TMPro;
 using UnityEngine;
@@ -32,7 +31,7 @@ namespace AlvoNia.Agents.UI.Components.Tabs
         {
             if (!string.IsNullOrEmpty(translationId))
             {
-                SetText(translation.ById(translationId));
+                SetText(CALRIVAN.I18n.translation.ById(translationId));
             }
         }
     }

@@ -9,6 +9,7 @@ using Agents.MainMenu;
 using Agents.PauseMenu;
 using Agents.SettingsMenu;
 using Agents.UI.ScreenHelpers;
+using Cards;
 using Combat;
 using FMOD.Studio;
 using FMODUnity;
@@ -21,7 +22,6 @@ using Input;
 using Logic.Graph;
 using Sentry;
 using Stateless;
-using UI.Template.Hub;
 using Unity.Services.Core.Environments;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -33,7 +33,6 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using VisualMockup;
-using Animation = HG.Animation.Animation;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
@@ -1102,7 +1101,7 @@ namespace Agents.Main
             }
 
             ShowLoadingScreen("intermission", true);
-            var batch = new CALRIVAN.Generics.AsyncLoader(id, () =>
+            var batch = new AsyncLoader(id, () =>
             {
                 callback?.Invoke();
                 HideLoadingScreen("intermission");
@@ -1231,7 +1230,7 @@ namespace Agents.Main
             return _mainPlayerInput.currentControlScheme == "Gamepad";
         }
 
-        public string ProgressState(string id, string defaultValue)
+        public string ProgressState(string id, string defaultValue = "")
         {
             if (!CurrentProgressScope().progressStates.TryGetValue(id, out var value)) return defaultValue;
             return value;

@@ -5,7 +5,7 @@ using CALRIVAN.Generics;
 using Logic.Graph.Nodes.Choice;
 using Logic.Graph.Nodes.Common;
 using Logic.Graph.Points;
-using Logic.Loot;
+using static Logic.Loot;
 using TMPro;
 using UnityEngine.UI;
 

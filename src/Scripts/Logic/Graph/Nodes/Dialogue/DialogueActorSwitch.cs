@@ -2,13 +2,10 @@ using System.Linq;
 using Agents.HeistEvents.Dialogue;
 using Agents.HeistEvents.Dialogue.Actor;
 using Agents.Main;
-using Agents.Main.Shared.Alerts;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
 using Logic.Graph.Nodes.Common;
 using Logic.Graph.Points;
 using Newtonsoft.Json;
-using Sirenix.Serialization;
 using UnityEngine;
 using OutPoint = Logic.Graph.Points.OutPoint;
 

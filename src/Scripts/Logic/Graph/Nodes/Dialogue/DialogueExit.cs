@@ -1,13 +1,9 @@
 using Agents.HeistEvents.Dialogue;
 using Agents.Main;
-using Agents.Main.Shared.Alerts;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
-using Logic.Graph.Controller;
 using Logic.Graph.Nodes.Common;
 using Logic.Graph.Points;
 using Newtonsoft.Json;
-using Sirenix.Serialization;
 using UnityEngine;
 using OutPoint = Logic.Graph.Points.OutPoint;
 

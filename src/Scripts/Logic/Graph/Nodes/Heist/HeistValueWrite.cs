@@ -2,12 +2,8 @@ using System;
 using System.Globalization;
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
-using Logic.Graph.Nodes.Closet;
 using Logic.Graph.Nodes.Common;
 using Logic.Graph.Nodes.Map;
-using Logic.Graph.Nodes.Meta;
-using Sirenix.Serialization;
 using UnityEngine;
 
 namespace Logic.Graph.Nodes.Heist

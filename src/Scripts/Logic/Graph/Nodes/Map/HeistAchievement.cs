@@ -1,9 +1,6 @@
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
-using Logic.Graph.Controller;
 using Newtonsoft.Json;
-using Sirenix.Serialization;
 using UnityEngine;
 
 namespace Logic.Graph.Nodes.Map

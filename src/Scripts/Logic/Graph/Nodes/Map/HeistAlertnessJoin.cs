@@ -1,8 +1,5 @@
 using Agents.Main;
-using Agents.Main.Shared.Alerts;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
-using Sirenix.Serialization;
 using UnityEngine;
 
 namespace Logic.Graph.Nodes.Map

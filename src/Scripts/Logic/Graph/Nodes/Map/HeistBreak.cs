@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
-using Sirenix.Serialization;
 
 namespace Logic.Graph.Nodes.Map
 {

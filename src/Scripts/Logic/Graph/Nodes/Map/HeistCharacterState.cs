@@ -1,7 +1,5 @@
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
-using Sirenix.Serialization;
 using UnityEngine;
 
 namespace Logic.Graph.Nodes.Map

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using Agents.Main;
-using Agents.Main.Shared.Alerts;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
 using Logic.Heist;
-using Sirenix.Serialization;
 using UnityEngine;
-using FinishingTouches.Dialogue.Parsing.Script;
 using Logic.Graph.Nodes.Common;
 
 namespace Logic.Graph.Nodes.Map

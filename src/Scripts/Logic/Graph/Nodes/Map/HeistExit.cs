@@ -1,9 +1,6 @@
 using Agents.Main;
-using Agents.Main.Shared.Alerts;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
 using Logic.Heist;
-using Sirenix.Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,8 +1,6 @@
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
 using Logic.Heist;
-using Sirenix.Serialization;
 
 namespace Logic.Graph.Nodes.Map
 {

@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
 using Newtonsoft.Json;
 using Sentry;
-using Sirenix.Serialization;
 using UnityEngine;
 using Unity.Services.Analytics;
 

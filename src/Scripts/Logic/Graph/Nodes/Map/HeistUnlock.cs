@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Logic.Graph.Connections;
-using Sirenix.Serialization;
 using UnityEngine;
 
 namespace Logic.Graph.Nodes.Map

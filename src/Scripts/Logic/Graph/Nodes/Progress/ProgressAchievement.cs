@@ -1,6 +1,5 @@
 using Agents.Main;
 using CALRIVAN.Serialization;
-using Animation = Logic.Animation.Animation;
 
 namespace Logic.Graph.Nodes.Progress {
   public class ProgressAchievement : ProgressNode {

@@ -1,5 +1,4 @@
 using Agents.Main;
-using Animation = Logic.Animation.Animation;
 using CALRIVAN.Serialization;
 using UnityEngine;
 

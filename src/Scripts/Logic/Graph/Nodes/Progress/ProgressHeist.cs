@@ -2,7 +2,6 @@ using System.Linq;
 using Agents.Main;
 using Logic.Graph.Points;
 using UnityEngine;
-using Animation = Logic.Animation.Animation;
 using CALRIVAN.Serialization;
 
 namespace Logic.Graph.Nodes.Progress {

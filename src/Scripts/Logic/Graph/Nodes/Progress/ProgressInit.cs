@@ -1,6 +1,6 @@
 using CALRIVAN.Serialization;
 using Agents.Main;
-using Animation = Logic.Animation.Animation;
+using Cards;
 
 namespace Logic.Graph.Nodes.Progress {
   public class ProgressInit : ProgressNode, ILoadNode {

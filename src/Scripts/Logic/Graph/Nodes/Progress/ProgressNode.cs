@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CALRIVAN.Serialization;
 using Agents.Main;
-using Animation = Logic.Animation.Animation;
 using UnityEngine;
 
 namespace Logic.Graph.Nodes.Progress {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CALRIVAN.Serialization;
 using Agents.Main;
+using Cards;
 using Logic.Graph.Nodes.Common;
 
 namespace Logic.Graph.Nodes.Progress {

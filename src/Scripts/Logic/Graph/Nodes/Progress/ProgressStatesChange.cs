@@ -3,7 +3,6 @@ using CALRIVAN.Serialization;
 using Agents.Main;
 using Logic.Graph.Nodes.Common;
 using UnityEngine;
-using Animation = Logic.Animation.Animation;
 
 namespace Logic.Graph.Nodes.Progress {
   public class ProgressStatesChange : ProgressNode {

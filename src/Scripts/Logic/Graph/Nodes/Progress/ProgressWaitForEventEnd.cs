@@ -1,7 +1,6 @@
 using Agents.Main;
 using Logic.Graph.Points;
 using UnityEngine;
-using Animation = Logic.Animation.Animation;
 using CALRIVAN.Serialization;
 
 namespace Logic.Graph.Nodes.Progress {

@@ -2,7 +2,6 @@ using CALRIVAN.Serialization;
 using Agents.Main;
 using Logic.Graph.Points;
 using UnityEngine;
-using Animation = Logic.Animation.Animation;
 
 namespace Logic.Graph.Nodes.Progress {
   public class ProgressWaitForHeistEnd : ProgressNode, IHeistEnd {

@@ -7,7 +7,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using AudioType = Agents.Main.AudioType;
 
 namespace Agents.WorldMap.MissionIcon
 {

@@ -1,5 +1,5 @@
 using System;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 using CALRIVAN.Generics;
 using TMPro;
 using UnityEngine;

@@ -77,7 +77,9 @@ namespace Agents.Common.Cards.CardInstance
 			None = 1, 
 			Yellow,
 			Cyan,
-			Black
+			Black,
+			Green,
+			Red
 		}
 
 		[SerializeField]
@@ -318,6 +320,14 @@ namespace Agents.Common.Cards.CardInstance
 				
 				case GlowColor.Black:
 					glowAnimator.SetTrigger("Black");
+					break;
+				
+				case GlowColor.Green:
+					glowAnimator.SetTrigger("Green");
+					break;
+				
+				case GlowColor.Red:
+					glowAnimator.SetTrigger("Red");
 					break;
 				
 				default:

@@ -5,7 +5,6 @@ using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using Logic.Heist;
 using TMPro;
-using UI.HeistMenu.Components;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -4,7 +4,7 @@ namespace Agents.Common.Cards.CardInstance
 {
     public class CardAttachingAnimation : CardAnimation
     {
-        public CardAttachingAnimation(CardInstanceControl card, float durationTime, Animation.Callback callback) : base(card, "Card Attaching Animation", durationTime, callback)
+        public CardAttachingAnimation(CardInstanceControl card, float durationTime, Animation.Callback callback = null) : base(card, "Card Attaching Animation", durationTime, callback)
         {
         }
 

@@ -1,3 +1,4 @@
+using Cards;
 using UnityEngine;
 
 namespace Agents.Common.Cards.CardInstance

@@ -1,4 +1,5 @@
 using CALRIVAN.Queue.CardItems.Combat.Targeting;
+using Cards;
 using UnityEngine;
 
 namespace Agents.Common.Cards.CardInstance

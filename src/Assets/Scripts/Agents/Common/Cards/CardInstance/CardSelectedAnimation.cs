@@ -1,3 +1,4 @@
+using Cards;
 using UnityEngine;
 
 namespace Agents.Common.Cards.CardInstance
@@ -10,7 +11,7 @@ namespace Agents.Common.Cards.CardInstance
         private Vector3 originScale;
         private Vector3 targetScale;
         
-        public CardSelectedAnimation(CardInstanceControl card, float durationTime, Animation.Callback callback) : base(card, "Card Selected Animation", durationTime, callback)
+        public CardSelectedAnimation(CardInstanceControl card, float durationTime, Animation.Callback callback = null) : base(card, "Card Selected Animation", durationTime, callback)
         {
             var worldPosition = card.ObtainView().viewHolder.position;
             card.ObtainView().transform.SetParent(card.ObtainView().SelectedTransform(), false);

@@ -5,17 +5,17 @@ using Agents.HeistEvents.Combat.Players;
 using Agents.Misc;
 using Agents.UI.Components;
 using Agents.UI.ScreenHelpers.CardUpgrade;
-using AlvoNia.GamepadLayout;
+using static AlvoNia.GamepadLayout;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
+using Cards;
 using Logic.Heist;
-using Logic.Loot;
+using static Logic.Loot;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Combat;
-using Logic.Common;
 
 namespace Agents.HeistEvents.Combat.EncounterResult
 {
@@ -67,7 +67,7 @@ namespace Agents.HeistEvents.Combat.EncounterResult
                     if (upgrade.deckId == Constants.AlexPrimaryDeckId)
                     {
                         int count = playerDeckDataData.cardRecords.Sum(record => !string.IsNullOrEmpty(record.upgradedToId) ? 1 : 0);
-                        MainControl.TrackStat("stats_cards_upgrade_count", forceUpdate: false, value: count, forceMultiple: true);
+                        MainControl.TrackStat("stats_cards_upgrade_count", relative: false, value: count, commit: true);
                     }
                 }
             }

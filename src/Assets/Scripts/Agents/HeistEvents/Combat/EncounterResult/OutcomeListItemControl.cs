@@ -5,7 +5,7 @@ using Agents.Misc;
 using Agents.UI.Components;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
-using Logic.Loot;
+using static Logic.Loot;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

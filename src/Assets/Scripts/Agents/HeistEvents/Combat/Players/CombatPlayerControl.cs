@@ -4,6 +4,7 @@ using Agents.Common;
 using Agents.Common.Cards;
 using Agents.Common.Cards.CardInstance;
 using Animation;
+using Cards;
 using Combat;
 using CALRIVAN.Effects.Combat;
 using CALRIVAN.Generics;
@@ -453,7 +454,7 @@ namespace Agents.HeistEvents.Combat.Players
 
         #region Cards Controls
 
-        public void GenerateCards(DeckDefinition cardsToGenerate, string definitionDeckId)
+        public void GenerateCards(DeckDefinition cardsToGenerate, string definitionDeckId = null)
         {
             deckDefinition = cardsToGenerate;
             combatCardsControl.GenerateCards(this, cardsToGenerate.cards, definitionDeckId);
@@ -487,7 +488,7 @@ namespace Agents.HeistEvents.Combat.Players
         
         #region Combat Related Controls
 
-        public void TakeHit(CombatPlayerControl attacker, int damage, bool ignoreShield, bool ignoreStealth, bool applyPayback, bool giveStun, bool keepStun, bool attackerKeepStealth, bool animated)
+        public void TakeHit(CombatPlayerControl attacker, int damage, bool ignoreShield = false, bool ignoreStealth = false, bool applyPayback = false, bool giveStun = false, bool keepStun = false, bool attackerKeepStealth = false, bool animated = false)
         {
             Debug.Log($"TakeHit - attacker {(attacker == null ? "x" : attacker.name)} / receiver {name} / damage {damage} / ignore shield {ignoreShield} / payback {applyPayback} / animated {animated}");
 

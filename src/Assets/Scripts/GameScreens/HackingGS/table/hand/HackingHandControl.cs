@@ -12,7 +12,7 @@ namespace Agents.HeistEvents.Hacking.Table.Hand
             var cards = Cards();
             var currentState = RootModel.CurrentState();
             var isCurrent = IsCurrent();
-            var selectable = currentState == CardsBaseState.State.TurnControl || currentState == CardsBaseState.State.CardSelector;
+            var selectable = currentState == Agents.Common.CardsBaseState.State.TurnControl || currentState == Agents.Common.CardsBaseState.State.CardSelector;
             foreach (CardInstanceControl card in cards)
             {
                 var activate = isCurrent && selectable;

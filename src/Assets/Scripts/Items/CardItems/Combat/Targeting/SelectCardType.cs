@@ -1,9 +1,7 @@
 using Agents.Common.Cards.CardInstance;
 using Agents.HeistEvents.Combat;
 using CALRIVAN.Interaction;
-using CALRIVAN.Interaction.CardSelectors;
-using CALRIVAN.Interaction.HandCardSelector;
-using CALRIVAN.Interaction.ISelector;
+using static CALRIVAN.Interaction.HandCardSelector;
 using Animation;
 
 namespace CALRIVAN.Queue.CardItems.Combat.Targeting

@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using Agents.Common.Cards.CardInstance;
 using Agents.HeistEvents.Combat;
 using CALRIVAN.Interaction;
-using CALRIVAN.Interaction.CardSelectors;
 using CALRIVAN.Interaction.DeckCardSelector;
-using CALRIVAN.Interaction.HandCardSelector;
-using CALRIVAN.Interaction.ISelector;
+using static CALRIVAN.Interaction.HandCardSelector;
 using Animation;
 
 namespace CALRIVAN.Queue.CardItems.Combat.Targeting

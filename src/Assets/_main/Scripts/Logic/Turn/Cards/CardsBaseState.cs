@@ -64,7 +64,7 @@ namespace Agents.Common
         
         void EvtDrawCard(CardInstanceControl card, Callback callback);
         void EvtMoveCardToGarbage(CardInstanceControl card, Callback callback);
-        void EvtMoveCardToGrave(CardInstanceControl card, Callback callback);
+        void EvtMoveCardToGrave(CardInstanceControl card, Callback callback = null);
         void EvtMoveCardToHand(CardInstanceControl card, Callback callback);
         void EvtMoveCardToEquipment(CardInstanceControl card, Callback callback);
         void EvtMoveCardToDeck(CardInstanceControl card, Callback callback);
@@ -194,7 +194,7 @@ namespace Agents.Common
                 }
             }
 
-            public void SetState(bool all, bool hand, bool bottomPanel, bool players)
+            public void SetState(bool all, bool hand = false, bool bottomPanel = false, bool players = false)
             {
                 _all = all;
                 _hand = hand;

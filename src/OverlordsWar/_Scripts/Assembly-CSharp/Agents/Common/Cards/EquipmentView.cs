@@ -1,4 +1,5 @@
 using Agents.Common.Cards.CardInstance;
+using Cards;
 
 namespace Agents.Common.Cards
 {

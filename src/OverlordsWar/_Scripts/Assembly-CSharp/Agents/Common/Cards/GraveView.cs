@@ -1,5 +1,6 @@
 using System.Collections;
 using Agents.Common.Cards.CardInstance;
+using Cards;
 
 namespace Agents.Common.Cards
 {

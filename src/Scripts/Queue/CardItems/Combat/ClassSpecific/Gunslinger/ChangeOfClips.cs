@@ -5,7 +5,7 @@ using Agents.HeistEvents.Combat.Players.Cards;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
 {
-    public class ChangeOfClips : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class ChangeOfClips : Item<CombatState>
     {
         private List<CardInstanceControl> _cardsToDiscard = new();
         private int _currentHandSize;

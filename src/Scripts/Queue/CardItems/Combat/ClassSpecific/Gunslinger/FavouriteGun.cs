@@ -1,12 +1,12 @@
 using System.Linq;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
 {
-    public class FavouriteGun : Agents.Common.Cards.CardInstance.Item<CombatState>
+    public class FavouriteGun : Item<CombatState>
     {
         private FavouriteGunDamageModifier _currentModifier; 
         

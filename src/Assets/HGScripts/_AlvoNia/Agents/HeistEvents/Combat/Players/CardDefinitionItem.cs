@@ -1,7 +1,6 @@
 using System;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
-using Unity.Collections;
 using UnityEngine;
 using YamlDotNet.Serialization;
 

@@ -40,7 +40,7 @@ namespace Agents.HeistEvents.Combat.Table.Hand
             var stats = _owner.PlayerStats<CombatPlayerStats>();
             var cards = Cards();
             var state = RootModel.CurrentState();
-            var cardsInState = state == CardsBaseState.State.TurnControl || state == CardsBaseState.State.CardSelector;
+            var cardsInState = state == Agents.Common.CardsBaseState.State.TurnControl || state == Agents.Common.CardsBaseState.State.CardSelector;
             var isMain = IsMain();
             foreach (var card in cards)
             {

@@ -5,18 +5,14 @@ using Agents.HeistEvents.Combat.DeckScreen;
 using Agents.HeistEvents.Combat.Players;
 using Agents.HeistEvents.Combat.Players.Cards;
 using Agents.HeistEvents.Combat.Table.Hand;
-using Agents.SharedModelData.Combat;
 using FMODUnity;
 using CALRIVAN.Effects;
 using CALRIVAN.Effects.Combat;
-using CALRIVAN.Generics.ScreenControl;
-using HG.Graphene;
+using static CALRIVAN.Generics.ScreenControl;
 using CALRIVAN.Interaction;
-using MainScripts.DataStructure.Common;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.Localization;
 
 namespace Agents.HeistEvents.Combat.Table
 {

@@ -98,7 +98,7 @@ namespace Agents.HeistEvents.Combat.Table
 
         public override void AnimateTurnEnd(Animation.Callback callback, CardsBaseState cardsBaseState)
         {
-            callback();
+            callback.Invoke();
         }
 
         private bool IsPlayerTurn()

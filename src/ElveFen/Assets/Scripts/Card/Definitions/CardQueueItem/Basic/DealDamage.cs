@@ -4,7 +4,6 @@ using Agents.Common.Cards.CardInstance;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Effects.Combat;
-using Units;
 using Cards;
 
 // This script is how the QueueItem deals damage in a card based on the container stored.
@@ -85,7 +84,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.Basic {
                 foreach (CombatPlayerControl playerControl in _playerSelection) {
                     int exactDamage = CardControl().CalculateHitDamage(damageItem, attacker, playerControl, damageModifiers);
                     playerControl.TakeHit(attacker, exactDamage, ignoreShield, ignoreStealth: ignoreStealth,
-                        payback: !ignorePayback, stun: giveStun, fromDot: false, keepStealth: attackerKeepStealth);
+                        applyPayback: !ignorePayback, giveStun: giveStun, keepStun: false, attackerKeepStealth: attackerKeepStealth);
 
                     if (playerControl.Model.Alive == false) {
                         _state.QueueHandler().CardModifiers().Add(

@@ -1,5 +1,5 @@
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using Cards;
@@ -10,7 +10,6 @@ using Logic.Turn;
 
 using System;
 using System.Collections.Generic;
-using Units.Common;
 using UnityEngine;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer {

@@ -1,8 +1,6 @@
 using Agents.Common;
-using Agents.Common.Animation;
 using Agents.Common.Cards;
 using Agents.Common.Cards.CardInstance;
-using Agents.SharedModelData.Combat;
 using UnityEngine;
 using UnityEngine.Playables;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CALRIVAN.Effects.Combat;
-using HG.Helpers;
 using CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger;
 using JetBrains.Annotations;
 using Spine.Unity;

@@ -43,7 +43,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
             var combatPlayer = CardControl().ObtainStats().owner as CombatPlayerControl;
             var targets = new List<AttackTarget>();
 
-            List<CombatPlayerControl> characters = combatPlayer.Model.side == Agent.Side.Enemy
+            List<CombatPlayerControl> characters = combatPlayer.Model.side == CardsBaseState.Side.Enemy
                 ? _state.enemyCharacters
                 : _state.humanCharacters;
             characters = characters.

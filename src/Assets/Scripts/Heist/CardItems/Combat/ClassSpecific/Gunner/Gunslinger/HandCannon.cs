@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using Agents.HeistEvents.Combat.Players.Cards;

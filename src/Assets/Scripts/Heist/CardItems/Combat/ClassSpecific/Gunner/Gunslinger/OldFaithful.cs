@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.PlayerStatsModel;
+using static Agents.Common.PlayerStatsModel;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Interaction;

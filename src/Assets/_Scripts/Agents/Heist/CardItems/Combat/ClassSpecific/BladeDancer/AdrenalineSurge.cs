@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using Animation;
-using I18NPlugin.Extensions;
 using Logic.Turn;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer

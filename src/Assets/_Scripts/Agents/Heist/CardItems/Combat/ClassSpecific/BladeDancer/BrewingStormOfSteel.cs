@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer

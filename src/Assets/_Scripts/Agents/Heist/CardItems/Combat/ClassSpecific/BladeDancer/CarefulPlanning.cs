@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Animation;
 

@@ -1,5 +1,5 @@
 using System;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using CALRIVAN.Queue.CardItems.Combat;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using UnityEngine;

@@ -2,7 +2,7 @@ using System.Linq;
 using CALRIVAN.Queue.CardItems.Combat;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer

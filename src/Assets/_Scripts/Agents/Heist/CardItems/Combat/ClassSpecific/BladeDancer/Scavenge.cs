@@ -1,5 +1,5 @@
 using CALRIVAN.Queue.CardItems.Combat;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 

@@ -1,10 +1,8 @@
 using Agents.Common;
-using CALRIVAN.Queue.Board;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Effects.Combat;
-using I18NPlugin.Extensions;
 using Logic.Turn;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer

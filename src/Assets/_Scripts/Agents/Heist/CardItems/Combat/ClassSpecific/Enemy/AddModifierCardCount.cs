@@ -4,7 +4,7 @@ using System.Linq;
 using CALRIVAN.Queue.CardItems.Combat;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 

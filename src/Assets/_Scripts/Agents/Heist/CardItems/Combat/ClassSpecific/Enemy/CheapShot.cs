@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Agents.Common;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Effects.Combat;
-using Tile;
 using UnityEngine;
 
 namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Enemy

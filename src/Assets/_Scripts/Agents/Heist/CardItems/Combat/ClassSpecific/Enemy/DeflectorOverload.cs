@@ -1,5 +1,6 @@
 using Agents.Common;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 

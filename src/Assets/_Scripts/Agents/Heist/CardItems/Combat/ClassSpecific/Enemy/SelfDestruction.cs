@@ -1,6 +1,7 @@
 using System;
 using Agents.Common;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 

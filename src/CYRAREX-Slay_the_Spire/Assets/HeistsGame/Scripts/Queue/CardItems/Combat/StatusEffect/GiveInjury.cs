@@ -2,11 +2,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Agents.Common.Cards;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
-using Agents.Common.Cards.Combat;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
-using Event = Agents.HeistEvents.Combat.Event;
 using CALRIVAN.Effects.Combat;
 
 namespace CALRIVAN.Queue.CardItems.Combat.StatusEffect

@@ -1,5 +1,6 @@
 #nullable enable
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using CALRIVAN.Interaction;
 

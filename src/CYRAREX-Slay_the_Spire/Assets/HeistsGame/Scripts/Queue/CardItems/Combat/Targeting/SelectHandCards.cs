@@ -1,6 +1,7 @@
 #nullable enable
 using System.Collections.Generic;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using CALRIVAN.Interaction;
 using UnityEngine;

@@ -1,6 +1,6 @@
 #nullable enable
 using System.Collections.Generic;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Interaction;

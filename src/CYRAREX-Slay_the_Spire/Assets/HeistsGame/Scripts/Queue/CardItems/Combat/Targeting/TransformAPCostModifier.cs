@@ -1,7 +1,7 @@
 #nullable enable
 using System;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
-using Agents.Common.Math;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Effects;

@@ -1,8 +1,8 @@
 #nullable enable
 using System;
 using System.Linq;
-using Agents.Common.Cards.CardInstance.CardInstanceStats;
-using Agents.Common.Math;
+using Agents.Common.Cards.CardInstance;
+using static Agents.Common.Cards.CardInstance.CardInstanceStats;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
 using CALRIVAN.Effects;

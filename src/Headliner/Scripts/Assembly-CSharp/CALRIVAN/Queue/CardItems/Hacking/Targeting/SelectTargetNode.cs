@@ -3,7 +3,6 @@ using Agents.HeistEvents.Hacking;
 using Agents.HeistEvents.Hacking.Nodes;
 using CALRIVAN.Interaction;
 using CALRIVAN.Queue.CardItems.Combat.Targeting;
-using CALRIVAN.Queue.CardItems.Content.Generic;
 using CALRIVAN.Queue.CardItems.Hacking.StatusEffect;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
-using Agents.Common.Animation;
 using Agents.HeistEvents.Combat;
 using AlvoNia.Agents.Common.Cards;
 using Agents.Common.Cards.CardInstance;
-using Agents.SharedModelData.Combat;
 using UnityEngine;
 
 namespace Agents.HeistEvents.Combat.Table.Equipment

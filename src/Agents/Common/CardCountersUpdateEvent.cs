@@ -1,0 +1,4 @@
+namespace Agents.Common
+{
+    public delegate void CardCountersUpdateEvent();
+}

@@ -1,0 +1,6 @@
+namespace Agents.HeistEvents.Dialogue.Actor
+{
+    public enum ActorColor
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Agents.HeistEvents.Dialogue.Actor
+{
+    public enum ActorSide
+    {
+        None,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,8 @@
+namespace Agents.UI.ScreenHelpers
+{
+    public enum InputScheme
+    {
+        Mouse,
+        Gamepad
+    }
+}

@@ -1,0 +1,14 @@
+namespace AlvoNia.Agents.HeistEvents.Hacking.Nodes
+{
+    public enum HackingNodeState
+    {
+        Invisible,
+        Inaccessible,
+        Noninteractive,
+        Interactive,
+        Captured,
+        Destroyed,
+        Disabled,
+        Revealed
+    }
+}

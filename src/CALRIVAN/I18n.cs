@@ -1,0 +1,19 @@
+using System;
+using System.IO;
+using YamlDotNet.Serialization;
+
+namespace CALRIVAN
+{
+    public static class I18n
+    {
+        public static string language = "en";
+        public static Translation translation = new Translation();
+
+        public static void LoadData(string lang)
+        {
+            language = lang;
+            var yaml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "i18n", lang + ".yml"));
+            translation = new DeserializerBuilder().IgnoreUnmatchedProperties().Build().Deserialize<Translation>(yaml);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CALRIVAN.Interaction
+{
+    public interface ISelector
+    {
+        delegate void SelectionEvent();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CALRIVAN.Messaging
+{
+    public interface MessageListener
+    {
+        void ReceiveMessage(Message message);
+    }
+}

@@ -1,0 +1,8 @@
+namespace CALRIVAN.Queue.CardItems.Common.QueueManipulation
+{
+    public enum JumpType
+    {
+        Continue,
+        Skip
+    }
+}

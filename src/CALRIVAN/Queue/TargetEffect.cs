@@ -1,0 +1,11 @@
+namespace CALRIVAN.Queue
+{
+    public enum TargetEffect
+    {
+        Bleed,
+        Burn,
+        Mark,
+        Stealth,
+        Toxic
+    }
+}

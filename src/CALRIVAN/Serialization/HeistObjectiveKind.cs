@@ -1,0 +1,9 @@
+namespace CALRIVAN.Serialization
+{
+    public enum HeistObjectiveKind
+    {
+        None,
+        Main,
+        Optional
+    }
+}

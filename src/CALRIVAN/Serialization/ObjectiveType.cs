@@ -1,0 +1,10 @@
+namespace CALRIVAN.Serialization
+{
+    public enum ObjectiveType
+    {
+        None,
+        Primary,
+        Secondary,
+        Undetermined
+    }
+}

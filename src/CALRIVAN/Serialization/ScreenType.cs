@@ -1,0 +1,9 @@
+namespace CALRIVAN.Serialization
+{
+    public enum ScreenType
+    {
+        Hub,
+        WorldMap,
+        Screen
+    }
+}

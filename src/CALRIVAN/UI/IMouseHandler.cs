@@ -1,0 +1,9 @@
+namespace CALRIVAN.UI
+{
+    public interface IMouseHandler
+    {
+        void OnMouseEnter();
+
+        void OnMouseExit();
+    }
+}

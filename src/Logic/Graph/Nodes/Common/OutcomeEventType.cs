@@ -1,0 +1,9 @@
+namespace Logic.Graph.Nodes.Common
+{
+    public enum OutcomeEventType
+    {
+        Combat,
+        Dialogue,
+        Hacking
+    }
+}

@@ -1,0 +1,7 @@
+namespace Logic.Graph.Nodes.Common
+{
+    public class TextOption
+    {
+        public string text;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Logic.Graph.Nodes.Common
+{
+    public enum WriteOperation
+    {
+        Set,
+        Add
+    }
+}

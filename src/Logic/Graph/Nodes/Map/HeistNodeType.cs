@@ -1,0 +1,6 @@
+namespace Logic.Graph.Nodes.Map
+{
+    public enum HeistNodeType
+    {
+    }
+}

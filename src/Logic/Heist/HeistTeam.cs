@@ -1,0 +1,8 @@
+namespace Logic.Heist
+{
+    public enum HeistTeam
+    {
+        None,
+        TeamA
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine.InputSystem;
+
+public class MainInputActions
+{
+    public InputActionAsset asset;
+}
