@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.JsonUtility, handing on to Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, [NonSerialized] skipped, [SerializeReference] keeps the concrete type, references to Unity objects written as instance ids.
+// Stand-in for UnityEngine.JsonUtility, handing on to Newtonsoft.Json with Unity's rules: public and [SerializeField] fields, no properties, [NonSerialized] skipped, [SerializeReference] keeps the concrete type, references to Unity objects written as instance ids and read from an asset key (a data/ asset or a host prefab).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,6 +91,7 @@ namespace UnityEngine
 
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
+                if (reader.TokenType == JsonToken.String) return AddressableAssets.Addressables.LoadReferenced((string)reader.Value, objectType);
                 reader.Skip();
                 return existingValue;
             }

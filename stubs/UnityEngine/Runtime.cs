@@ -39,7 +39,13 @@ namespace UnityEngine
     public static class Application
     {
         public static bool logToConsole = true;
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "MasterplanHeist");
+        private static string _persistentDataPath = Path.Combine(Path.GetTempPath(), "MasterplanHeist");
+
+        public static string persistentDataPath
+        {
+            get => Directory.CreateDirectory(_persistentDataPath).FullName;
+            set => _persistentDataPath = value;
+        }
         public static string consoleLogPath => Path.Combine(persistentDataPath, "Player.log");
         public static string version { get; set; } = "1.0";
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;

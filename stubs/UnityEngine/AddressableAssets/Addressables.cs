@@ -53,6 +53,14 @@ namespace UnityEngine.AddressableAssets
             else Loaded.Remove((op.key, op.type));
         }
 
+        internal static Object LoadReferenced(string key, Type type)
+        {
+            if (type == typeof(Sprite)) return new Sprite { name = key };
+            if (typeof(Component).IsAssignableFrom(type)) return ((GameObject)LoadReferenced(key, typeof(GameObject))).GetComponent(type);
+            if (!Loaded.TryGetValue((key, type), out var loaded)) Loaded[(key, type)] = loaded = (Load(key, type), 1);
+            return loaded.asset;
+        }
+
         private static Object Load(string key, Type type)
         {
             if (key != null && type == typeof(GameObject) && Prefabs.TryGetValue(key, out var prefab) && prefab != null) return prefab;

@@ -2,5 +2,8 @@ namespace Logic.Graph.Nodes.Map
 {
     public enum HeistNodeType
     {
+        Combat,
+        Dialogue,
+        Hacking
     }
 }
