@@ -66,7 +66,6 @@ namespace Start
         public static MainControl Build()
         {
             Engine.Reset();
-            Addressables.Prefabs.Clear();
             var prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
             _prefabs = prefabs.transform;

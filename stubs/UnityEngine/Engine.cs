@@ -58,6 +58,7 @@ namespace UnityEngine
             Errors.Clear();
             QuitRequested = false;
             Time.Reset();
+            AddressableAssets.Addressables.Reset();
         }
 
         internal static void Log(string message, bool error)

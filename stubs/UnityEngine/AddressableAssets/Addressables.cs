@@ -29,7 +29,7 @@ namespace UnityEngine.AddressableAssets
             var op = new Operation { key = key?.ToString(), type = typeof(TObject) };
             try
             {
-                if (!Loaded.TryGetValue((op.key, op.type), out var loaded)) loaded = (Load(op.key, op.type), 0);
+                if (!Loaded.TryGetValue((op.key, op.type), out var loaded) || !loaded.asset) loaded = (Load(op.key, op.type), 0);
                 Loaded[(op.key, op.type)] = (loaded.asset, loaded.count + 1);
                 op.result = loaded.asset;
                 op.status = AsyncOperationStatus.Succeeded;
@@ -53,11 +53,17 @@ namespace UnityEngine.AddressableAssets
             else Loaded.Remove((op.key, op.type));
         }
 
+        internal static void Reset()
+        {
+            Prefabs.Clear();
+            Loaded.Clear();
+        }
+
         internal static Object LoadReferenced(string key, Type type)
         {
             if (type == typeof(Sprite)) return new Sprite { name = key };
             if (typeof(Component).IsAssignableFrom(type)) return ((GameObject)LoadReferenced(key, typeof(GameObject))).GetComponent(type);
-            if (!Loaded.TryGetValue((key, type), out var loaded)) Loaded[(key, type)] = loaded = (Load(key, type), 1);
+            if (!Loaded.TryGetValue((key, type), out var loaded) || !loaded.asset) Loaded[(key, type)] = loaded = (Load(key, type), 1);
             return loaded.asset;
         }
 
