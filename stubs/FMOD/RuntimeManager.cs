@@ -46,7 +46,6 @@ namespace FMODUnity
 
         public static void UnloadBank(AssetReference assetReference) => Banks.Remove(assetReference.AssetGUID);
 
-        public static bool HasBankLoaded(string loadedBank) => Banks.Contains(loadedBank);
     }
 
     public class StudioEventEmitter : MonoBehaviour
@@ -63,11 +62,5 @@ namespace FMODUnity
         }
 
         public void Stop() => _instance.stop(STOP_MODE.ALLOWFADEOUT);
-
-        public bool IsPlaying()
-        {
-            _instance.getPlaybackState(out var state);
-            return state != PLAYBACK_STATE.STOPPED;
-        }
     }
 }

@@ -181,12 +181,6 @@ namespace FMOD.Studio
             Volumes[path] = volume;
             return RESULT.OK;
         }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = Volumes.TryGetValue(path, out var v) ? v : 1f;
-            return RESULT.OK;
-        }
     }
 
     public struct System

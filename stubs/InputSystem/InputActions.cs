@@ -18,7 +18,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputActionMap> _actionMaps = new List<InputActionMap>();
 
-        public IReadOnlyList<InputActionMap> actionMaps => _actionMaps;
 
         public InputActionMap AddActionMap(string name)
         {
@@ -168,8 +167,6 @@ namespace UnityEngine.InputSystem
             public bool canceled => phase == InputActionPhase.Canceled;
 
             public T ReadValue<T>() where T : struct => action.ReadValue<T>();
-
-            public bool ReadValueAsButton() => action._value is float f ? f >= 0.5f : action._value is bool b && b;
         }
     }
 

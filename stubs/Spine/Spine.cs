@@ -131,9 +131,6 @@ namespace Spine
     public class Skeleton
     {
         public Dictionary<string, string> Attachments { get; } = new Dictionary<string, string>();
-        public float R { get; set; } = 1;
-        public float G { get; set; } = 1;
-        public float B { get; set; } = 1;
         public float A { get; set; } = 1;
 
         public void SetAttachment(string slotName, string attachmentName) => Attachments[slotName] = attachmentName;

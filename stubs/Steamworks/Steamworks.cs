@@ -132,12 +132,6 @@ namespace Steamworks
             return true;
         }
 
-        public static bool GetStat(string pchName, out int pData)
-        {
-            Stats.TryGetValue(pchName, out pData);
-            return true;
-        }
-
         public static bool SetStat(string pchName, int nData)
         {
             Stats[pchName] = nData;

@@ -27,23 +27,11 @@ namespace UnityEngine
         public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
     }
 
-    public class Texture2D : Object
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-    }
-
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
-    }
+    public class Sprite : Object { }
 
     public class Camera : Behaviour
     {
-        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
+        public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.gameObject.CompareTag("MainCamera"));
         public float orthographicSize = 5f;
         public Rect rect = new Rect(0, 0, 1, 1);
         public float aspect => (float)Screen.width / Screen.height;
@@ -80,7 +68,6 @@ namespace UnityEngine
         public string sortingLayerName = "Default";
         public bool overrideSorting;
         public bool pixelPerfect;
-        public float scaleFactor = 1f;
     }
 
     public class CanvasGroup : Behaviour
@@ -124,8 +111,6 @@ namespace UnityEngine
         }
 
         public void SetPositions(Vector3[] positions) => m_Positions = positions.ToArray();
-
-        public Vector3 GetPosition(int index) => m_Positions[index];
     }
 
     public class Collider2D : Behaviour
@@ -177,15 +162,11 @@ namespace UnityEngine
     {
         public string name;
         public AnimatorControllerParameterType type;
-        public int nameHash => Animator.StringToHash(name);
     }
 
     public struct AnimatorStateInfo
     {
-        public int fullPathHash;
         public float normalizedTime;
-        public float length;
-        public bool IsName(string name) => fullPathHash == Animator.StringToHash(name);
     }
 
     public class Animator : Behaviour
@@ -212,15 +193,12 @@ namespace UnityEngine
         public void SetTrigger(int id) => _triggers.Add(id);
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
         public void ResetTrigger(int id) => _triggers.Remove(id);
-        public bool IsTriggerSet(int id) => _triggers.Contains(id);
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { normalizedTime = 1f };
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 }
 

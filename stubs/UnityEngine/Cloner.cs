@@ -46,7 +46,7 @@ namespace UnityEngine
 
         private GameObject CreateShell(GameObject original)
         {
-            var copy = new GameObject(original.name, original.transform.GetType()) { tag = original.tag, layer = original.layer };
+            var copy = new GameObject(original.name, original.transform.GetType()) { tag = original.tag };
             _map[original] = copy;
             _map[original.transform] = copy.transform;
             CopyFields(original.transform, copy.transform, original.transform.GetType());

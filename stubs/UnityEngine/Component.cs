@@ -29,7 +29,6 @@ namespace UnityEngine
             set => _gameObject.tag = value;
         }
 
-        public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
@@ -90,7 +89,5 @@ namespace UnityEngine
         {
             foreach (var coroutine in coroutines.ToArray()) StopCoroutine(coroutine);
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -35,11 +35,6 @@ namespace UnityEngine
             }
         }
 
-        public static void RunFrames(int count)
-        {
-            for (var i = 0; i < count && !QuitRequested; i++) RunFrame();
-        }
-
         public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
         {
             for (var i = 0; i < maxFrames && !QuitRequested; i++)

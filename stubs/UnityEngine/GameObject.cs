@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject: name, active state, tag, layer, components, Find by name and by path.
+// Stand-in for UnityEngine.GameObject: name, active state, tag, components, Find by name and by path.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,10 +28,8 @@ namespace UnityEngine
         public Transform transform => (Transform)Components[0];
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => !destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public bool CompareTag(string tag) => this.tag == tag;
 
@@ -128,11 +126,5 @@ namespace UnityEngine
             }
             return All.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) => All.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) => All.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 }

@@ -61,8 +61,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
-        public static void DontDestroyOnLoad(Object target) { }
-
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>

@@ -14,7 +14,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Write("exception: ", exception, true);
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void Break() { }
 
         private static void Write(string level, object message, bool error)
@@ -112,6 +111,5 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone => true;
     }
 }

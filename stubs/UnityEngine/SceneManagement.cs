@@ -6,7 +6,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name => "Main";
-        public bool isLoaded => true;
         public void GetRootGameObjects(System.Collections.Generic.List<GameObject> rootGameObjects) =>
             rootGameObjects.AddRange(GameObject.All.Where(g => g.transform.parent == null));
     }

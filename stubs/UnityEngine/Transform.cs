@@ -21,7 +21,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
 
         public Vector3 localPosition
         {
@@ -109,10 +108,6 @@ namespace UnityEngine
             _parent.children.Insert(Math.Max(0, Math.Min(index, _parent.children.Count)), this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
         public bool IsChildOf(Transform parent)
         {
             for (var t = this; t != null; t = t._parent)
@@ -129,11 +124,6 @@ namespace UnityEngine
                 if (current == null) return null;
             }
             return current;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var child in children.ToArray()) child.SetParent(null);
         }
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
@@ -169,12 +159,6 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
         public Vector2 anchoredPosition
         {
             get => localPosition;
@@ -189,9 +173,6 @@ namespace UnityEngine
         [field: SerializeField] public Vector2 offsetMax { get; set; }
 
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
 
         public void GetWorldCorners(Vector3[] fourCornersArray)
         {
