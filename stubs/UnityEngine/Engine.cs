@@ -75,9 +75,8 @@ namespace UnityEngine
 
         internal static void ActivationChanged(GameObject root, bool active)
         {
-            foreach (var transform in root.transform.Walk(true).Where(t => t.gameObject.activeSelf).ToArray())
+            foreach (var transform in Affected(root.transform).ToArray())
             {
-                if (transform != root.transform && transform.parent.gameObject.activeInHierarchy != active) continue;
                 foreach (var behaviour in transform.gameObject.Components.OfType<Behaviour>().ToArray())
                 {
                     if (active && !behaviour.awoken) Wake(behaviour);
@@ -89,6 +88,9 @@ namespace UnityEngine
                 }
             }
         }
+
+        private static IEnumerable<Transform> Affected(Transform root) =>
+            root.children.Where(c => c.gameObject.activeSelf).SelectMany(Affected).Prepend(root);
 
         internal static void ScheduleDestroy(Object target, float delay)
         {
