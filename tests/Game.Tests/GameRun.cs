@@ -42,15 +42,6 @@ namespace Game.Tests
             Assert.True(condition(), "condition not reached; errors: " + string.Join("\n", Engine.Errors));
         }
 
-        public void Frames(int count)
-        {
-            for (var i = 0; i < count; i++)
-            {
-                Engine.RunFrame();
-                Screens?.Update();
-            }
-        }
-
         public T Helper<T>() where T : CALRIVAN.Generics.ScreenControl => Main.activeScreenHelpers.OfType<T>().LastOrDefault();
 
         public void Dispose()

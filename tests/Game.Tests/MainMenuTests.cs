@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Agents.Hub;
 using Agents.MainMenu;
@@ -99,7 +97,7 @@ namespace Game.Tests
             main.DismissHelperScreen();
             Click(menu.menuButtonsGroup, "Exit");
             Assert.False(Engine.QuitRequested);
-            var dialog = run.Helper<Agents.UI.ScreenHelpers.DialogScreenHelper>().GetDialog<MessageDialogControl>();
+            Assert.NotNull(run.Helper<Agents.UI.ScreenHelpers.DialogScreenHelper>().GetDialog<MessageDialogControl>());
             main.InputActions().FindAction("UI/Submit").Perform();
             Assert.True(Engine.QuitRequested);
         }
