@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using YamlDotNet.Serialization;
 
@@ -12,7 +11,7 @@ namespace CALRIVAN
         public static void LoadData(string lang)
         {
             language = lang;
-            var yaml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "i18n", lang + ".yml"));
+            var yaml = File.ReadAllText(Path.Combine(UnityEngine.AddressableAssets.Addressables.DataPath, "i18n", lang + ".yml"));
             translation = new DeserializerBuilder().IgnoreUnmatchedProperties().Build().Deserialize<Translation>(yaml);
         }
     }
