@@ -75,11 +75,11 @@ namespace Start
             main.SetActive(false);
             var control = main.AddComponent<MainControl>();
             main.AddComponent<EventSystem>();
-            main.AddComponent<InputSystemUIInputModule>();
+            var inputModule = main.AddComponent<InputSystemUIInputModule>();
             main.AddComponent<InputManager>();
             main.AddComponent<VirtualCursor>();
             var playerInput = main.AddComponent<PlayerInput>();
-            playerInput.actions = Actions();
+            playerInput.actions = inputModule.actionsAsset = Actions();
             playerInput.defaultActionMap = "UI";
             playerInput.defaultControlScheme = "Keyboard&Mouse";
             typeof(MainControl).GetField("_mainPlayerInput", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(control, playerInput);
@@ -260,7 +260,7 @@ namespace Start
             var ui = menu.UI.gameObject;
             menu.menuButtonsGroup = Child(ui, "MenuButtons");
             view.startBtn = Button(menu.menuButtonsGroup, "Play");
-            view.startBtn.onClick.AddBoolPersistentListener(menu.ToggleProfileSlots, true);
+            view.startBtn.onClick.AddPersistentListener(menu.ToggleProfileSlots, true);
             Button(menu.menuButtonsGroup, "Settings", menu.Settings);
             Button(menu.menuButtonsGroup, "Credits", menu.OpenCredits);
             view.exitBtn = Button(menu.menuButtonsGroup, "Exit", menu.ExitGame);
@@ -270,11 +270,11 @@ namespace Start
             for (var i = 0; i < SaveSlots; i++)
             {
                 var empty = ProfileSlot(menu.profileSlotsGroup, "EmptySlot" + i, i);
-                empty.GetComponent<Button>().onClick.AddIntPersistentListener(menu.StartGame, i);
+                empty.GetComponent<Button>().onClick.AddPersistentListener(menu.StartGame, i);
                 var save = ProfileSlot(menu.profileSlotsGroup, "SaveSlot" + i, i);
-                save.GetComponent<Button>().onClick.AddIntPersistentListener(menu.ContinueGame, i);
+                save.GetComponent<Button>().onClick.AddPersistentListener(menu.ContinueGame, i);
                 save.deleteButton = Button(save.gameObject, "Delete");
-                save.deleteButton.onClick.AddIntPersistentListener(menu.DeleteSlot, i);
+                save.deleteButton.onClick.AddPersistentListener(menu.DeleteSlot, i);
                 save.locationTranslate = Text(save.gameObject, "Location");
                 menu.profileSlotsList[i] = new MainMenuControl.ProfileSlot { empty = empty, save = save };
             }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity Input System's devices: a keyboard and a mouse whose keys, buttons and position hold what code sets (nothing pressed by default); no gamepad unless code makes one current.
+// Stand-in for the Unity Input System's devices: a keyboard and a mouse whose keys, buttons and position hold what code sets (nothing pressed by default); no gamepad unless code makes one current; a reset of the engine puts fresh devices back.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -7,6 +7,13 @@ namespace UnityEngine.InputSystem
 {
     public class InputDevice
     {
+        static InputDevice() => Engine.Resetting += () =>
+        {
+            Keyboard.current = new Keyboard();
+            Mouse.current = new Mouse();
+            Gamepad.current = null;
+        };
+
         public InputDevice() => displayName = GetType().Name;
 
         public string displayName { get; set; }

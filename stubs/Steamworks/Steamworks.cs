@@ -60,6 +60,8 @@ namespace Steamworks
         private static readonly List<Callback<T>> Registered = new List<Callback<T>>();
         private readonly DispatchDelegate _func;
 
+        static Callback() => Engine.Resetting += Registered.Clear;
+
         public delegate void DispatchDelegate(T param);
 
         private Callback(DispatchDelegate func) => _func = func;
@@ -107,6 +109,8 @@ namespace Steamworks
     {
         private static readonly HashSet<string> Achievements = new HashSet<string>();
         private static readonly Dictionary<string, int> Stats = new Dictionary<string, int>();
+
+        static SteamUserStats() => Engine.Resetting += () => ResetAllStats(true);
 
         public static bool RequestCurrentStats()
         {
@@ -158,6 +162,8 @@ public class SteamManager : MonoBehaviour
     private static SteamManager _instance;
     private static readonly Queue<Action> Pending = new Queue<Action>();
     [NonSerialized] private bool _initialized;
+
+    static SteamManager() => Engine.Resetting += Pending.Clear;
 
     private static SteamManager Instance =>
         _instance == null ? _instance = new GameObject("SteamManager").AddComponent<SteamManager>() : _instance;

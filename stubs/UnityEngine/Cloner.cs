@@ -1,4 +1,4 @@
-// Stand-in for Unity's Instantiate copy: the whole hierarchy, each serialised field (public or [SerializeField], not [NonSerialized]) copied deep, references into the copied hierarchy pointing at the copy.
+// Stand-in for Unity's Instantiate copy: the whole hierarchy, each serialised field (public or [SerializeField], not [NonSerialized]) copied deep, references into the copied hierarchy pointing at the copy; a copied or added component gets Unity's serialised defaults (a new instance for a null [Serializable] class field, "" for a string, an empty list or array).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +25,7 @@ namespace UnityEngine
                     return (Object)cloner._map[component];
                 default:
                     var copy = (Object)cloner.CopyObject(original);
+                    FillDefaults(copy);
                     copy.name = original.name + "(Clone)";
                     return copy;
             }
@@ -35,7 +36,11 @@ namespace UnityEngine
             var copy = CreateShell(original);
             copy.name = original.name + "(Clone)";
             foreach (var pair in _map.ToArray())
-                if (pair.Key is Component source && !(source is Transform)) CopyFields(source, pair.Value, source.GetType());
+                if (pair.Key is Component source && !(source is Transform))
+                {
+                    CopyFields(source, pair.Value, source.GetType());
+                    FillDefaults(pair.Value);
+                }
             var active = copy.activeSelf;
             copy.SetActiveSilently(false);
             copy.transform.SetParent(parent, worldPositionStays);
@@ -90,6 +95,28 @@ namespace UnityEngine
             foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 if (IsSerialized(field) && IsCopyable(field.FieldType, field))
                     field.SetValue(target, CopyValue(field.GetValue(source)));
+        }
+
+        internal static void FillDefaults(object target, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (var t = target.GetType(); t != null && t != typeof(object); t = t.BaseType)
+            foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var type = field.FieldType;
+                if (!IsSerialized(field) || field.IsDefined(typeof(SerializeReference)) || type.IsValueType || typeof(Object).IsAssignableFrom(type) ||
+                    !IsCopyable(type, null)) continue;
+                var value = field.GetValue(target);
+                if (value == null)
+                {
+                    if (type == typeof(string)) value = "";
+                    else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+                    else if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+                    else value = Activator.CreateInstance(type, true);
+                    field.SetValue(target, value);
+                }
+                if (type != typeof(string) && !(value is IEnumerable)) FillDefaults(value, depth + 1);
+            }
         }
 
         internal static bool IsSerialized(FieldInfo field) =>

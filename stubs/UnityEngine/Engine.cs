@@ -54,7 +54,10 @@ namespace UnityEngine
             QuitRequested = false;
             Time.Reset();
             AddressableAssets.Addressables.Reset();
+            Resetting?.Invoke();
         }
+
+        internal static event Action Resetting;
 
         internal static void Log(string message, bool error)
         {

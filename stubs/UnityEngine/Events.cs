@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: UnityEvent and UnityAction; persistent listeners (a target object, a method name and a static argument, set up by the host as a scene would) are serialised and copied by Instantiate, listeners added by code are not, as in Unity.
+// Stand-in for UnityEngine.Events: UnityEvent and UnityAction; persistent listeners (a target object, a method name and the event's argument or a static one: an object reference, int, float, string or bool, set up by the host as a scene would) are serialised and copied by Instantiate, listeners added by code are not, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,24 +10,88 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
+    public enum PersistentListenerMode
+    {
+        EventDefined,
+        Void,
+        Object,
+        Int,
+        Float,
+        String,
+        Bool
+    }
+
     [Serializable]
     public class PersistentCall
     {
         public Object target;
         public string methodName;
+        public PersistentListenerMode mode;
+        public Object objectArgument;
         public int intArgument;
+        public float floatArgument;
+        public string stringArgument;
         public bool boolArgument;
 
-        internal static PersistentCall For(Delegate call) => new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name };
+        internal static PersistentCall For(Delegate call, PersistentListenerMode mode) =>
+            new PersistentCall { target = (Object)call.Target, methodName = call.Method.Name, mode = mode };
 
-        internal void Invoke(object argument, bool dynamic)
+        internal static PersistentCall For<T>(UnityAction<T> call, T argument)
+        {
+            var persistent = For(call, PersistentListenerMode.Object);
+            switch (argument)
+            {
+                case int value:
+                    persistent.mode = PersistentListenerMode.Int;
+                    persistent.intArgument = value;
+                    break;
+                case float value:
+                    persistent.mode = PersistentListenerMode.Float;
+                    persistent.floatArgument = value;
+                    break;
+                case string value:
+                    persistent.mode = PersistentListenerMode.String;
+                    persistent.stringArgument = value;
+                    break;
+                case bool value:
+                    persistent.mode = PersistentListenerMode.Bool;
+                    persistent.boolArgument = value;
+                    break;
+                default:
+                    persistent.objectArgument = argument as Object;
+                    break;
+            }
+            return persistent;
+        }
+
+        internal void Invoke(object argument)
         {
             if (!target) return;
+            var type = mode switch
+            {
+                PersistentListenerMode.Object => objectArgument ? objectArgument.GetType() : null,
+                PersistentListenerMode.Int => typeof(int),
+                PersistentListenerMode.Float => typeof(float),
+                PersistentListenerMode.String => typeof(string),
+                PersistentListenerMode.Bool => typeof(bool),
+                _ => argument?.GetType()
+            };
+            if (mode != PersistentListenerMode.EventDefined)
+                argument = mode switch
+                {
+                    PersistentListenerMode.Object => objectArgument,
+                    PersistentListenerMode.Int => intArgument,
+                    PersistentListenerMode.Float => floatArgument,
+                    PersistentListenerMode.String => stringArgument,
+                    PersistentListenerMode.Bool => boolArgument,
+                    _ => null
+                };
             var method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(m => m.Name == methodName).OrderByDescending(m => m.GetParameters().Length).First();
-            var parameters = method.GetParameters();
-            if (parameters.Length == 1 && !dynamic) argument = parameters[0].ParameterType == typeof(bool) ? boolArgument : (object)intArgument;
-            method.Invoke(target, parameters.Length == 0 ? null : new[] { argument });
+                .Where(m => m.Name == methodName)
+                .First(m => mode == PersistentListenerMode.Void
+                    ? m.GetParameters().Length == 0
+                    : m.GetParameters().Length == 1 && (type == null || m.GetParameters()[0].ParameterType.IsAssignableFrom(type)));
+            method.Invoke(target, mode == PersistentListenerMode.Void ? null : new[] { argument });
         }
     }
 
@@ -39,21 +103,9 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
-        public void AddPersistentListener(UnityAction call) => m_PersistentCalls.Add(PersistentCall.For(call));
+        public void AddPersistentListener(UnityAction call) => m_PersistentCalls.Add(PersistentCall.For(call, PersistentListenerMode.Void));
 
-        public void AddIntPersistentListener(UnityAction<int> call, int argument)
-        {
-            var persistent = PersistentCall.For(call);
-            persistent.intArgument = argument;
-            m_PersistentCalls.Add(persistent);
-        }
-
-        public void AddBoolPersistentListener(UnityAction<bool> call, bool argument)
-        {
-            var persistent = PersistentCall.For(call);
-            persistent.boolArgument = argument;
-            m_PersistentCalls.Add(persistent);
-        }
+        public void AddPersistentListener<T>(UnityAction<T> call, T argument) => m_PersistentCalls.Add(PersistentCall.For(call, argument));
 
         public void AddListener(UnityAction call) => (_listeners ??= new List<UnityAction>()).Add(call);
 
@@ -63,7 +115,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (var call in m_PersistentCalls.ToArray()) call.Invoke(null, false);
+            foreach (var call in m_PersistentCalls.ToArray()) call.Invoke(null);
             if (_listeners == null) return;
             foreach (var listener in _listeners.ToArray()) listener();
         }
@@ -75,7 +127,7 @@ namespace UnityEngine.Events
         [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] private List<UnityAction<T0>> _listeners;
 
-        public void AddPersistentListener(UnityAction<T0> call) => m_PersistentCalls.Add(PersistentCall.For(call));
+        public void AddPersistentListener(UnityAction<T0> call) => m_PersistentCalls.Add(PersistentCall.For(call, PersistentListenerMode.EventDefined));
 
         public void AddListener(UnityAction<T0> call) => (_listeners ??= new List<UnityAction<T0>>()).Add(call);
 
@@ -85,7 +137,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (var call in m_PersistentCalls.ToArray()) call.Invoke(arg0, true);
+            foreach (var call in m_PersistentCalls.ToArray()) call.Invoke(arg0);
             if (_listeners == null) return;
             foreach (var listener in _listeners.ToArray()) listener(arg0);
         }

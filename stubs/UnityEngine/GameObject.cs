@@ -67,6 +67,7 @@ namespace UnityEngine
                 return replacement;
             }
             var component = (Component)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(component);
             Attach(component);
             if (activeInHierarchy) Engine.Wake(component);
             return component;

@@ -42,6 +42,8 @@ namespace Unity.Services.Analytics
     {
         public static AnalyticsService Instance { get; } = new AnalyticsService();
 
+        private AnalyticsService() => UnityEngine.Engine.Resetting += recordedEvents.Clear;
+
         public List<(string name, Dictionary<string, object> parameters)> recordedEvents { get; } = new List<(string, Dictionary<string, object>)>();
 
         public void CustomData(string eventName, IDictionary<string, object> eventParams) =>

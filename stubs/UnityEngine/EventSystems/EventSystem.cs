@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.EventSystems: the event system's selection (raising OnSelect/OnDeselect), event data, handler interfaces and ExecuteEvents, which calls a handler on the enabled components of an object.
+// Stand-in for UnityEngine.EventSystems: the event system's selection (raising OnSelect/OnDeselect), event data, handler interfaces and ExecuteEvents, which calls a handler on the enabled components of an object or of its nearest ancestor that has one.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -74,6 +75,24 @@ namespace UnityEngine.EventSystems
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
         public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter((PointerEventData)d);
+        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown((PointerEventData)d);
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick((PointerEventData)d);
+
+        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+        {
+            for (var t = root == null ? null : root.transform; t != null; t = t.parent)
+                if (t.GetComponents<T>().Any(h => !(h is Behaviour behaviour) || behaviour.isActiveAndEnabled)) return t.gameObject;
+            return null;
+        }
+
+        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
+        {
+            var handler = GetEventHandler<T>(root);
+            Execute(handler, eventData, callbackFunction);
+            return handler;
+        }
 
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
