@@ -60,7 +60,7 @@ namespace Start
             public List<CharacterState> items;
         }
 
-        private static Transform _prefabs;
+        internal static Transform _prefabs;
         private static GamepadIconControl _gamepadIcon;
 
         public static MainControl Build()
@@ -125,6 +125,7 @@ namespace Start
                 { "MainMenu", Register("MainMenu", MainMenu().gameObject) }
             };
             Register("Hub", Hub().gameObject);
+            HeistMapPrefabs.Build(control);
 
             main.SetActive(true);
             return control;
@@ -132,7 +133,7 @@ namespace Start
 
         private static T Asset<T>(string key) where T : ScriptableObject => Addressables.LoadAssetAsync<T>(key).WaitForCompletion();
 
-        private static AssetReference Register(string key, GameObject prefab)
+        internal static AssetReference Register(string key, GameObject prefab)
         {
             Addressables.Prefabs[key] = prefab;
             return new AssetReference(key);
@@ -149,7 +150,7 @@ namespace Start
             return asset;
         }
 
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        internal static GameObject Child(GameObject parent, string name, params Type[] components)
         {
             var child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent(parent.transform, false);
@@ -157,7 +158,7 @@ namespace Start
             return child;
         }
 
-        private static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
+        internal static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
         {
             var root = new GameObject(name);
             root.transform.SetParent(parent ?? _prefabs, false);
@@ -187,7 +188,7 @@ namespace Start
             return icon;
         }
 
-        private static Button Button(GameObject parent, string name, UnityAction onClick = null)
+        internal static Button Button(GameObject parent, string name, UnityAction onClick = null)
         {
             var button = Child(parent, name, typeof(Button), typeof(CanvasGroup), typeof(HGButton));
             Child(button, "Text", typeof(TextMeshProUGUI));
@@ -195,7 +196,7 @@ namespace Start
             return button.GetComponent<Button>();
         }
 
-        private static Translate Text(GameObject parent, string name) =>
+        internal static Translate Text(GameObject parent, string name) =>
             Child(parent, name, typeof(TextMeshProUGUI), typeof(Translate)).GetComponent<Translate>();
 
         private static ScreenControl SplashScreen()

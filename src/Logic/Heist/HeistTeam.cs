@@ -3,6 +3,7 @@ namespace Logic.Heist
     public enum HeistTeam
     {
         None,
-        TeamA
+        TeamA,
+        TeamB
     }
 }

@@ -4,6 +4,7 @@ namespace Logic.Graph.Nodes.Map
     {
         Combat,
         Dialogue,
-        Hacking
+        Hacking,
+        Choice
     }
 }
