@@ -107,10 +107,13 @@ namespace Start
                 (connection.inactive, connection.active, connection.interactive, connection.completed) = (Sprite("LineInactive"), Sprite("LineActive"), Sprite("LineInteractive"), Sprite("LineCompleted"));
                 from.connectionsOut = from.connectionsOut.Append(connection).ToArray();
                 to.connectionsIn = to.connectionsIn.Append(connection).ToArray();
-                var waypoint = Child(content, "Waypoint " + pair[0] + "-" + pair[1]).transform;
-                waypoint.position = new Vector3(from.transform.position.x, to.transform.position.y, 0);
-                from.waypointsOut = from.waypointsOut.Append(waypoint).ToArray();
-                to.waypointsIn = to.waypointsIn.Append(waypoint).ToArray();
+            }
+            foreach (var via in new[] { "start", "break_1", "break_2", "break_b", "vault_lock" })
+            foreach (var from in Connections.Where(c => c[1] == via))
+            foreach (var to in Connections.Where(c => c[0] == via))
+            {
+                nodes[from[0]].waypointsOut = nodes[from[0]].waypointsOut.Append(nodes[via].transform).Distinct().ToArray();
+                nodes[to[1]].waypointsIn = nodes[to[1]].waypointsIn.Append(nodes[via].transform).Distinct().ToArray();
             }
             map.stages = new GenericDictionary<string, HeistMapStage>();
             foreach (var stageNodes in Nodes.GroupBy(n => n.Value.stage, n => nodes[n.Key]))

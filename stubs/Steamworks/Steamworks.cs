@@ -163,7 +163,11 @@ public class SteamManager : MonoBehaviour
     private static readonly Queue<Action> Pending = new Queue<Action>();
     [NonSerialized] private bool _initialized;
 
-    static SteamManager() => Engine.Resetting += Pending.Clear;
+    static SteamManager() => Engine.Resetting += () =>
+    {
+        Pending.Clear();
+        _instance = null;
+    };
 
     private static SteamManager Instance =>
         _instance == null ? _instance = new GameObject("SteamManager").AddComponent<SteamManager>() : _instance;

@@ -8,6 +8,8 @@ using Agents.MainMenu;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -34,6 +36,19 @@ namespace Game.Tests
         private static NodeItemControl Node(MainControl main, string name) =>
             Map(main).stages.Values.SelectMany(stage => stage.nodes).First(node => node.name == name);
 
+        private static HeistEventScreenControl Event(GameRun run, string name)
+        {
+            run.Until(() => run.Main.activeScreen is HeistEventScreenControl screen && screen.state == ScreenControl.State.Resumed);
+            Assert.Equal(name + "(Clone)", run.Main.activeScreen.name);
+            return (HeistEventScreenControl)run.Main.activeScreen;
+        }
+
+        private static void Submit(GameRun run, string node)
+        {
+            EventSystem.current.SetSelectedGameObject(Node(run.Main, node).gameObject);
+            run.Main.InputActions().FindAction("UI/Submit").Perform();
+        }
+
         [Fact]
         public void StartingAHeistRunsToTheFirstBreakAndOpensTheMap()
         {
@@ -51,6 +66,73 @@ namespace Game.Tests
             Assert.Equal("1/10", map.alertnessDisplayControl.alertCount.text);
             Assert.Equal("Deal with the guards", map.objectivesList.objectiveListItems.Single().title.text.text);
             Assert.True(map.assetsEmptyList.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AClickOnASelectableNodeMovesTheTeamAlongItsWaypointsAndOpensTheEvent()
+        {
+            using var run = new GameRun();
+            var main = HeistMap(run);
+            var pointer = Map(main).teamPointerControls[0].transform;
+            var combat = Node(main, "combat");
+            Mouse.current.position.value = combat.transform.position;
+            main.InputActions().FindAction("UI/Click").Perform();
+            var seen = new System.Collections.Generic.List<Vector3>();
+            run.Until(() =>
+            {
+                seen.Add(pointer.localPosition);
+                return main.activeScreen is not HeistMapControl;
+            });
+            Assert.Contains(seen, p => p.y == 800 && p.x > 400);
+            Assert.True(Vector3.Distance(combat.transform.localPosition, seen[^1]) < 20);
+            Event(run, "Combat");
+            Assert.Equal("combat", main.HeistProgress().GetActiveTeam().activeDataNode.name);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AfterAnEventTheMapPlaysItsEventsUnlocksTheZoneChangesStageRaisesTheAlertAndSaves()
+        {
+            using var run = new GameRun();
+            var main = HeistMap(run);
+            Submit(run, "combat");
+            var combat = Event(run, "Combat");
+            main.CurrentProgressScope().IncreaseAlertness(8);
+            main.CurrentProgressScope().AddAsset("keycard");
+            combat.FinalizeNode();
+            run.Until(() => Map(main) != null);
+            var map = Map(main);
+            Assert.False(map.interaction);
+            run.Until(() => map.interaction);
+            Assert.All(main.HeistProgress().GetMapEvents(), e => Assert.True(e.processed));
+            Assert.True(map.objectivesList.objectiveListItems.Single().objective.finished);
+            Assert.Equal(HeistNodeState.State.Depleted, Node(main, "vault_lock").state.value);
+            Assert.Equal(new[] { "Init", "Vault" }, main.HeistProgress().currentStages);
+            Assert.True(Node(main, "choice").visible);
+            Assert.True(map.alertnessDisplayControl.alertTextAlert.gameObject.activeSelf);
+            Assert.Equal("Keycard", map.assetsList.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            main.LoadSaves();
+            Assert.True(main.saveSlots[0].heistProgress.IsAlerted());
+            Assert.All(main.saveSlots[0].heistProgress.GetMapEvents(), e => Assert.True(e.processed));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheRunTakesTheNormalBranchWritesAndSwitchesByAValueChangesTheCharacterStateAndUnlocksAnAchievement()
+        {
+            using var run = new GameRun();
+            var main = HeistMap(run);
+            Submit(run, "hacking");
+            Event(run, "Cutscene").FinalizeNode();
+            Event(run, "Hacking").FinalizeNode();
+            run.Until(() => Map(main) is { interaction: true });
+            Assert.Equal("1", main.ProgressState("VARIABLE::route"));
+            Assert.Equal("heist_1", main.CurrentProgressScope().GetCurrentCharacterStateId());
+            
+            Steamworks.SteamUserStats.GetAchievement("all_part_of_a_plan", out var achieved);
+            Assert.True(achieved);
+            Assert.Equal("break_2", main.HeistProgress().GetTeamState(Logic.Heist.HeistTeam.TeamA).lastNodeId);
             Assert.Empty(Engine.Errors);
         }
     }
