@@ -5,6 +5,9 @@ using Agents.HeistMap.Nodes;
 using Agents.Hub;
 using Agents.Main;
 using Agents.MainMenu;
+using Agents.PauseMenu;
+using Agents.HeistEvents.Exit;
+using Logic.Heist;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using UnityEngine;
@@ -49,6 +52,22 @@ namespace Game.Tests
             run.Main.InputActions().FindAction("UI/Submit").Perform();
         }
 
+        private static void Run(GameRun run, string node, string screen)
+        {
+            Submit(run, node);
+            Event(run, screen).FinalizeNode();
+            run.Until(() => Map(run.Main) is { interaction: true });
+        }
+
+        private static void Pause(GameRun run, string button)
+        {
+            run.Main.InputActions().FindAction("UI/Pause").Perform();
+            run.Helper<PauseMenuControl>().UI.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+            run.Until(() => run.Main.activeScreen is HeistMapControl { state: ScreenControl.State.Resumed, interaction: true } or MainMenuControl { state: ScreenControl.State.Resumed });
+        }
+
+        private static string TeamNode(MainControl main) => main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId;
+
         [Fact]
         public void StartingAHeistRunsToTheFirstBreakAndOpensTheMap()
         {
@@ -58,7 +77,7 @@ namespace Game.Tests
             var progress = main.HeistProgress();
             Assert.True(progress.initRunFinished);
             Assert.True(progress.HasCheckpoint());
-            Assert.Equal("start", progress.GetTeamState(Logic.Heist.HeistTeam.TeamA).lastNodeId);
+            Assert.Equal("start", progress.GetTeamState(HeistTeam.TeamA).lastNodeId);
             Assert.True(Node(main, "combat").activable);
             Assert.True(Node(main, "hacking").activable);
             Assert.False(Node(main, "choice").visible);
@@ -132,7 +151,92 @@ namespace Game.Tests
             
             Steamworks.SteamUserStats.GetAchievement("all_part_of_a_plan", out var achieved);
             Assert.True(achieved);
-            Assert.Equal("break_2", main.HeistProgress().GetTeamState(Logic.Heist.HeistTeam.TeamA).lastNodeId);
+            Assert.Equal("break_2", main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TeamsSwitchByToggleAndByAClickOnTheirStatsAndThePanelsToggle()
+        {
+            using var run = new GameRun();
+            var main = HeistMap(run);
+            var map = Map(main);
+            main.InputActions().FindAction("UI/Toggle").Perform(1f);
+            Assert.Equal(HeistTeam.TeamB, main.HeistProgress().GetActiveTeam().teamType);
+            Assert.True(map.teamPointerControls[1].GetComponent<Animator>().GetBool("active"));
+            Assert.False(Node(main, "combat").activable);
+            Mouse.current.position.value = map.teamStatsControls[0].transform.position;
+            main.InputActions().FindAction("UI/Click").Perform();
+            Assert.Equal(HeistTeam.TeamA, main.HeistProgress().GetActiveTeam().teamType);
+            Assert.True(map.teamStatsControls[0].GetComponent<Animator>().GetBool("active"));
+            Assert.True(Node(main, "combat").activable);
+            main.InputActions().FindAction("HeistMap/ObjectivesToggle").Perform();
+            main.InputActions().FindAction("HeistMap/AssetsToggle").Perform();
+            Assert.False(map.objectivesAnimator.GetBool("Collapsed"));
+            Assert.False(map.assetsAnimator.GetBool("Collapsed"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AFailedEventRollsBackAndThePauseMenuResetsToTheCheckpointOrTheHeistStart()
+        {
+            using var run = new GameRun();
+            var main = HeistMap(run);
+            Submit(run, "combat");
+            Event(run, "Combat");
+            main.HeistProgress().RollbackRun();
+            main.FailActiveNode();
+            run.Until(() => Map(main) is { interaction: true });
+            Assert.Equal("start", TeamNode(main));
+            Assert.False(main.HeistProgress().activeRun);
+            Run(run, "combat", "Combat");
+            Submit(run, "dialogue");
+            Event(run, "Dialogue");
+            Pause(run, "ResetHeistCheckpoint");
+            Assert.Equal("break_1", TeamNode(main));
+            Assert.False(main.HeistProgress().activeRun);
+            Pause(run, "ResetHeist");
+            Assert.Equal("start", TeamNode(main));
+            Assert.Empty(main.HeistProgress().GetMapEvents());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AnExitEndsTheHeistAndTheIntermissionCarriesOnAndTheDemoExitOpensItsScreen()
+        {
+            using var run = new GameRun();
+            var main = HeistMap(run);
+            Run(run, "combat", "Combat");
+            Submit(run, "exit");
+            run.Until(() => main.activeScreen is HubControl { state: ScreenControl.State.Resumed });
+            Assert.False(main.currentProgress.activeHeist);
+            Assert.Equal("done", main.ProgressState("HEIST::heist_1"));
+            Assert.Equal("done", main.ProgressState("NODE::heist_1"));
+            main.PreloadHeist("heist_1", new Animation.Callback(() =>
+            {
+                main.SetCurrentHeist(main.heistRegistry.heists["heist_1"], true);
+                main.Transition(MainControl.Trigger.GoToHeist);
+            }));
+            run.Until(() => Map(main) is { interaction: true });
+            Run(run, "combat", "Combat");
+            Submit(run, "exit_demo");
+            run.Until(() => main.activeScreen is ExitControl { state: ScreenControl.State.Resumed });
+            Assert.False(main.currentProgress.activeHeist);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ContinuingASaveMadeOnTheMapResumesTheHeist()
+        {
+            using var run = new GameRun();
+            var main = HeistMap(run);
+            Run(run, "combat", "Combat");
+            Pause(run, "ExitToMenu");
+            ((MainMenuControl)main.activeScreen).profileSlotsList[0].save.GetComponent<Button>().onClick.Invoke();
+            run.Until(() => Map(main) is { interaction: true });
+            Assert.Equal("break_1", TeamNode(main));
+            Assert.True(Node(main, "dialogue").activable);
+            Assert.True(Node(main, "choice").visible);
             Assert.Empty(Engine.Errors);
         }
     }

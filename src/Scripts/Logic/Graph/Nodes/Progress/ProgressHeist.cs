@@ -41,7 +41,6 @@ namespace Logic.Graph.Nodes.Progress {
       saveData.Merge(saveData.heistProgress);
       saveData.ClearAssets();
       saveData.activeHeist = false;
-      saveData.redirection = false;
 
       var nodes =
         OutPoints[0].connections.Select(connection => connection.inNode).Cast<IProgressNode>().ToList();
