@@ -22,17 +22,27 @@ namespace Game.Tests
     {
         private static MainControl HeistMap(GameRun run)
         {
+            var main = NewGame(run);
+            StartHeist(main);
+            Event(run, "Cutscene").FinalizeNode();
+            run.Until(() => Map(main) is { interaction: true });
+            return main;
+        }
+
+        private static MainControl NewGame(GameRun run)
+        {
             var main = run.Start();
             ((MainMenuControl)main.activeScreen).profileSlotsList[0].empty.GetComponent<Button>().onClick.Invoke();
             run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
+            return main;
+        }
+
+        private static void StartHeist(MainControl main) =>
             main.PreloadHeist("heist_1", new Animation.Callback(() =>
             {
                 main.SetCurrentHeist(main.heistRegistry.heists["heist_1"], true);
                 main.Transition(MainControl.Trigger.GoToHeist);
             }));
-            run.Until(() => Map(main) is { interaction: true });
-            return main;
-        }
 
         private static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
 
@@ -63,7 +73,15 @@ namespace Game.Tests
         {
             run.Main.InputActions().FindAction("UI/Pause").Perform();
             run.Helper<PauseMenuControl>().UI.transform.Find(button).GetComponent<Button>().onClick.Invoke();
-            run.Until(() => run.Main.activeScreen is HeistMapControl { state: ScreenControl.State.Resumed, interaction: true } or MainMenuControl { state: ScreenControl.State.Resumed });
+            run.Until(() => run.Main.activeScreen is { state: ScreenControl.State.Resumed } and not HeistMapControl { interaction: false });
+        }
+
+        private static MainControl Continue(GameRun run)
+        {
+            run.Until(() => !run.Main.savingScreen.gameObject.activeSelf);
+            var main = run.Start();
+            ((MainMenuControl)main.activeScreen).profileSlotsList[0].save.GetComponent<Button>().onClick.Invoke();
+            return main;
         }
 
         private static string TeamNode(MainControl main) => main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId;
@@ -196,6 +214,8 @@ namespace Game.Tests
             Assert.Equal("break_1", TeamNode(main));
             Assert.False(main.HeistProgress().activeRun);
             Pause(run, "ResetHeist");
+            Event(run, "Cutscene").FinalizeNode();
+            run.Until(() => Map(main) is { interaction: true });
             Assert.Equal("start", TeamNode(main));
             Assert.Empty(main.HeistProgress().GetMapEvents());
             Assert.Empty(Engine.Errors);
@@ -212,11 +232,8 @@ namespace Game.Tests
             Assert.False(main.currentProgress.activeHeist);
             Assert.Equal("done", main.ProgressState("HEIST::heist_1"));
             Assert.Equal("done", main.ProgressState("NODE::heist_1"));
-            main.PreloadHeist("heist_1", new Animation.Callback(() =>
-            {
-                main.SetCurrentHeist(main.heistRegistry.heists["heist_1"], true);
-                main.Transition(MainControl.Trigger.GoToHeist);
-            }));
+            StartHeist(main);
+            Event(run, "Cutscene").FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");
             Submit(run, "exit_demo");
@@ -226,13 +243,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ContinuingASaveMadeOnTheMapResumesTheHeist()
+        public void ContinuingASaveMadeDuringTheIntroOrOnTheMapResumesTheHeist()
         {
             using var run = new GameRun();
-            var main = HeistMap(run);
+            var main = NewGame(run);
+            StartHeist(main);
+            Event(run, "Cutscene");
+            main = Continue(run);
+            Event(run, "Cutscene").FinalizeNode();
+            run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");
-            Pause(run, "ExitToMenu");
-            ((MainMenuControl)main.activeScreen).profileSlotsList[0].save.GetComponent<Button>().onClick.Invoke();
+            main = Continue(run);
             run.Until(() => Map(main) is { interaction: true });
             Assert.Equal("break_1", TeamNode(main));
             Assert.True(Node(main, "dialogue").activable);

@@ -116,6 +116,7 @@ namespace CALRIVAN.Serialization
             {
                 LoadGraph(mainControl.heistRegistry.ById(heistId), mainControl);
             }
+            teamStates.ForEach(team => team.teamDefinition = mainControl.heistRegistry.ById(heistId).teams[team.teamType]);
 
             HeistInit mainInitNode = heistGraph.Nodes.OfType<HeistInit>().First(initNode => initNode.primary);
             HeistTeamState mainTeamState = teamStates.First(team => team.teamType == mainInitNode.team);
