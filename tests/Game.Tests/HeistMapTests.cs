@@ -1,15 +1,15 @@
 using System.Linq;
 using Agents.HeistEvents;
+using Agents.HeistEvents.Exit;
 using Agents.HeistMap;
 using Agents.HeistMap.Nodes;
 using Agents.Hub;
 using Agents.Main;
 using Agents.MainMenu;
 using Agents.PauseMenu;
-using Agents.HeistEvents.Exit;
-using Logic.Heist;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
+using Logic.Heist;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
