@@ -124,7 +124,7 @@ namespace Start
             {
                 { "MainMenu", Register("MainMenu", MainMenu().gameObject) }
             };
-            Register("Hub", Hub().gameObject);
+            CampaignPrefabs.Build(control);
 
             main.SetActive(true);
             return control;
@@ -132,7 +132,7 @@ namespace Start
 
         private static T Asset<T>(string key) where T : ScriptableObject => Addressables.LoadAssetAsync<T>(key).WaitForCompletion();
 
-        private static AssetReference Register(string key, GameObject prefab)
+        internal static AssetReference Register(string key, GameObject prefab)
         {
             Addressables.Prefabs[key] = prefab;
             return new AssetReference(key);
@@ -149,7 +149,7 @@ namespace Start
             return asset;
         }
 
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        internal static GameObject Child(GameObject parent, string name, params Type[] components)
         {
             var child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent(parent.transform, false);
@@ -157,7 +157,7 @@ namespace Start
             return child;
         }
 
-        private static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
+        internal static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
         {
             var root = new GameObject(name);
             root.transform.SetParent(parent ?? _prefabs, false);
@@ -187,7 +187,7 @@ namespace Start
             return icon;
         }
 
-        private static Button Button(GameObject parent, string name, UnityAction onClick = null)
+        internal static Button Button(GameObject parent, string name, UnityAction onClick = null)
         {
             var button = Child(parent, name, typeof(Button), typeof(CanvasGroup), typeof(HGButton));
             Child(button, "Text", typeof(TextMeshProUGUI));
@@ -195,7 +195,7 @@ namespace Start
             return button.GetComponent<Button>();
         }
 
-        private static Translate Text(GameObject parent, string name) =>
+        internal static Translate Text(GameObject parent, string name) =>
             Child(parent, name, typeof(TextMeshProUGUI), typeof(Translate)).GetComponent<Translate>();
 
         private static ScreenControl SplashScreen()
@@ -225,7 +225,7 @@ namespace Start
             return loading;
         }
 
-        private static T Dialog<T>(string name) where T : DialogControl
+        internal static T Dialog<T>(string name) where T : DialogControl
         {
             var root = new GameObject(name, typeof(RectTransform));
             root.transform.SetParent(_prefabs, false);
@@ -289,22 +289,6 @@ namespace Start
             var slot = Child(parent, name, typeof(Button), typeof(MainMenuProfileSlot)).GetComponent<MainMenuProfileSlot>();
             slot.index = index;
             return slot;
-        }
-
-        private static HubControl Hub()
-        {
-            var hub = Screen<HubControl>("Hub");
-            hub.gameObject.AddComponent<Model>();
-            hub.gameObject.AddComponent<HubView>();
-            var ui = hub.UI.gameObject;
-            hub.scrollView = Child(ui, "ScrollView", typeof(ScrollRect)).GetComponent<ScrollRect>();
-            hub.scrollView.viewport = (RectTransform)Child(hub.scrollView.gameObject, "Viewport").transform;
-            hub.scrollView.content = (RectTransform)Child(hub.scrollView.viewport.gameObject, "Content").transform;
-            var objectives = Child(ui, "Objectives", typeof(Animator), typeof(IntermissionObjectivesList)).GetComponent<IntermissionObjectivesList>();
-            objectives.animator = objectives.GetComponent<Animator>();
-            objectives.layout = Child(objectives.gameObject, "Layout", typeof(FlowLayoutGroup)).GetComponent<FlowLayoutGroup>();
-            hub.objectivesList = objectives;
-            return hub;
         }
 
         private static PauseMenuControl PauseMenu()

@@ -47,7 +47,7 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in GameObject.All.ToArray()) go.destroyed = true;
+            foreach (var go in GameObject.All.ToArray()) foreach (var o in go.Components.Cast<Object>().Append(go)) o.destroyed = true;
             GameObject.All.Clear();
             PendingDestroys.Clear();
             Errors.Clear();

@@ -104,7 +104,7 @@ namespace Agents.Hub
 
         public void OpenMasterplan()
         {
-            MainControl.Transition(MainControl.Trigger.GoToMasterplan);
+            MainControl.SetHelperScreen((MainControl.screenMap["Masterplan"].Asset as GameObject).GetComponent<Masterplan.MasterplanControl>());
         }
 
         void OnControlsChanged(PlayerInput playerInput)
