@@ -51,9 +51,7 @@ namespace Logic.Graph.Nodes.Progress {
     }
 
     public void OnLoadNode(MainControl mainControl, SaveData saveData, ILoadNode.OnLoadNodeCallback callback) {
-      saveData.redirection = true;
       mainControl.StartIntermissionEvent(targetId);
-      callback?.Invoke(this);
     }
 
     public void OnUnloadNode(MainControl mainControl, SaveData saveData) {
