@@ -14,6 +14,7 @@ using Agents.UI.ScreenHelpers;
 using AlvoNia;
 using AlvoNia.Agents.UI.Components;
 using AlvoNia.Gamepad;
+using AlvoNia.ScriptableObjects.Gamepad;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using Combat;
@@ -33,7 +34,7 @@ using UnityEngine.UI.Extensions;
 
 namespace Start
 {
-    public static class MainScene
+    public static partial class MainScene
     {
         public const string InitIntermissionId = "intermission_1";
         public const int SaveSlots = 3;
@@ -41,17 +42,17 @@ namespace Start
 
         private static readonly Dictionary<string, string[]> ActionMaps = new Dictionary<string, string[]>
         {
-            { "UI", new[] { "Cancel", "Submit", "Click", "Point", "PanView", "Toggle", "ToggleSecondary", "Inspect", "RightClick", "Pause", "Navigate" } },
-            { "Cards", new[] { "AbilityInspect", "CostSelectorAdd", "CostSelectorRemove", "SelectorConfirm", "SelectorClear", "DeckInspect", "GarbageInspect", "EndTurn", "JackOut" } },
-            { "Hacking", new[] { "InspectMode", "ObjectivesPanelToggle", "ObjectivesNavigate" } },
-            { "HeistMap", new[] { "Scroll", "Inspect", "TeamDeckbuilder", "TeamCharacterScreen", "ObjectivesToggle", "ObjectivesNavigate", "AssetsToggle" } },
-            { "Hub", new[] { "ToggleObjectives" } },
-            { "WorldMap", new[] { "ToggleObjectives", "Focus" } },
-            { "DeckBuilder", new[] { "RemoveCard", "SlotAction" } },
-            { "CombatSuccess", new[] { "Continue", "Deckbuilder", "UpgradeCard" } },
-            { "CharacterScreen", new[] { "OpenDeckbuilder" } },
-            { "MainMenu", new[] { "DeleteProfile" } },
-            { "Masterplan", new[] { "Database" } }
+            { "UI", new[] { "Cancel=buttonEast", "Submit=buttonSouth", "Click", "Point", "PanView=rightStick", "Toggle=rightShoulder", "ToggleSecondary=leftShoulder", "Inspect=buttonNorth", "RightClick", "Pause=start", "Navigate=leftStick" } },
+            { "Cards", new[] { "AbilityInspect=leftTrigger", "CostSelectorAdd=dpad/right", "CostSelectorRemove=dpad/left", "SelectorConfirm=buttonWest", "SelectorClear=buttonEast", "DeckInspect=leftShoulder", "GarbageInspect=rightShoulder", "EndTurn=buttonNorth", "JackOut=select" } },
+            { "Hacking", new[] { "InspectMode=leftStickPress", "ObjectivesPanelToggle=select", "ObjectivesNavigate=dpad" } },
+            { "HeistMap", new[] { "Scroll=rightStick", "Inspect=leftStickPress", "TeamDeckbuilder=buttonWest", "TeamCharacterScreen=buttonNorth", "ObjectivesToggle=select", "ObjectivesNavigate=dpad", "AssetsToggle=leftTrigger" } },
+            { "Hub", new[] { "ToggleObjectives=select" } },
+            { "WorldMap", new[] { "ToggleObjectives=select", "Focus=buttonNorth" } },
+            { "DeckBuilder", new[] { "RemoveCard=buttonWest", "SlotAction=buttonNorth" } },
+            { "CombatSuccess", new[] { "Continue=buttonSouth", "Deckbuilder=buttonWest", "UpgradeCard=buttonNorth" } },
+            { "CharacterScreen", new[] { "OpenDeckbuilder=buttonWest" } },
+            { "MainMenu", new[] { "DeleteProfile=buttonWest" } },
+            { "Masterplan", new[] { "Database=buttonNorth" } }
         };
 
         [Serializable]
@@ -63,7 +64,7 @@ namespace Start
         private static Transform _prefabs;
         private static GamepadIconControl _gamepadIcon;
 
-        public static MainControl Build()
+        public static MainControl Build(string scene = null)
         {
             Engine.Reset();
             var prefabs = new GameObject("Prefabs");
@@ -96,6 +97,7 @@ namespace Start
             control.characterStateRegistry = Asset<CharacterStateRegistry>("CharacterStateRegistry");
             control.marketStateRegistry = Asset<MarketStateRegistry>("MarketStateRegistry");
             control.cyberwareRegistry = Asset<CyberwareRegistry>("CyberwareRegistry");
+            control.gamepadSprites = Asset<GamepadSpritesDefinition>("GamepadSprites");
             control.initialCharacterStates = JsonUtility.FromJson<CharacterStates>(File.ReadAllText(Path.Combine(Addressables.DataPath, "InitialCharacterStates.json"))).items;
             control.initIntermissionId = InitIntermissionId;
             control.defaultDeckRefs = new GenericDictionary<string, AssetReferenceT<DeckDefinition>>
@@ -126,7 +128,7 @@ namespace Start
             };
             Register("Hub", Hub().gameObject);
 
-            main.SetActive(true);
+            Engine.LoadScene(new[] { main, DevTools() }.Concat(scene == null ? new GameObject[0] : new[] { DevScene(control, scene) }).ToArray());
             return control;
         }
 
@@ -144,7 +146,11 @@ namespace Start
             foreach (var map in ActionMaps)
             {
                 var actionMap = asset.AddActionMap(map.Key);
-                foreach (var action in map.Value) actionMap.AddAction(action);
+                foreach (var action in map.Value.Select(a => a.Split('=')))
+                {
+                    var added = actionMap.AddAction(action[0]);
+                    if (action.Length > 1) added.bindings.Add(new InputBinding { path = "<Gamepad>/" + action[1], groups = "Gamepad" });
+                }
             }
             return asset;
         }
@@ -261,9 +267,10 @@ namespace Start
             menu.menuButtonsGroup = Child(ui, "MenuButtons");
             view.startBtn = Button(menu.menuButtonsGroup, "Play");
             view.startBtn.onClick.AddPersistentListener(menu.ToggleProfileSlots, true);
-            Button(menu.menuButtonsGroup, "Settings", menu.Settings);
+            Button(menu.menuButtonsGroup, "Settings", menu.Settings).GetComponent<HGButton>().textId = "ui.main_menu.buttons.settings";
             Button(menu.menuButtonsGroup, "Credits", menu.OpenCredits);
             view.exitBtn = Button(menu.menuButtonsGroup, "Exit", menu.ExitGame);
+            view.exitBtn.GetComponent<HGButton>().textId = "ui.main_menu.buttons.exit";
             menu.profileSlotsGroup = Child(ui, "ProfileSlots");
             menu.profileSlotsGroup.SetActive(false);
             menu.profileSlotsList = new MainMenuControl.ProfileSlot[SaveSlots];

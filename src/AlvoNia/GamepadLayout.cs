@@ -1,12 +1,14 @@
 using System.Collections;
 using System.Collections.Generic;
 using AlvoNia.Gamepad;
+using CALRIVAN.Generics;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 namespace AlvoNia
 {
-    public class GamepadLayout : MonoBehaviour
+    public class GamepadLayout : Control
     {
         public enum Side
         {
@@ -34,9 +36,9 @@ namespace AlvoNia
         {
             public List<ControlInfo> list = new List<ControlInfo>();
 
-            public ControlInfo Add(string actionId, string textId, Side side = Side.Right, bool hasKeyboardVariant = false)
+            public ControlInfo Add(string actionId, string textId, Side side = Side.Right, bool enabled = true, bool hasKeyboardVariant = false)
             {
-                var control = new ControlInfo { actionId = actionId, textId = textId, side = side, hasKeyboardVariant = hasKeyboardVariant };
+                var control = new ControlInfo { actionId = actionId, textId = textId, side = side, enabled = enabled, hasKeyboardVariant = hasKeyboardVariant };
                 list.Add(control);
                 return control;
             }
@@ -56,6 +58,23 @@ namespace AlvoNia
         public List<GamepadBarState> states = new List<GamepadBarState>();
 
         private GamepadBarState _shownState;
+        private bool _shownUp;
+
+        private void OnEnable()
+        {
+            MainControl.MainPlayerInput().onControlsChanged += OnControlsChanged;
+            UpdateLayout();
+        }
+
+        private void OnDisable()
+        {
+            MainControl.MainPlayerInput().onControlsChanged -= OnControlsChanged;
+        }
+
+        private void OnControlsChanged(PlayerInput playerInput)
+        {
+            UpdateLayout();
+        }
 
         public GamepadBarState CurrentState()
         {
@@ -106,34 +125,35 @@ namespace AlvoNia
         private void UpdateLayout()
         {
             var current = CurrentState();
-            if (current == _shownState) return;
-
-            if (_shownState != null)
+            if (current != _shownState)
             {
-                foreach (var control in _shownState.list)
+                if (_shownState != null)
                 {
-                    if (control.iconControl != null) Destroy(control.iconControl.gameObject);
-                    control.iconControl = null;
+                    foreach (var control in _shownState.list)
+                    {
+                        if (control.iconControl != null) Destroy(control.iconControl.gameObject);
+                        control.iconControl = null;
+                    }
                 }
-            }
 
-            if (current != null)
-            {
-                foreach (var control in current.list)
+                if (current != null)
                 {
-                    control.iconControl = Instantiate(iconPrefab, control.side == Side.Left ? leftParent : rightParent);
-                    control.iconControl.SetAction(control.actionId);
-                    control.iconControl.SetText(control.textId);
-                    control.iconControl.gameObject.SetActive(control.enabled);
+                    foreach (var control in current.list)
+                    {
+                        control.iconControl = Instantiate(iconPrefab, control.side == Side.Left ? leftParent : rightParent);
+                        control.iconControl.SetAction(control.actionId);
+                        control.iconControl.SetText(control.textId);
+                        control.iconControl.gameObject.SetActive(control.enabled);
+                    }
                 }
+
+                _shownState = current;
             }
 
-            if ((_shownState == null) != (current == null))
-            {
-                StartCoroutine(current != null ? AnimateLayoutUp() : AnimateLayoutDown());
-            }
-
-            _shownState = current;
+            var up = current != null && MainControl.IsGamepadOn();
+            if (up == _shownUp || !isActiveAndEnabled) return;
+            _shownUp = up;
+            StartCoroutine(up ? AnimateLayoutUp() : AnimateLayoutDown());
         }
     }
 }

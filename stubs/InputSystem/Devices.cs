@@ -1,4 +1,4 @@
-// Stand-in for the Unity Input System's devices: a keyboard and a mouse whose keys, buttons and position hold what code sets (nothing pressed by default); no gamepad unless code makes one current; a reset of the engine puts fresh devices back.
+// Stand-in for the Unity Input System's devices: a keyboard and a mouse whose keys, buttons and position hold what code sets (nothing pressed by default; a key pressed between frames was pressed in the next one); no gamepad unless code makes one current; a reset of the engine puts fresh devices back.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Controls;
@@ -72,7 +72,7 @@ namespace UnityEngine.InputSystem.Controls
             get => _isPressed;
             set
             {
-                if (value && !_isPressed) _pressedFrame = Time.frameCount;
+                if (value && !_isPressed) _pressedFrame = Time.frameCount + 1;
                 _isPressed = value;
             }
         }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player loop: messages called by reflection (Awake, OnEnable, OnDisable, Start, Update, LateUpdate, OnDestroy), coroutines, pending destroys; Engine.RunFrame() runs one frame.
+// Stand-in for the Unity player loop: messages called by reflection (Awake, OnEnable, OnDisable, Start, Update, LateUpdate, OnDestroy), coroutines, pending destroys; Engine.RunFrame() runs one frame; Engine.LoadScene(roots) activates a scene's root objects together, then wakes them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,9 +14,14 @@ namespace UnityEngine
         public static event Action<string> Logged;
         public static bool QuitRequested { get; internal set; }
 
+        private static readonly Queue<Action> Deferred = new Queue<Action>();
+
+        internal static void Defer(Action callback) => Deferred.Enqueue(callback);
+
         public static void RunFrame()
         {
             Time.Advance();
+            for (var count = Deferred.Count; count > 0; count--) Deferred.Dequeue()();
             var behaviours = LiveBehaviours();
             foreach (var behaviour in behaviours.Where(b => !b.started && b.isActiveAndEnabled))
             {
@@ -47,9 +52,14 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in GameObject.All.ToArray()) go.destroyed = true;
+            foreach (var go in GameObject.All.ToArray())
+            {
+                go.destroyed = true;
+                foreach (var component in go.Components) component.destroyed = true;
+            }
             GameObject.All.Clear();
             PendingDestroys.Clear();
+            Deferred.Clear();
             Errors.Clear();
             QuitRequested = false;
             Time.Reset();
@@ -74,6 +84,12 @@ namespace UnityEngine
             behaviour.awoken = true;
             Call(behaviour, "Awake");
             if (behaviour.enabled && behaviour.gameObject != null && behaviour.gameObject.activeInHierarchy) Call(behaviour, "OnEnable");
+        }
+
+        public static void LoadScene(params GameObject[] roots)
+        {
+            foreach (var root in roots) root.SetActiveSilently(true);
+            foreach (var root in roots) ActivationChanged(root, true);
         }
 
         internal static void ActivationChanged(GameObject root, bool active)

@@ -23,11 +23,11 @@ namespace Game.Tests
             Application.persistentDataPath = SaveFolder;
         }
 
-        public MainControl Start()
+        public MainControl Start(string scene = null)
         {
-            Main = MainScene.Build();
+            Main = MainScene.Build(scene);
             Screens = new ScreenLog(Main);
-            Until(() => Main.activeScreen is Agents.MainMenu.MainMenuControl menu && menu.state == CALRIVAN.Generics.ScreenControl.State.Resumed);
+            Until(() => (scene != null || Main.activeScreen is Agents.MainMenu.MainMenuControl) && Main.activeScreen.state == CALRIVAN.Generics.ScreenControl.State.Resumed);
             return Main;
         }
 

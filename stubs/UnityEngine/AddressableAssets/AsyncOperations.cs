@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ResourceManagement.AsyncOperations: handles onto a load that has already ended (Succeeded or Failed); Completed handlers are called at once and coroutines can yield them.
+// Stand-in for UnityEngine.ResourceManagement.AsyncOperations: handles onto a load that has already ended (Succeeded or Failed); Completed handlers are called at the start of the next frame, as Unity's deferred callbacks are, and coroutines can yield them.
 using System;
 using System.Collections;
 
@@ -39,7 +39,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         {
             add
             {
-                if (IsValid()) value?.Invoke(this);
+                var handle = this;
+                if (IsValid() && value != null) Engine.Defer(() => value(handle));
             }
             remove { }
         }
@@ -69,7 +70,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         {
             add
             {
-                if (IsValid()) value?.Invoke(this);
+                var handle = this;
+                if (IsValid() && value != null) Engine.Defer(() => value(handle));
             }
             remove { }
         }

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using Agents.Common.Utils;
+using Agents.Main;
+using Agents.Misc;
+using Agents.UI.Components;
+using AlvoNia;
+using AlvoNia.Utilities.Steam;
+using CALRIVAN.Generics;
+using CALRIVAN.Serialization;
+using TMPro;
+using UnityEngine;
+
+namespace Start
+{
+    public static partial class MainScene
+    {
+        public static readonly Dictionary<string, Func<Transform, ScreenControl>> DevScreens = new Dictionary<string, Func<Transform, ScreenControl>>
+        {
+            { "helper-testing", HelperTesting }
+        };
+
+        private static GameObject DevScene(MainControl control, string scene)
+        {
+            if (!DevScreens.TryGetValue(scene, out var screen))
+                throw new ArgumentException($"No dev scene '{scene}'; the dev scenes are: {string.Join(", ", DevScreens.Keys)}");
+            var root = new GameObject("DevScene");
+            root.SetActive(false);
+            control.development = true;
+            control.currentProgress = new SaveData();
+            control.activeScreen = screen(root.transform);
+            return root;
+        }
+
+        private static GameObject DevTools()
+        {
+            var tools = new GameObject("DevTools", typeof(RectTransform));
+            tools.SetActive(false);
+            tools.AddComponent<DevTools>();
+            Child(tools, "FPS", typeof(TextMeshProUGUI), typeof(DisplayFPS));
+            return tools;
+        }
+
+        private static ScreenControl HelperTesting(Transform parent)
+        {
+            var screen = Screen<HelperTestingScreenControl>("HelperTesting", parent);
+            var ui = screen.UI.gameObject;
+            Button(ui, "SteamAchievements").onClick.AddPersistentListener<ScreenControl>(screen.OpenHelperScreen, SteamPanel());
+            var dialog = Dialog<MessageDialogControl>("TestDialog");
+            dialog.titleNameplate.translationId = "ui.helper_testing.dialog_title";
+            dialog.messageTranslate.id = "ui.helper_testing.dialog_message";
+            dialog.primaryBtn.textId = "ui.helper_testing.dialog_confirm";
+            dialog.primaryBtn.GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(dialog.Dismiss);
+            Button(ui, "Dialog").onClick.AddPersistentListener<DialogControl>(screen.OpenDialog, dialog);
+            return screen;
+        }
+
+        private static SteamAchievements SteamPanel()
+        {
+            var panel = Screen<SteamAchievements>("SteamAchievements");
+            var ui = panel.UI.gameObject;
+            panel.achievementIdText = Child(ui, "AchievementId", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+            panel.statIdText = Child(ui, "StatId", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+            panel.statValueText = Child(ui, "StatValue", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+            Button(ui, "TrackAchievement", panel.TrackAchievement);
+            Button(ui, "TrackStat", panel.TrackStat);
+            Button(ui, "ResetStats", panel.ResetStats);
+            return panel;
+        }
+    }
+}
