@@ -125,6 +125,7 @@ namespace Start
                 { "MainMenu", Register("MainMenu", MainMenu().gameObject) }
             };
             Register("Hub", Hub().gameObject);
+            ScreenPrefabs.Build(control, _prefabs);
 
             main.SetActive(true);
             return control;
@@ -149,7 +150,7 @@ namespace Start
             return asset;
         }
 
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        internal static GameObject Child(GameObject parent, string name, params Type[] components)
         {
             var child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent(parent.transform, false);
@@ -157,7 +158,7 @@ namespace Start
             return child;
         }
 
-        private static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
+        internal static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
         {
             var root = new GameObject(name);
             root.transform.SetParent(parent ?? _prefabs, false);
@@ -187,7 +188,7 @@ namespace Start
             return icon;
         }
 
-        private static Button Button(GameObject parent, string name, UnityAction onClick = null)
+        internal static Button Button(GameObject parent, string name, UnityAction onClick = null)
         {
             var button = Child(parent, name, typeof(Button), typeof(CanvasGroup), typeof(HGButton));
             Child(button, "Text", typeof(TextMeshProUGUI));
@@ -195,7 +196,7 @@ namespace Start
             return button.GetComponent<Button>();
         }
 
-        private static Translate Text(GameObject parent, string name) =>
+        internal static Translate Text(GameObject parent, string name) =>
             Child(parent, name, typeof(TextMeshProUGUI), typeof(Translate)).GetComponent<Translate>();
 
         private static ScreenControl SplashScreen()
@@ -225,7 +226,7 @@ namespace Start
             return loading;
         }
 
-        private static T Dialog<T>(string name) where T : DialogControl
+        internal static T Dialog<T>(string name) where T : DialogControl
         {
             var root = new GameObject(name, typeof(RectTransform));
             root.transform.SetParent(_prefabs, false);

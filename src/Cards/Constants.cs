@@ -6,7 +6,7 @@ namespace Cards
     {
         public const string AlexCharacterId = "Alex";
         public const string WernerCharacterId = "Werner";
-        public const string AlexPrimaryDeckId = "AlexPrimary";
+        public const string AlexPrimaryDeckId = "Alex--primary";
 
         public const string StateObjectives = "OBJECTIVES";
         public const string StateObjectivePrefix = "OBJECTIVE";

@@ -8,12 +8,17 @@ using UnityEngine;
 using UnityEngine.UI;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
-using static Agents.BlackMarket.BlackMarketControl;
 
 namespace AlvoNia.Agents.CharacterScreen
 {
     public class CharacterStatsControl : ChildControl<CharacterScreenControl, Model, Model, View>
     {
+        [Serializable]
+        public class CyberwareSlot
+        {
+            public Image icon;
+        }
+
         private CharacterRecord _characterRecord;
         private CharacterState _characterState;
         

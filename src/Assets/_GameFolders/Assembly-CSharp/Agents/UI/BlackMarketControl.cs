@@ -276,7 +276,6 @@ namespace Agents.BlackMarket
             public CharacterState characterState;
             public int price;
             public bool newCyberware;
-            public Image icon;
         }
 
         private void InitCyberware()

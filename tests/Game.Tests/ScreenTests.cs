@@ -1,0 +1,166 @@
+using System.Linq;
+using Agents.BlackMarket;
+using Agents.DeckBuilder;
+using Agents.Hub;
+using Agents.Main;
+using Agents.MainMenu;
+using Agents.DeckBuilder.CardSlot;
+using Agents.DeckBuilder.ConfirmDialog;
+using Agents.HeistEvents.Combat;
+using Agents.UI.Components;
+using Agents.UI.ScreenHelpers.CardUpgrade;
+using Agents.UI.ScreenHelpers;
+using AlvoNia.Agents.CharacterScreen;
+using CALRIVAN.Generics;
+using CALRIVAN.Serialization;
+using UnityEngine.EventSystems;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ScreenTests
+    {
+        private static void Click(Component component) => component.GetComponent<Button>().onClick.Invoke();
+
+        private static HubControl Hub(GameRun run)
+        {
+            var main = run.Start();
+            Click(((MainMenuControl)main.activeScreen).profileSlotsList[0].empty);
+            run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
+            return (HubControl)main.activeScreen;
+        }
+
+        private static void Perform(GameRun run, string action, object value = null) => run.Main.InputActions().FindAction(action).Perform(value);
+
+        private static void Select(Component component) => EventSystem.current.SetSelectedGameObject(component.gameObject);
+
+        private static DeckBuilderCardSlot Slot(DeckBuilderControl builder, string cardId) => builder.cardsGrid.content
+            .GetComponentsInChildren<DeckBuilderCardSlot>(true).Single(slot => slot.record.cardDefinition.cardPrefab.cardId == cardId);
+
+        private static int Count(GameRun run, string cardId) =>
+            run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById(cardId).count;
+
+        private static string Stat(CharacterStatsControl stats, StatsRowControl.Type type) =>
+            stats.statRows.Single(row => row.statType == type).valueText.text;
+
+        [Fact]
+        public void CharacterScreenInstallsCyberwareAndBackOffersTheDeckBuilderWhileTheDeckIsInvalid()
+        {
+            using var run = new GameRun();
+            var hub = Hub(run);
+            hub.OpenCharacterScreen();
+            var screen = run.Helper<CharacterScreenControl>();
+            var stats = screen.characterStatsControl;
+            Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
+            var row = stats.cyberwareRowControls.Single();
+            Click(row.installBtn);
+            Assert.Equal("45/45", Stat(stats, StatsRowControl.Type.Health));
+            Assert.Equal("9", Stat(stats, StatsRowControl.Type.DeckSize));
+            Assert.True(stats.invalidDeckConfigGameObject.activeSelf);
+            Assert.Equal("true", run.Main.ProgressState("TRACK_ACHIEVEMENT::chippin_in"));
+            run.Main.InputActions().FindAction("UI/Toggle").Perform();
+            Click(screen.backBtn);
+            Click(run.Helper<DialogScreenHelper>().GetDialog<MessageDialogControl>().primaryBtn);
+            Click(run.Helper<DeckBuilderControl>().backBtn);
+            Click(row.uninstallBtn);
+            Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
+            Click(screen.backBtn);
+            Assert.Empty(run.Main.activeScreenHelpers);
+            Assert.Empty(Engine.Errors);
+        }
+    
+        [Fact]
+        public void DeckBuilderAddsAndRemovesCardsSavesAValidDeckAndBackLeavesWithoutSaving()
+        {
+            using var run = new GameRun();
+            var hub = Hub(run);
+            hub.OpenDeckBuilder();
+            var builder = run.Helper<DeckBuilderControl>();
+            Assert.Equal("8 / 8", builder.currentCountTMP.text);
+            Assert.Equal(3, builder.cardsList.content.GetComponentsInChildren<Agents.DeckBuilder.CardsList.CardListItemControl>().Length);
+            Select(Slot(builder, "block").record.listItemControl);
+            Perform(run, "DeckBuilder/RemoveCard");
+            Assert.Equal("7 / 8", builder.currentCountTMP.text);
+            Assert.False(builder.saveBtn.interactable);
+            Select(Slot(builder, "dash").slot);
+            Perform(run, "UI/Submit");
+            Assert.Equal("8 / 8", builder.currentCountTMP.text);
+            Assert.True(builder.saveBtn.interactable);
+            Perform(run, "UI/Toggle", 1f);
+            Click(run.Helper<DialogScreenHelper>().GetDialog<DeckBuilderConfirmDialogControl>().confirmBtn);
+            Assert.Equal(2, Count(run, "block"));
+            Assert.Equal(3, Count(run, "dash"));
+
+            hub.OpenDeckBuilder();
+            builder = run.Helper<DeckBuilderControl>();
+            Select(Slot(builder, "dash").record.listItemControl);
+            Perform(run, "DeckBuilder/RemoveCard");
+            Click(builder.backBtn);
+            Click(run.Helper<DialogScreenHelper>().GetDialog<DeckBuilderConfirmDialogControl>().discardBtn);
+            Assert.Empty(run.Main.activeScreenHelpers);
+            Assert.Equal(3, Count(run, "dash"));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AnUpgradeLootLetsTheDeckBuilderReplaceACardByTheUpgradePickedAndADowngradeRevertsIt()
+        {
+            using var run = new GameRun();
+            var hub = Hub(run);
+            run.Main.CurrentProgressScope().AddLootItem(new LootItemCardUpgrade(Cards.Constants.AlexPrimaryDeckId, "strike"));
+            hub.OpenDeckBuilder();
+            var builder = run.Helper<DeckBuilderControl>();
+            Assert.True(Slot(builder, "strike").upgradeButton.gameObject.activeSelf);
+            Assert.False(Slot(builder, "block").upgradeButton.gameObject.activeSelf);
+            Select(Slot(builder, "strike").slot);
+            Perform(run, "DeckBuilder/SlotAction");
+            var upgrade = run.Helper<CardUpgradeScreenHelper>();
+            Assert.Equal("strike_swift", upgrade.rightCard.cardId);
+            Click(upgrade.upgradeLeftPlaceholder.Find("Pick"));
+            run.Until(() => run.Main.activeScreenHelpers.Last() == builder);
+            var heavy = Slot(builder, "strike_heavy");
+            Assert.Equal(3, heavy.record.cardDefinition.Count);
+            Assert.False(Slot(builder, "strike").gameObject.activeSelf);
+            Assert.Equal("1", run.Main.ProgressState("TRACK_STAT::stats_cards_upgrade_count"));
+            Select(heavy.slot);
+            Perform(run, "DeckBuilder/SlotAction");
+            Assert.Equal(3, Slot(builder, "strike").record.cardDefinition.Count);
+            Assert.False(heavy.gameObject.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void BlackMarketRefusesWithoutMoneySellsACardAndCyberwareInspectsAndSwitchesTabs()
+        {
+            using var run = new GameRun();
+            var hub = Hub(run);
+            hub.OpenBlackMarket();
+            var market = run.Helper<BlackMarketControl>();
+            var card = market.tabController.GetTab("Cards").tabScrollContent.GetComponentInChildren<BlackMarketCardSlot>();
+            var cyberware = market.tabController.GetTab("Cyberware").tabScrollContent.GetComponentInChildren<MarketCyberwareSlotControl>();
+            Assert.Equal("50", card.priceTag.text.text);
+            Assert.Equal("40", cyberware.priceTag.text.text);
+            Select(card);
+            ExecuteEvents.Execute(card.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            Assert.Equal(UnityEngine.Playables.PlayState.Playing, market.notEnoughMoneyTimeline.state);
+            market.AddCredits(100);
+            ExecuteEvents.Execute(card.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            Assert.Equal(50, run.Main.CurrentProgressScope().GetMoney());
+            Assert.Equal("50 <sprite=10>", market.statsPanel.moneyTMP.text);
+            Perform(run, "UI/Inspect");
+            Assert.NotNull(run.Helper<DialogScreenHelper>().GetDialog<CardInspectControl>());
+            run.Main.DismissHelperScreen();
+            Perform(run, "UI/Toggle", 1f);
+            Assert.Equal("Cyberware", market.tabController.SelectedTab.tabTag);
+            ExecuteEvents.Execute(cyberware.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            Assert.Equal(10, run.Main.CurrentProgressScope().GetMoney());
+            Assert.Contains("reflex_booster", run.Main.CurrentProgressScope().GetCharacter("Alex").cyberwareAvailable);
+            Click(market.backButton.transform);
+            Assert.Empty(run.Main.activeScreenHelpers);
+            Assert.Equal(1, run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("overclock").limit);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
