@@ -25,6 +25,7 @@ using ScriptableObjects;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
@@ -119,15 +120,19 @@ namespace Start
             return scroll;
         }
 
-        private static TabController Tabs(GameObject parent, params string[] tags)
+        private static TabController Tabs(GameObject parent, Func<TabController, UnityAction<string>> onClick, params string[] tags)
         {
             var tabs = Get<TabController>(parent, "Tabs");
             tabs.tabs = tags.Select(tag => new TabController.TabItem
             {
                 tabTag = tag,
-                tabAnimator = Get<Animator>(tabs.gameObject, tag, typeof(TabControl)),
+                tabAnimator = Get<Animator>(tabs.gameObject, tag, typeof(TabControl), typeof(Button)),
             }).ToList();
-            foreach (var tab in tabs.tabs) tab.tabControl = tab.tabAnimator.GetComponent<TabControl>();
+            foreach (var tab in tabs.tabs)
+            {
+                tab.tabControl = tab.tabAnimator.GetComponent<TabControl>();
+                tab.tabControl.GetComponent<Button>().onClick.AddPersistentListener(onClick(tabs), tab.tabTag);
+            }
             return tabs;
         }
 
@@ -238,7 +243,7 @@ namespace Start
         {
             var builder = Screen<DeckBuilderControl>("DeckBuilder");
             var ui = builder.UI.gameObject;
-            builder.tabController = Tabs(ui, CharacterId);
+            builder.tabController = Tabs(ui, _ => builder.TabToggleCharacter, CharacterId);
             builder.cardsGrid = Scroll(ui, "CardsGrid");
             builder.cardsList = Scroll(ui, "CardsList");
             builder.scrollView = builder.cardsGrid;
@@ -277,7 +282,7 @@ namespace Start
         {
             var screen = Screen<CharacterScreenControl>("CharacterScreen");
             var ui = screen.UI.gameObject;
-            screen.tabController = Tabs(ui, CharacterId);
+            screen.tabController = Tabs(ui, _ => screen.SetCharacter, CharacterId);
             screen.characters = new[]
             {
                 new AlvoNia.Agents.CharacterScreen.CharacterRecord
@@ -328,7 +333,7 @@ namespace Start
         {
             var market = Screen<BlackMarketControl>("BlackMarket");
             var ui = market.UI.gameObject;
-            market.tabController = Tabs(ui, "Cards", "Cyberware");
+            market.tabController = Tabs(ui, tabs => tabs.TabClicked, "Cards", "Cyberware");
             foreach (var tab in market.tabController.tabs)
             {
                 var scroll = Scroll(ui, tab.tabTag + "Content");

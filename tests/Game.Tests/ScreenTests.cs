@@ -1,20 +1,19 @@
 using System.Linq;
 using Agents.BlackMarket;
 using Agents.DeckBuilder;
-using Agents.Hub;
-using Agents.Main;
-using Agents.MainMenu;
 using Agents.DeckBuilder.CardSlot;
 using Agents.DeckBuilder.ConfirmDialog;
 using Agents.HeistEvents.Combat;
+using Agents.Hub;
+using Agents.MainMenu;
 using Agents.UI.Components;
-using Agents.UI.ScreenHelpers.CardUpgrade;
 using Agents.UI.ScreenHelpers;
+using Agents.UI.ScreenHelpers.CardUpgrade;
 using AlvoNia.Agents.CharacterScreen;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
-using UnityEngine.EventSystems;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -60,7 +59,7 @@ namespace Game.Tests
             Assert.Equal("9", Stat(stats, StatsRowControl.Type.DeckSize));
             Assert.True(stats.invalidDeckConfigGameObject.activeSelf);
             Assert.Equal("true", run.Main.ProgressState("TRACK_ACHIEVEMENT::chippin_in"));
-            run.Main.InputActions().FindAction("UI/Toggle").Perform();
+            Perform(run, "UI/Toggle", 1f);
             Click(screen.backBtn);
             Click(run.Helper<DialogScreenHelper>().GetDialog<MessageDialogControl>().primaryBtn);
             Click(run.Helper<DeckBuilderControl>().backBtn);
@@ -143,10 +142,10 @@ namespace Game.Tests
             Assert.Equal("50", card.priceTag.text.text);
             Assert.Equal("40", cyberware.priceTag.text.text);
             Select(card);
-            ExecuteEvents.Execute(card.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            Perform(run, "UI/Submit");
             Assert.Equal(UnityEngine.Playables.PlayState.Playing, market.notEnoughMoneyTimeline.state);
             market.AddCredits(100);
-            ExecuteEvents.Execute(card.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            Perform(run, "UI/Submit");
             Assert.Equal(50, run.Main.CurrentProgressScope().GetMoney());
             Assert.Equal("50 <sprite=10>", market.statsPanel.moneyTMP.text);
             Perform(run, "UI/Inspect");
@@ -154,12 +153,14 @@ namespace Game.Tests
             run.Main.DismissHelperScreen();
             Perform(run, "UI/Toggle", 1f);
             Assert.Equal("Cyberware", market.tabController.SelectedTab.tabTag);
-            ExecuteEvents.Execute(cyberware.gameObject, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+            Select(cyberware);
+            Perform(run, "UI/Submit");
             Assert.Equal(10, run.Main.CurrentProgressScope().GetMoney());
-            Assert.Contains("reflex_booster", run.Main.CurrentProgressScope().GetCharacter("Alex").cyberwareAvailable);
             Click(market.backButton.transform);
             Assert.Empty(run.Main.activeScreenHelpers);
             Assert.Equal(1, run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("overclock").limit);
+            hub.OpenCharacterScreen();
+            Assert.Equal(2, run.Helper<CharacterScreenControl>().characterStatsControl.cyberwareRowControls.Count);
             Assert.Empty(Engine.Errors);
         }
     }
