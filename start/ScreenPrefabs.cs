@@ -68,9 +68,14 @@ namespace Start
 
             var inspect = CardInspect();
             var deckBuilder = DeckBuilder(inspect);
+            var characterScreen = CharacterScreen(deckBuilder);
+            Addressables.Prefabs["CardInspect"] = inspect.gameObject;
+            Addressables.Prefabs["DeckBuilder"] = deckBuilder.gameObject;
+            Addressables.Prefabs["CardUpgrade"] = deckBuilder.upgradeHelper.gameObject;
+            Addressables.Prefabs["CharacterScreen"] = characterScreen.gameObject;
             var hub = Addressables.Prefabs["Hub"].GetComponent<HubControl>();
             hub.deckBuilderPrefab = deckBuilder;
-            hub.characterScreenPrefab = CharacterScreen(deckBuilder);
+            hub.characterScreenPrefab = characterScreen;
             Addressables.Prefabs["BlackMarket"] = BlackMarket(inspect).gameObject;
             control.screenMap.Add("BlackMarket", new AssetReference("BlackMarket"));
         }
