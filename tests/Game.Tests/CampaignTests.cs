@@ -1,10 +1,13 @@
 using System.Linq;
+using Agents.BlackMarket;
+using Agents.DeckBuilder;
 using Agents.Hub;
 using Agents.MainMenu;
 using Agents.Masterplan;
 using Agents.PauseMenu;
 using Agents.WorldMap;
 using Agents.WorldMap.MissionModal;
+using AlvoNia.Agents.CharacterScreen;
 using AlvoNia.Agents.Riviera;
 using CALRIVAN.Generics;
 using Steamworks;
@@ -93,10 +96,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheHubTogglesItsObjectivesAndItsEnabledEventPlaysToTheWorldMap()
+        public void TheHubButtonsOpenTheirScreensItsObjectivesToggleAndItsEnabledEventPlaysToTheWorldMap()
         {
             using var run = new GameRun();
             var hub = NewGame(run);
+            foreach (var (button, screen) in new[] { ("DeckBuilder", typeof(DeckBuilderControl)), ("CharacterScreen", typeof(CharacterScreenControl)), ("BlackMarket", typeof(BlackMarketControl)) })
+            {
+                Click(hub, "Buttons/" + button);
+                Assert.IsType(screen, run.Main.activeScreenHelpers.Single());
+                run.Main.DismissHelperScreen();
+            }
             Perform(run, "Hub/ToggleObjectives");
             Assert.True(hub.objectivesList.animator.GetBool("Collapsed"));
             Assert.True(Content(hub.scrollView, "contact").transform.Find("Marker").gameObject.activeSelf);
