@@ -15,7 +15,7 @@ namespace Start
 {
     public static partial class MainScene
     {
-        public static readonly Dictionary<string, Func<Transform, ScreenControl>> DevScreens = new Dictionary<string, Func<Transform, ScreenControl>>
+        public static readonly Dictionary<string, Func<MainControl, Transform, ScreenControl>> DevScreens = new Dictionary<string, Func<MainControl, Transform, ScreenControl>>
         {
             { "helper-testing", HelperTesting }
         };
@@ -28,7 +28,7 @@ namespace Start
             root.SetActive(false);
             control.development = true;
             control.currentProgress = new SaveData();
-            control.activeScreen = screen(root.transform);
+            control.activeScreen = screen(control, root.transform);
             return root;
         }
 
@@ -41,7 +41,7 @@ namespace Start
             return tools;
         }
 
-        private static ScreenControl HelperTesting(Transform parent)
+        private static ScreenControl HelperTesting(MainControl control, Transform parent)
         {
             var screen = Screen<HelperTestingScreenControl>("HelperTesting", parent);
             var ui = screen.UI.gameObject;
