@@ -51,7 +51,7 @@ namespace Start
         {
             foreach (var key in EventScreens) Addressables.Prefabs.TryAdd(key, Screen<HeistEventScreenControl>(key).gameObject);
             main.screenMap.Add("DemoExitScreen", Register("DemoExitScreen", Screen<ExitControl>("DemoExitScreen").gameObject));
-            Register("HeistMap", HeistMap().gameObject);
+            Register("HeistMap_1", HeistMap().gameObject);
         }
 
         private static T Part<T>(GameObject parent, string name, float x = 0, float y = 0, params System.Type[] components) where T : Component

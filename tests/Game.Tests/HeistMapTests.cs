@@ -7,6 +7,8 @@ using Agents.Hub;
 using Agents.Main;
 using Agents.MainMenu;
 using Agents.PauseMenu;
+using Agents.WorldMap;
+using Agents.WorldMap.MissionModal;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using Logic.Heist;
@@ -23,7 +25,7 @@ namespace Game.Tests
         private static MainControl HeistMap(GameRun run)
         {
             var main = NewGame(run);
-            StartHeist(main);
+            StartHeist(run);
             Event(run, "Cutscene").FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             return main;
@@ -37,12 +39,13 @@ namespace Game.Tests
             return main;
         }
 
-        private static void StartHeist(MainControl main) =>
-            main.PreloadHeist("heist_1", new Animation.Callback(() =>
-            {
-                main.SetCurrentHeist(main.heistRegistry.heists["heist_1"], true);
-                main.Transition(MainControl.Trigger.GoToHeist);
-            }));
+        private static void StartHeist(GameRun run)
+        {
+            ((HubControl)run.Main.activeScreen).UI.transform.Find("Buttons/WorldMap").GetComponent<Button>().onClick.Invoke();
+            run.Until(() => run.Main.activeScreen is WorldMapControl { state: ScreenControl.State.Resumed });
+            ((WorldMapControl)run.Main.activeScreen).scrollView.content.Find("heist_1").GetComponent<Button>().onClick.Invoke();
+            run.Helper<MissionModalControl>().dialog.primaryBtn.GetComponent<Button>().onClick.Invoke();
+        }
 
         private static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
 
@@ -232,7 +235,7 @@ namespace Game.Tests
             Assert.False(main.currentProgress.activeHeist);
             Assert.Equal("done", main.ProgressState("HEIST::heist_1"));
             Assert.Equal("done", main.ProgressState("NODE::heist_1"));
-            StartHeist(main);
+            StartHeist(run);
             Event(run, "Cutscene").FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");
@@ -247,7 +250,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             var main = NewGame(run);
-            StartHeist(main);
+            StartHeist(run);
             Event(run, "Cutscene");
             main = Continue(run);
             Event(run, "Cutscene").FinalizeNode();
