@@ -187,6 +187,13 @@ namespace Start
             var stats = Part<TeamStatsControl>(ui, "Stats" + team, x, 100, typeof(Animator), typeof(Image));
             stats.team = team;
             stats.hpStateTMP = Label(stats.gameObject, "HP");
+            stats.deckBuilder = Addressables.Prefabs["DeckBuilder"].GetComponent<Agents.DeckBuilder.DeckBuilderControl>();
+            stats.characterScreen = Addressables.Prefabs["CharacterScreen"].GetComponent<AlvoNia.Agents.CharacterScreen.CharacterScreenControl>();
+            stats.deckBuilderBtn = Button(stats.gameObject, "DeckBuilder");
+            stats.deckBuilderBtn.onClick.AddPersistentListener(stats.OpenDeckBuilder, "Alex");
+            stats.characterScreenBtn = Button(stats.gameObject, "CharacterScreen");
+            stats.characterScreenBtn.onClick.AddPersistentListener(stats.OpenCharacterScreen, "Alex");
+            stats.deckBuilderBtn.transform.localPosition = stats.characterScreenBtn.transform.localPosition = new Vector3(0, 200, 0);
             return stats;
         }
 

@@ -195,6 +195,11 @@ namespace Game.Tests
             main.InputActions().FindAction("HeistMap/AssetsToggle").Perform();
             Assert.False(map.objectivesAnimator.GetBool("Collapsed"));
             Assert.False(map.assetsAnimator.GetBool("Collapsed"));
+            main.InputActions().FindAction("HeistMap/TeamDeckbuilder").Perform();
+            Assert.IsType<Agents.DeckBuilder.DeckBuilderControl>(main.activeScreenHelpers.Single());
+            main.DismissHelperScreen();
+            main.InputActions().FindAction("HeistMap/TeamCharacterScreen").Perform();
+            Assert.IsType<AlvoNia.Agents.CharacterScreen.CharacterScreenControl>(main.activeScreenHelpers.Single());
             Assert.Empty(Engine.Errors);
         }
 
