@@ -10,6 +10,7 @@ namespace CALRIVAN
         public Dictionary<string, CharacterLang> characters { get; set; } = new Dictionary<string, CharacterLang>();
         public Dictionary<string, HeistLang> heists { get; set; } = new Dictionary<string, HeistLang>();
         public Dictionary<string, HeistDialogue> dialogues { get; set; } = new Dictionary<string, HeistDialogue>();
+        public Dictionary<string, HeistDialogue> choices { get; set; } = new Dictionary<string, HeistDialogue>();
         public Dictionary<string, HackingLang> hackings { get; set; } = new Dictionary<string, HackingLang>();
         public Dictionary<string, Dictionary<string, Dictionary<string, string>>> intermissions { get; set; } = new Dictionary<string, Dictionary<string, Dictionary<string, string>>>();
         public Dictionary<string, string> lootAssets { get; set; } = new Dictionary<string, string>();

@@ -20,7 +20,7 @@ namespace Game.Tests
 {
     public class HeistMapTests
     {
-        private static MainControl HeistMap(GameRun run)
+        internal static MainControl HeistMap(GameRun run)
         {
             var main = NewGame(run);
             StartHeist(main);
@@ -44,19 +44,18 @@ namespace Game.Tests
                 main.Transition(MainControl.Trigger.GoToHeist);
             }));
 
-        private static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
+        internal static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
 
-        private static NodeItemControl Node(MainControl main, string name) =>
+        internal static NodeItemControl Node(MainControl main, string name) =>
             Map(main).stages.Values.SelectMany(stage => stage.nodes).First(node => node.name == name);
 
-        private static HeistEventScreenControl Event(GameRun run, string name)
+        internal static HeistEventScreenControl<Model, View> Event(GameRun run, string name)
         {
-            run.Until(() => run.Main.activeScreen is HeistEventScreenControl screen && screen.state == ScreenControl.State.Resumed);
-            Assert.Equal(name + "(Clone)", run.Main.activeScreen.name);
-            return (HeistEventScreenControl)run.Main.activeScreen;
+            run.Until(() => run.Main.activeScreen is { state: ScreenControl.State.Resumed } screen && screen.name == name + "(Clone)");
+            return run.Main.activeScreen as HeistEventScreenControl<Model, View>;
         }
 
-        private static void Submit(GameRun run, string node)
+        internal static void Submit(GameRun run, string node)
         {
             EventSystem.current.SetSelectedGameObject(Node(run.Main, node).gameObject);
             run.Main.InputActions().FindAction("UI/Submit").Perform();

@@ -2,5 +2,7 @@ namespace Agents.HeistEvents.Dialogue.Actor
 {
     public enum ActorColor
     {
+        Blue,
+        Red
     }
 }
