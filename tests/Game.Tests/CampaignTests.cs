@@ -62,7 +62,7 @@ namespace Game.Tests
         {
             Click(Content(map.scrollView, "heist_1").transform);
             Click(run.Helper<MissionModalControl>().dialog.primaryBtn);
-            Open<HeistEventScreenControl>(run, "Cutscene").FinalizeNode();
+            HeistMapTests.Event(run, "Cutscene").FinalizeNode();
             Open<HeistMapControl>(run);
         }
 
