@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Agents.Common.Utils;
 using Agents.Main;
+using Agents.HeistMap;
 using Agents.Misc;
 using Agents.UI.Components;
 using AlvoNia;
@@ -9,6 +10,7 @@ using AlvoNia.Utilities.Steam;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using TMPro;
+using UnityEngine.AddressableAssets;
 using UnityEngine;
 
 namespace Start
@@ -17,19 +19,23 @@ namespace Start
     {
         public static readonly Dictionary<string, Func<MainControl, Transform, ScreenControl>> DevScreens = new Dictionary<string, Func<MainControl, Transform, ScreenControl>>
         {
-            { "helper-testing", HelperTesting }
+            { "helper-testing", HelperTesting },
+            { "dev-heist-map", HeistMap }
         };
 
         private static GameObject DevScene(MainControl control, string scene)
         {
             if (!DevScreens.TryGetValue(scene, out var screen))
                 throw new ArgumentException($"No dev scene '{scene}'; the dev scenes are: {string.Join(", ", DevScreens.Keys)}");
-            var root = new GameObject("DevScene");
-            root.SetActive(false);
+            var holder = new GameObject("DevScene");
+            holder.SetActive(false);
             control.development = true;
             control.currentProgress = new SaveData();
-            control.activeScreen = screen(control, root.transform);
-            return root;
+            control.activeScreen = screen(control, holder.transform);
+            control.activeScreen.gameObject.SetActive(false);
+            control.activeScreen.transform.SetParent(null, false);
+            UnityEngine.Object.Destroy(holder);
+            return control.activeScreen.gameObject;
         }
 
         private static GameObject DevTools()
@@ -39,6 +45,13 @@ namespace Start
             tools.AddComponent<DevTools>();
             Child(tools, "FPS", typeof(TextMeshProUGUI), typeof(DisplayFPS));
             return tools;
+        }
+
+        private static ScreenControl HeistMap(MainControl control, Transform parent)
+        {
+            foreach (var character in control.initialCharacterStates) control.currentProgress.SetCharacter(character.id, character);
+            control.currentProgress.InitHeist(control.heistRegistry.heists["heist_1"], control);
+            return UnityEngine.Object.Instantiate(Addressables.Prefabs["HeistMap_1"], parent).GetComponent<HeistMapControl>();
         }
 
         private static ScreenControl HelperTesting(MainControl control, Transform parent)

@@ -2,6 +2,8 @@ using System.Linq;
 using Agents.Common.Utils;
 using Agents.MainMenu;
 using Agents.Main;
+using Agents.HeistMap;
+using UnityEngine.EventSystems;
 using AlvoNia;
 using AlvoNia.Utilities.Steam;
 using Agents.SettingsMenu;
@@ -57,6 +59,37 @@ namespace Game.Tests
             Assert.False(cursor.activeSelf);
             main.MainPlayerInput().SwitchCurrentControlScheme("Keyboard&Mouse");
             Assert.True(cursor.activeSelf);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheDevHeistMapSceneBuildsTheTeamsAndOpensTheMap()
+        {
+            using var run = new GameRun();
+            var main = run.Start("dev-heist-map");
+            Assert.IsType<HeistMapControl>(main.activeScreen);
+            Assert.Equal(new[] { "start", "init_b" }, main.HeistProgress().teamStates.Select(team => team.lastNodeId));
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheHeistMapGamepadBarShowsTheBindingIconsOnTheGamepadSchemeAndHidesThemOnKeyboard()
+        {
+            using var run = new GameRun();
+            var map = run.Start("dev-heist-map").activeScreen;
+            var bar = map.gamepadLayout;
+            var select = bar.CurrentState().ById("common_select").iconControl.icon;
+            Assert.False(select.gameObject.activeSelf);
+            Gamepad.current = new Gamepad();
+            run.Main.MainPlayerInput().SwitchCurrentControlScheme("Gamepad");
+            run.Until(() => bar.barLayoutElement.preferredHeight == bar.layoutHeight);
+            Assert.Equal("xbox_buttonSouth", select.sprite.name);
+            Assert.True(select.gameObject.activeSelf);
+            Assert.NotNull(EventSystem.current.currentSelectedGameObject);
+            run.Main.MainPlayerInput().SwitchCurrentControlScheme("Keyboard&Mouse");
+            run.Until(() => bar.barLayoutElement.preferredHeight == 0);
+            Assert.False(select.gameObject.activeSelf);
+            Assert.Null(EventSystem.current.currentSelectedGameObject);
             Assert.Empty(Engine.Errors);
         }
 
