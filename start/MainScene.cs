@@ -129,6 +129,7 @@ namespace Start
             Register("Hub", Hub().gameObject);
             HeistMapPrefabs.Build(control);
             ScreenPrefabs.Build(control, _prefabs);
+            HackingPrefabs.Build(control);
 
             Engine.LoadScene(new[] { main, DevTools() }.Concat(scene == null ? new GameObject[0] : new[] { DevScene(control, scene) }).ToArray());
             return control;

@@ -162,7 +162,8 @@ namespace Game.Tests
             var main = HeistMap(run);
             Submit(run, "hacking");
             Event(run, "Cutscene").FinalizeNode();
-            Event(run, "Hacking").FinalizeNode();
+            run.Until(() => main.activeScreen is Agents.HeistEvents.Hacking.HackingControl { state: ScreenControl.State.Resumed } hacking && hacking.Model.CurrentState() == Agents.Common.CardsBaseState.State.TurnControl);
+            ((Agents.HeistEvents.Hacking.HackingControl)main.activeScreen).FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             Assert.Equal("1", main.ProgressState("VARIABLE::route"));
             Assert.Equal("heist_1", main.CurrentProgressScope().GetCurrentCharacterStateId());

@@ -15,7 +15,8 @@ namespace Agents.Main
         public void InitCursor(Canvas canvas, MainControl.CursorStyle style)
         {
             DestroyCurrentCursor();
-            var cursorObject = new GameObject("VirtualCursor", typeof(RectTransform), typeof(Image));
+            var cursorObject = new GameObject("VirtualCursor", typeof(RectTransform), typeof(Image), typeof(CanvasGroup));
+            cursorObject.GetComponent<CanvasGroup>().blocksRaycasts = false;
             _cursor = (RectTransform)cursorObject.transform;
             _cursor.SetParent(canvas.transform, false);
             _image = cursorObject.GetComponent<Image>();

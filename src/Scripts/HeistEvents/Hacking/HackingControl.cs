@@ -725,7 +725,7 @@ namespace Agents.HeistEvents.Hacking
             
         }
 
-        private void DialogJackOut()
+        public void DialogJackOut()
         {
             var dialogScreenHelper = MainControl.InitDialogScreenHelper(jackOutDialogPrefab);
             var dialog = dialogScreenHelper.GetDialog<JackOutDialogControl>();

@@ -8,7 +8,7 @@ namespace AlvoNia.Agents.HeistEvents.Hacking.Nodes
         Interactive,
         Captured,
         Destroyed,
-        Disabled,
-        Revealed
+        Disabled = Interactive,
+        Revealed = Noninteractive
     }
 }

@@ -1,0 +1,98 @@
+using System.Linq;
+using Agents.Common;
+using Agents.HeistEvents;
+using Agents.HeistEvents.Hacking;
+using Agents.HeistEvents.Hacking.Nodes;
+using Agents.Hub;
+using Agents.Main;
+using Agents.MainMenu;
+using Agents.UI.Components;
+using Agents.UI.ScreenHelpers;
+using AlvoNia.Agents.HeistEvents.Hacking.Nodes;
+using CALRIVAN.Generics;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class HackingTests
+    {
+        private static HackingControl Hacking(GameRun run)
+        {
+            var main = run.Start();
+            ((MainMenuControl)main.activeScreen).profileSlotsList[0].empty.GetComponent<Button>().onClick.Invoke();
+            run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
+            main.PreloadHeist("heist_1", new Animation.Callback(() =>
+            {
+                main.SetCurrentHeist(main.heistRegistry.heists["heist_1"], true);
+                main.Transition(MainControl.Trigger.GoToHeist);
+            }));
+            foreach (var step in new[] { "intro", "hacking" })
+            {
+                run.Until(() => main.activeScreen is HeistEventScreenControl { state: ScreenControl.State.Resumed });
+                ((HeistEventScreenControl)main.activeScreen).FinalizeNode();
+                run.Until(() => main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true } || step == "hacking");
+                EventSystem.current.SetSelectedGameObject(GameObject.Find("hacking"));
+                if (step == "intro") main.InputActions().FindAction("UI/Submit").Perform();
+            }
+            run.Until(() => main.activeScreen is HackingControl hacking && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            return (HackingControl)main.activeScreen;
+        }
+
+        private static void Play(GameRun run, HackingControl hacking, string card, string node, System.Action<HackingNodeControl> hovered = null)
+        {
+            EventSystem.current.SetSelectedGameObject(hacking.cardsControl.Hand().Cards().First(c => c.cardId == card).ObtainView().gameObject);
+            run.Main.InputActions().FindAction("UI/Submit").Perform();
+            Mouse.current.position.value = new Vector2(1800, 1000);
+            run.Until(() => hacking.Model.nodeSelector.IsSelecting());
+            var target = Node(hacking, node);
+            Mouse.current.position.value = target.transform.position;
+            run.Until(() => target.cursorHover);
+            hovered?.Invoke(target);
+            run.Main.InputActions().FindAction("UI/Click").Perform();
+            run.Until(() => hacking.Model.ActivatedCard() == null && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+        }
+
+        private static HackingNodeControl Node(HackingControl hacking, string name) => hacking.Model.nodes.First(node => node.name == name);
+
+        [Fact]
+        public void TheEncounterOpensWithTheInitNodeCapturedItsNeighboursRevealedTheHandDrawnAndTheTurnsShown()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            Assert.Equal(11, hacking.Model.nodes.Count);
+            Assert.Equal(HackingNodeState.Captured, Node(hacking, "init").CurrentStats().state);
+            Assert.All(new[] { "end", "bridge", "relay", "barrier" }, name => Assert.Equal(HackingNodeState.Interactive, Node(hacking, name).CurrentStats().state));
+            Assert.Equal(HackingNodeState.Invisible, Node(hacking, "ravens").CurrentStats().state);
+            Assert.Equal(3, hacking.cardsControl.Hand().CardsCount());
+            Assert.Equal("5", hacking.View.currentTurnIndicatorTMP.text);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AHackLowersAStrengthCapturesAtZeroWithItsLootDestroysBelowZeroAndTheTrashDiscardsACard()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            var money = run.Main.CurrentProgressScope().GetMoney();
+            Play(run, hacking, "hack", "bridge", bridge => Assert.Equal(bridge.View.previewCapturedIcon, bridge.View.previewIconImage.sprite));
+            Assert.Equal(HackingNodeState.Captured, Node(hacking, "bridge").CurrentStats().state);
+            Assert.Equal(HackingNodeState.Interactive, Node(hacking, "ravens").CurrentStats().state);
+            Assert.Equal(money + 50, run.Main.CurrentProgressScope().GetMoney());
+            var dialog = (MessageDialogControl)run.Helper<DialogScreenHelper>().dialog;
+            Assert.Equal("Loot", dialog.titleNameplate.text.text);
+            dialog.primaryBtn.GetComponent<Button>().onClick.Invoke();
+            Play(run, hacking, "capture", "trash");
+            Assert.Equal(new[] { "hack", "capture" }, hacking.cardsControl.Garbage().Cards().Select(card => card.cardId));
+            Assert.Equal(HackingNodeState.Interactive, Node(hacking, "relay").CurrentStats().state);
+            hacking.tableControl.endTurnBtn.onClick.Invoke();
+            run.Until(() => hacking.Model.currentTurn == 4 && hacking.cardsControl.Hand().CardsCount() == 3 && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Play(run, hacking, "hack", "relay");
+            Assert.Equal(HackingNodeState.Destroyed, Node(hacking, "relay").CurrentStats().state);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
