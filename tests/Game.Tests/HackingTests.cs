@@ -2,6 +2,7 @@ using System.Linq;
 using Agents.Common;
 using Agents.HeistEvents;
 using Agents.HeistEvents.Hacking;
+using Agents.HeistEvents.Hacking.Dialog;
 using Agents.HeistEvents.Hacking.Nodes;
 using Agents.Hub;
 using Agents.Main;
@@ -92,6 +93,66 @@ namespace Game.Tests
             run.Until(() => hacking.Model.currentTurn == 4 && hacking.cardsControl.Hand().CardsCount() == 3 && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
             Play(run, hacking, "hack", "relay");
             Assert.Equal(HackingNodeState.Destroyed, Node(hacking, "relay").CurrentStats().state);
+            Assert.Empty(Engine.Errors);
+        }
+
+        private static MessageDialogControl Dialog(GameRun run, string title)
+        {
+            run.Until(() => run.Helper<DialogScreenHelper>() is { state: ScreenControl.State.Resumed });
+            var dialog = (MessageDialogControl)run.Helper<DialogScreenHelper>().dialog;
+            Assert.Equal(title, dialog.titleNameplate.text.text);
+            return dialog;
+        }
+
+        private static void Click(Component button) => button.GetComponent<Button>().onClick.Invoke();
+
+        [Fact]
+        public void CapturingThePrimaryObjectiveOpensTheObjectiveCompleteDialogAndJackingOutFinishesTheNode()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            Play(run, hacking, "capture", "end");
+            Assert.True(hacking.Model.objectivesCompleted);
+            Assert.Equal("Checked", Node(hacking, "end").objectiveCollapsedItem.checkboxImage.sprite.name);
+            Click(Dialog(run, "Objectives complete").primaryBtn);
+            run.Until(() => run.Main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true });
+            Assert.Equal("break_2", run.Main.HeistProgress().GetTeamState(Logic.Heist.HeistTeam.TeamA).lastNodeId);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheJackOutButtonAndTheGamepadOpenTheJackOutDialogAndJackingOutWithoutTheObjectivesFails()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            var alertness = run.Main.HeistProgress().CurrentAlertness();
+            Click(hacking.jackOutBtn);
+            Click(((JackOutDialogControl)Dialog(run, "Jack out?")).secondaryBtn);
+            run.Until(() => run.Main.activeScreen == hacking && hacking.state == ScreenControl.State.Resumed);
+            Gamepad.current = new Gamepad();
+            run.Main.MainPlayerInput().SwitchCurrentControlScheme("Gamepad");
+            run.Main.InputActions().FindAction("Cards/JackOut").Perform();
+            Click(Dialog(run, "Jack out?").primaryBtn);
+            run.Until(() => run.Main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true });
+            Assert.Equal(alertness + 1, run.Main.HeistProgress().CurrentAlertness());
+            Assert.Equal("start", run.Main.HeistProgress().GetTeamState(Logic.Heist.HeistTeam.TeamA).lastNodeId);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void WhenTheTurnsRunOutTheHackingFailsRollsTheRunBackAndRaisesTheAlertness()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            var alertness = run.Main.HeistProgress().CurrentAlertness();
+            for (var turn = 5; turn > 0; turn--)
+            {
+                run.Until(() => hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+                Click(hacking.tableControl.endTurnBtn);
+            }
+            Click(Dialog(run, "Hacking failed").primaryBtn);
+            run.Until(() => run.Main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true });
+            Assert.Equal(alertness + 1, run.Main.HeistProgress().CurrentAlertness());
             Assert.Empty(Engine.Errors);
         }
     }
