@@ -43,7 +43,7 @@ namespace Game.Tests
             return (HackingControl)main.activeScreen;
         }
 
-        private static void Play(GameRun run, HackingControl hacking, string card, string node, System.Action<HackingNodeControl> hovered = null)
+        private static void Play(GameRun run, HackingControl hacking, string card, string node, System.Action<HackingNodeControl> hovered = null, bool played = true)
         {
             EventSystem.current.SetSelectedGameObject(hacking.cardsControl.Hand().Cards().First(c => c.cardId == card).ObtainView().gameObject);
             run.Main.InputActions().FindAction("UI/Submit").Perform();
@@ -54,7 +54,7 @@ namespace Game.Tests
             run.Until(() => target.cursorHover);
             hovered?.Invoke(target);
             run.Main.InputActions().FindAction("UI/Click").Perform();
-            run.Until(() => hacking.Model.ActivatedCard() == null && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            if (played) run.Until(() => hacking.Model.ActivatedCard() == null && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
         }
 
         private static HackingNodeControl Node(HackingControl hacking, string name) => hacking.Model.nodes.First(node => node.name == name);
@@ -153,6 +153,45 @@ namespace Game.Tests
             Click(Dialog(run, "Hacking failed").primaryBtn);
             run.Until(() => run.Main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true });
             Assert.Equal(alertness + 1, run.Main.HeistProgress().CurrentAlertness());
+            Assert.Empty(Engine.Errors);
+        }
+
+        private static void EndTurn(GameRun run, HackingControl hacking, int turn)
+        {
+            Click(hacking.tableControl.endTurnBtn);
+            run.Until(() => hacking.Model.currentTurn == turn && hacking.cardsControl.Hand().CardsCount() == 3 && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+        }
+
+        [Fact]
+        public void TheNodeKindsActAsTheirClassesSay()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            Assert.All(new[] { "heimdall", "barrier", "jormungandr" }, name => Assert.Equal(4, Node(hacking, name).CurrentStats().strength));
+            Play(run, hacking, "hack", "bridge");
+            Click(Dialog(run, "Loot").primaryBtn);
+            Play(run, hacking, "capture", "tracer");
+            Assert.Equal("6", hacking.View.currentTurnIndicatorTMP.text);
+            Play(run, hacking, "install_vukodlak", "ravens");
+            Assert.Equal("noise", hacking.cardsControl.Hand().Cards().Single().cardId);
+            Assert.Equal(HackingNodeState.Captured, Node(hacking, "garmr").CurrentStats().state);
+            EndTurn(run, hacking, 5);
+            Assert.Equal(7, Node(hacking, "jormungandr").CurrentStats().strength);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AnInstalledVirusActsAtEachTurnStartAndANodeHoldingOneRefusesAnother()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            Play(run, hacking, "install_vukodlak", "barrier");
+            Assert.Equal("vukodlak", Node(hacking, "barrier").CurrentStats().virusId);
+            EndTurn(run, hacking, 4);
+            Assert.Equal(3, Node(hacking, "barrier").CurrentStats().strength);
+            Play(run, hacking, "install_vukodlak", "barrier", played: false);
+            run.Until(() => hacking.tableControl.View.messageNodeAlreadyHasVirus.state == UnityEngine.Playables.PlayState.Playing);
+            Assert.True(hacking.Model.nodeSelector.IsSelecting());
             Assert.Empty(Engine.Errors);
         }
     }
