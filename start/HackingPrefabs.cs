@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
+using AlvoNia.Agents.Common;
+using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.DeckScreen;
 using Agents.HeistEvents.Hacking;
 using Agents.HeistEvents.Hacking.Cards;
 using Agents.HeistEvents.Hacking.Dialog;
@@ -17,12 +20,14 @@ using Agents.HeistEvents.Hacking.Table.Hand;
 using Agents.Main;
 using Agents.UI.Components;
 using AlvoNia.Agents.HeistEvents.Hacking.Nodes;
+using AlvoNia.Agents.UI.Components;
 using CALRIVAN.Generics;
 using CALRIVAN.Interaction;
 using CALRIVAN.Queue.CardItems.Common.Misc;
 using CALRIVAN.Queue.CardItems.Hacking.StatusEffect;
 using CALRIVAN.Queue.CardItems.Hacking.Targeting;
 using CALRIVAN.Serialization;
+using FMODUnity;
 using Agents.Misc;
 using Combat;
 using TMPro;
@@ -172,7 +177,35 @@ namespace Start
             hacking.jackOutDialogPrefab = Dialog<JackOutDialogControl>("JackOutDialog");
             hacking.jackOutDialogPrefab.secondaryBtn = Button(hacking.jackOutDialogPrefab.gameObject, "SecondaryButton").GetComponent<HGButton>();
             hacking.connectionTracedDialogPrefab = Dialog<MessageDialogControl>("ConnectionTracedDialog");
+            hacking.deckScreenHelper = DeckScreen();
             return hacking;
+        }
+
+        private static DeckScreenControl DeckScreen()
+        {
+            var screen = Screen<DeckScreenControl>("HackingDeckScreen");
+            var ui = screen.UI.gameObject;
+            var view = screen.gameObject.AddComponent<DeckScreenView>();
+            (view.canvasGroup, view.cardScale, view.characterClass) = (screen.UIGroup, Vector3.one, Plate(ui, "Class"));
+            (view.deckCount, view.garbageCount) = (Tmp(ui, "DeckCount"), Tmp(ui, "GarbageCount"));
+            (screen.hackingOverride, screen.closingX) = (true, Button(ui, "Close", screen.OnCloseBtnClick).GetComponent<HGButton>());
+            screen.cardInspectPrefab = Addressables.Prefabs["CardInspect"].GetComponent<CardInspectControl>();
+            screen.tabController = Get<TabController>(ui, "Tabs");
+            screen.tabController.tabs = new[] { "Garbage", "Deck" }.Select(tag =>
+            {
+                var content = Child(screen.tabController.gameObject, tag + "Content", typeof(ScrollRect));
+                var grid = Child(Child(content, "Viewport", typeof(RectMask2D)), "Grid");
+                return new TabController.TabItem
+                {
+                    tabTag = tag, tabAnimator = Get<Animator>(screen.tabController.gameObject, tag), tabContent = (RectTransform)content.transform, tabScrollContent = (RectTransform)grid.transform
+                };
+            }).ToList();
+            (view.garbageGrid, view.deckGrid) = (screen.tabController.tabs[0].tabScrollContent, screen.tabController.tabs[1].tabScrollContent);
+            var slot = Get<CardSlotControl>(_prefabs.gameObject, "HackingDeckSlot", typeof(Selectable));
+            (slot.selectable, slot.pointer) = (slot.GetComponent<Selectable>(), Child(slot.gameObject, "Pointer").transform);
+            (slot.clickEmitter, slot.clickDisabledEmitter, slot.hoverEmitter) = (Get<StudioEventEmitter>(slot.gameObject, "Click"), Get<StudioEventEmitter>(slot.gameObject, "ClickDisabled"), Get<StudioEventEmitter>(slot.gameObject, "Hover"));
+            screen.cardSlotPrefab = slot;
+            return screen;
         }
 
         private static HackingNodeControl Node(GameObject content, string name, Type type, Type viewType, int strength, HackingNodeState state, float x, float y)

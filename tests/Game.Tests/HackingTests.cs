@@ -1,6 +1,7 @@
 using System.Linq;
 using Agents.Common;
 using Agents.HeistEvents;
+using Agents.HeistEvents.Combat.DeckScreen;
 using Agents.HeistEvents.Hacking;
 using Agents.HeistEvents.Hacking.Dialog;
 using Agents.HeistEvents.Hacking.Nodes;
@@ -192,6 +193,26 @@ namespace Game.Tests
             Play(run, hacking, "install_vukodlak", "barrier", played: false);
             run.Until(() => hacking.tableControl.View.messageNodeAlreadyHasVirus.state == UnityEngine.Playables.PlayState.Playing);
             Assert.True(hacking.Model.nodeSelector.IsSelecting());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheDeckButtonAndTheGarbageInspectActionOpenTheDeckScreen()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            Play(run, hacking, "hack", "barrier");
+            Click(hacking.tableControl.deckBtn);
+            run.Until(() => run.Helper<DeckScreenControl>() is { state: ScreenControl.State.Resumed });
+            var screen = run.Helper<DeckScreenControl>();
+            Assert.Equal(("0", "1"), (screen.View.deckCount.text, screen.View.garbageCount.text));
+            Assert.Equal("Deck", screen.tabController.SelectedTab.tabTag);
+            Click(screen.closingX);
+            run.Until(() => hacking.state == ScreenControl.State.Resumed);
+            run.Main.InputActions().FindAction("Cards/GarbageInspect").Perform();
+            run.Until(() => run.Helper<DeckScreenControl>() is { state: ScreenControl.State.Resumed });
+            Assert.Equal("Garbage", run.Helper<DeckScreenControl>().tabController.SelectedTab.tabTag);
+            Assert.Single(run.Helper<DeckScreenControl>().View.garbageGrid.GetComponentsInChildren<AlvoNia.Agents.Common.CardSlotControl>());
             Assert.Empty(Engine.Errors);
         }
     }
