@@ -126,9 +126,10 @@ namespace Start
             {
                 { "MainMenu", Register("MainMenu", MainMenu().gameObject) }
             };
-            Register("Hub", Hub().gameObject);
-            HeistMapPrefabs.Build(control);
+            CampaignPrefabs.Build(control);
             ScreenPrefabs.Build(control, _prefabs);
+            HeistMapPrefabs.Build(control);
+            StoryPrefabs.Build(control);
             HackingPrefabs.Build(control);
 
             Engine.LoadScene(new[] { main, DevTools() }.Concat(scene == null ? new GameObject[0] : new[] { DevScene(control, scene) }).ToArray());
@@ -299,22 +300,6 @@ namespace Start
             var slot = Child(parent, name, typeof(Button), typeof(MainMenuProfileSlot)).GetComponent<MainMenuProfileSlot>();
             slot.index = index;
             return slot;
-        }
-
-        private static HubControl Hub()
-        {
-            var hub = Screen<HubControl>("Hub");
-            hub.gameObject.AddComponent<Model>();
-            hub.gameObject.AddComponent<HubView>();
-            var ui = hub.UI.gameObject;
-            hub.scrollView = Child(ui, "ScrollView", typeof(ScrollRect)).GetComponent<ScrollRect>();
-            hub.scrollView.viewport = (RectTransform)Child(hub.scrollView.gameObject, "Viewport").transform;
-            hub.scrollView.content = (RectTransform)Child(hub.scrollView.viewport.gameObject, "Content").transform;
-            var objectives = Child(ui, "Objectives", typeof(Animator), typeof(IntermissionObjectivesList)).GetComponent<IntermissionObjectivesList>();
-            objectives.animator = objectives.GetComponent<Animator>();
-            objectives.layout = Child(objectives.gameObject, "Layout", typeof(FlowLayoutGroup)).GetComponent<FlowLayoutGroup>();
-            hub.objectivesList = objectives;
-            return hub;
         }
 
         private static PauseMenuControl PauseMenu()

@@ -1,13 +1,9 @@
 using System.Linq;
 using Agents.Common;
-using Agents.HeistEvents;
 using Agents.HeistEvents.Combat.DeckScreen;
 using Agents.HeistEvents.Hacking;
 using Agents.HeistEvents.Hacking.Dialog;
 using Agents.HeistEvents.Hacking.Nodes;
-using Agents.Hub;
-using Agents.Main;
-using Agents.MainMenu;
 using Agents.UI.Components;
 using Agents.UI.ScreenHelpers;
 using AlvoNia.Agents.HeistEvents.Hacking.Nodes;
@@ -24,24 +20,11 @@ namespace Game.Tests
     {
         private static HackingControl Hacking(GameRun run)
         {
-            var main = run.Start();
-            ((MainMenuControl)main.activeScreen).profileSlotsList[0].empty.GetComponent<Button>().onClick.Invoke();
-            run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
-            main.PreloadHeist("heist_1", new Animation.Callback(() =>
-            {
-                main.SetCurrentHeist(main.heistRegistry.heists["heist_1"], true);
-                main.Transition(MainControl.Trigger.GoToHeist);
-            }));
-            foreach (var step in new[] { "intro", "hacking" })
-            {
-                run.Until(() => main.activeScreen is HeistEventScreenControl { state: ScreenControl.State.Resumed });
-                ((HeistEventScreenControl)main.activeScreen).FinalizeNode();
-                run.Until(() => main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true } || step == "hacking");
-                EventSystem.current.SetSelectedGameObject(GameObject.Find("hacking"));
-                if (step == "intro") main.InputActions().FindAction("UI/Submit").Perform();
-            }
-            run.Until(() => main.activeScreen is HackingControl hacking && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
-            return (HackingControl)main.activeScreen;
+            HeistMapTests.HeistMap(run);
+            HeistMapTests.Submit(run, "hacking");
+            HeistMapTests.Event(run, "Cutscene").FinalizeNode();
+            run.Until(() => run.Main.activeScreen is HackingControl hacking && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            return (HackingControl)run.Main.activeScreen;
         }
 
         private static void Play(GameRun run, HackingControl hacking, string card, string node, System.Action<HackingNodeControl> hovered = null, bool played = true)

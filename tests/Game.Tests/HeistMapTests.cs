@@ -1,15 +1,17 @@
 using System.Linq;
 using Agents.HeistEvents;
+using Agents.HeistEvents.Exit;
 using Agents.HeistMap;
 using Agents.HeistMap.Nodes;
 using Agents.Hub;
 using Agents.Main;
 using Agents.MainMenu;
 using Agents.PauseMenu;
-using Agents.HeistEvents.Exit;
-using Logic.Heist;
+using Agents.WorldMap;
+using Agents.WorldMap.MissionModal;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
+using Logic.Heist;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -20,10 +22,10 @@ namespace Game.Tests
 {
     public class HeistMapTests
     {
-        private static MainControl HeistMap(GameRun run)
+        internal static MainControl HeistMap(GameRun run)
         {
             var main = NewGame(run);
-            StartHeist(main);
+            StartHeist(run);
             Event(run, "Cutscene").FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             return main;
@@ -37,26 +39,26 @@ namespace Game.Tests
             return main;
         }
 
-        private static void StartHeist(MainControl main) =>
-            main.PreloadHeist("heist_1", new Animation.Callback(() =>
-            {
-                main.SetCurrentHeist(main.heistRegistry.heists["heist_1"], true);
-                main.Transition(MainControl.Trigger.GoToHeist);
-            }));
-
-        private static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
-
-        private static NodeItemControl Node(MainControl main, string name) =>
-            Map(main).stages.Values.SelectMany(stage => stage.nodes).First(node => node.name == name);
-
-        private static HeistEventScreenControl Event(GameRun run, string name)
+        private static void StartHeist(GameRun run)
         {
-            run.Until(() => run.Main.activeScreen is HeistEventScreenControl screen && screen.state == ScreenControl.State.Resumed);
-            Assert.Equal(name + "(Clone)", run.Main.activeScreen.name);
-            return (HeistEventScreenControl)run.Main.activeScreen;
+            ((HubControl)run.Main.activeScreen).UI.transform.Find("Buttons/WorldMap").GetComponent<Button>().onClick.Invoke();
+            run.Until(() => run.Main.activeScreen is WorldMapControl { state: ScreenControl.State.Resumed });
+            ((WorldMapControl)run.Main.activeScreen).scrollView.content.Find("heist_1").GetComponent<Button>().onClick.Invoke();
+            run.Helper<MissionModalControl>().dialog.primaryBtn.GetComponent<Button>().onClick.Invoke();
         }
 
-        private static void Submit(GameRun run, string node)
+        internal static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
+
+        internal static NodeItemControl Node(MainControl main, string name) =>
+            Map(main).stages.Values.SelectMany(stage => stage.nodes).First(node => node.name == name);
+
+        internal static HeistEventScreenControl<Model, View> Event(GameRun run, string name)
+        {
+            run.Until(() => run.Main.activeScreen is { state: ScreenControl.State.Resumed } screen && screen.name == name + "(Clone)");
+            return run.Main.activeScreen as HeistEventScreenControl<Model, View>;
+        }
+
+        internal static void Submit(GameRun run, string node)
         {
             EventSystem.current.SetSelectedGameObject(Node(run.Main, node).gameObject);
             run.Main.InputActions().FindAction("UI/Submit").Perform();
@@ -193,6 +195,11 @@ namespace Game.Tests
             main.InputActions().FindAction("HeistMap/AssetsToggle").Perform();
             Assert.False(map.objectivesAnimator.GetBool("Collapsed"));
             Assert.False(map.assetsAnimator.GetBool("Collapsed"));
+            main.InputActions().FindAction("HeistMap/TeamDeckbuilder").Perform();
+            Assert.IsType<Agents.DeckBuilder.DeckBuilderControl>(main.activeScreenHelpers.Single());
+            main.DismissHelperScreen();
+            main.InputActions().FindAction("HeistMap/TeamCharacterScreen").Perform();
+            Assert.IsType<AlvoNia.Agents.CharacterScreen.CharacterScreenControl>(main.activeScreenHelpers.Single());
             Assert.Empty(Engine.Errors);
         }
 
@@ -233,7 +240,7 @@ namespace Game.Tests
             Assert.False(main.currentProgress.activeHeist);
             Assert.Equal("done", main.ProgressState("HEIST::heist_1"));
             Assert.Equal("done", main.ProgressState("NODE::heist_1"));
-            StartHeist(main);
+            StartHeist(run);
             Event(run, "Cutscene").FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");
@@ -248,7 +255,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             var main = NewGame(run);
-            StartHeist(main);
+            StartHeist(run);
             Event(run, "Cutscene");
             main = Continue(run);
             Event(run, "Cutscene").FinalizeNode();
