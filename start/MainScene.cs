@@ -130,6 +130,7 @@ namespace Start
             ScreenPrefabs.Build(control, _prefabs);
             HeistMapPrefabs.Build(control);
             StoryPrefabs.Build(control);
+            HackingPrefabs.Build(control);
 
             Engine.LoadScene(new[] { main, DevTools() }.Concat(scene == null ? new GameObject[0] : new[] { DevScene(control, scene) }).ToArray());
             return control;
