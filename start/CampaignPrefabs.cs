@@ -32,7 +32,6 @@ namespace Start
             Register("Hub", Hub(hub).gameObject);
             Register("WorldMap", WorldMap().gameObject);
             Register("Riviera", Riviera().gameObject);
-            Register("ContactEvent", IntermissionEvent("ContactEvent", "contact").gameObject);
             Register("DebriefEvent", IntermissionEvent("DebriefEvent", "debrief").gameObject);
             Register("HeistMap", Screen<SimpleScreenControl>("HeistMap").gameObject);
             control.screenMap.Add("Masterplan", Register("Masterplan", Masterplan().gameObject));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Agents.Common;
 using Agents.HeistEvents.Choice;
 using Agents.HeistEvents.Choice.ChoicesList;
 using Agents.HeistEvents.Combat.EncounterResult;
@@ -33,7 +34,12 @@ namespace Start
         public static void Build(MainControl main)
         {
             var failed = Failed();
-            Addressables.Prefabs["Dialogue"] = Dialogue(failed).gameObject;
+            Addressables.Prefabs["Dialogue"] = Dialogue("Dialogue", failed, "Guard").gameObject;
+            var contact = Dialogue("ContactEvent", failed, "Contact");
+            contact.dialogueGraph = Addressables.LoadAssetAsync<TextAsset>("intermission_1_contact").WaitForCompletion();
+            contact.exitEvents[0] = new UnityEvent();
+            contact.exitEvents[0].AddPersistentListener(contact.gameObject.AddComponent<IntermissionControl>().FinishIntermissionEvent, "contact");
+            Addressables.Prefabs["ContactEvent"] = contact.gameObject;
             Addressables.Prefabs["Choice"] = Choice(failed).gameObject;
             Addressables.Prefabs["Cutscene"] = Cutscene().gameObject;
             var exit = Screen<ExitControl>("DemoExitScreen");
@@ -117,16 +123,16 @@ namespace Start
             return item;
         }
 
-        private static DialogueControl Dialogue(EventResultControl failed)
+        private static DialogueControl Dialogue(string name, EventResultControl failed, string other)
         {
-            var dialogue = Screen<DialogueControl>("Dialogue");
+            var dialogue = Screen<DialogueControl>(name);
             dialogue.gameObject.AddComponent<Model>();
             var view = dialogue.gameObject.AddComponent<DialogueView>();
             var ui = dialogue.UI.gameObject;
             var click = Button(ui, "ClickArea", dialogue.OnPointerClick);
             click.gameObject.AddComponent<Image>();
             ((RectTransform)click.transform).sizeDelta = new Vector2(1920, 1080);
-            dialogue.actors = new[] { Actor(ui, "Alex", ActorColor.Blue), Actor(ui, "Guard", ActorColor.Red) };
+            dialogue.actors = new[] { Actor(ui, "Alex", ActorColor.Blue), Actor(ui, other, ActorColor.Red) };
             var exit = new UnityEvent();
             exit.AddPersistentListener(dialogue.FinalizeNode);
             dialogue.exitEvents = new List<UnityEvent> { exit };

@@ -2,6 +2,7 @@ using System.Linq;
 using Agents.BlackMarket;
 using Agents.DeckBuilder;
 using Agents.HeistEvents;
+using Agents.HeistEvents.Dialogue;
 using Agents.HeistMap;
 using Agents.Hub;
 using Agents.MainMenu;
@@ -54,7 +55,14 @@ namespace Game.Tests
         {
             Mouse.current.position.value = Content(hub.scrollView, eventName).transform.position;
             Perform(run, "UI/Click");
-            Click(Open<SimpleScreenControl>(run), "Finish");
+            if (eventName == "debrief")
+                Click(Open<SimpleScreenControl>(run), "Finish");
+            else
+            {
+                Open<DialogueControl>(run);
+                Perform(run, "UI/Submit");
+                Perform(run, "UI/Submit");
+            }
             return Open<T>(run);
         }
 

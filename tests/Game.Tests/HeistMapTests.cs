@@ -31,7 +31,7 @@ namespace Game.Tests
             return main;
         }
 
-        private static MainControl NewGame(GameRun run)
+        internal static MainControl NewGame(GameRun run)
         {
             var main = run.Start();
             ((MainMenuControl)main.activeScreen).profileSlotsList[0].empty.GetComponent<Button>().onClick.Invoke();
@@ -39,7 +39,7 @@ namespace Game.Tests
             return main;
         }
 
-        private static void StartHeist(GameRun run)
+        internal static void StartHeist(GameRun run)
         {
             ((HubControl)run.Main.activeScreen).UI.transform.Find("Buttons/WorldMap").GetComponent<Button>().onClick.Invoke();
             run.Until(() => run.Main.activeScreen is WorldMapControl { state: ScreenControl.State.Resumed });

@@ -4,9 +4,12 @@ using Agents.HeistEvents.Combat.EncounterResult;
 using Agents.HeistEvents.Cutscene;
 using Agents.HeistEvents.Dialogue;
 using Agents.HeistEvents.Exit;
+using Agents.Hub;
 using Agents.Main;
 using Agents.MainMenu;
+using Agents.PauseMenu;
 using Agents.SettingsMenu;
+using Agents.WorldMap;
 using CALRIVAN.Generics;
 using TMPro;
 using UnityEngine;
@@ -117,10 +120,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ACutsceneShowsSubtitlesAndEscapeOpensItsOwnPauseWhichSkipsItToTheNextEvent()
+        public void ACutscenePlaysToItsEndShowsSubtitlesAndEscapeOpensItsOwnPauseWhichSkipsItToTheNextEvent()
         {
             using var run = new GameRun();
-            var main = HeistMap(run);
+            var main = NewGame(run);
+            StartHeist(run);
+            Event(run, "Cutscene");
+            var opened = Time.time;
+            run.Until(() => Map(main) is { interaction: true });
+            Assert.True(Time.time - opened >= Start.StoryPrefabs.CutsceneDuration);
+            Assert.Equal("start", main.HeistProgress().GetTeamState(Logic.Heist.HeistTeam.TeamA).lastNodeId);
             Submit(run, "hacking");
             run.Until(() => main.activeScreen is CutsceneControl cutscene && Text(cutscene.subtitles.transform) != "");
             var subtitles = ((CutsceneControl)main.activeScreen).subtitles;
@@ -131,6 +140,41 @@ namespace Game.Tests
             main.activeScreenHelpers[0].UI.transform.Find("Skip").GetComponent<Button>().onClick.Invoke();
             Event(run, "Hacking");
             Assert.True(Time.time - skipped < Start.StoryPrefabs.CutsceneDuration - 1);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ThePauseMenuSkipsACutsceneAtOnce()
+        {
+            using var run = new GameRun();
+            var main = NewGame(run);
+            StartHeist(run);
+            Event(run, "Cutscene");
+            Perform(run, "UI/Pause");
+            var (skip, skipped) = (run.Helper<PauseMenuControl>().skipCutsceneBtn, Time.time);
+            Assert.True(skip.activeSelf);
+            skip.GetComponent<Button>().onClick.Invoke();
+            run.Until(() => Map(main) is { interaction: true });
+            Assert.True(Time.time - skipped < Start.StoryPrefabs.CutsceneDuration - 1);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheContactEventFromTheHubRunsItsOwnDialogueWhoseEndFinishesTheEvent()
+        {
+            using var run = new GameRun();
+            var main = NewGame(run);
+            Mouse.current.position.value = ((HubControl)main.activeScreen).scrollView.content.Find("contact").position;
+            Perform(run, "UI/Click");
+            run.Until(() => main.activeScreen is DialogueControl { state: ScreenControl.State.Resumed });
+            var dialogue = (DialogueControl)main.activeScreen;
+            var lines = dialogue.GetComponent<DialogueView>().textContent.transform;
+            Assert.Equal(("Contact", "We have a job. A bank, a vault and no questions."), (dialogue.rightActorTitleText.text, Text(lines.GetChild(0))));
+            Perform(run, "UI/Submit");
+            Assert.Equal("Count me in. I'll look at the map.", Text(lines.GetChild(1)));
+            Perform(run, "UI/Submit");
+            run.Until(() => main.activeScreen is WorldMapControl { state: ScreenControl.State.Resumed });
+            Assert.Equal("done", main.ProgressState("EVENT::contact"));
             Assert.Empty(Engine.Errors);
         }
 
