@@ -60,10 +60,10 @@ namespace Start
             public List<CharacterState> items;
         }
 
-        private static Transform _prefabs;
+        internal static Transform _prefabs;
         private static GamepadIconControl _gamepadIcon;
 
-        public static MainControl Build()
+        public static MainControl Build(Func<MainControl, ScreenControl> devScreen = null)
         {
             Engine.Reset();
             var prefabs = new GameObject("Prefabs");
@@ -73,6 +73,7 @@ namespace Start
 
             var main = new GameObject("Main");
             main.SetActive(false);
+            var scene = devScreen == null ? null : main.AddComponent<SceneObjects>();
             var control = main.AddComponent<MainControl>();
             main.AddComponent<EventSystem>();
             var inputModule = main.AddComponent<InputSystemUIInputModule>();
@@ -125,6 +126,8 @@ namespace Start
                 { "MainMenu", Register("MainMenu", MainMenu().gameObject) }
             };
             Register("Hub", Hub().gameObject);
+            CombatPrefabs.Build(control);
+            if (scene != null) scene.Place(control, devScreen(control));
 
             main.SetActive(true);
             return control;
@@ -132,7 +135,7 @@ namespace Start
 
         private static T Asset<T>(string key) where T : ScriptableObject => Addressables.LoadAssetAsync<T>(key).WaitForCompletion();
 
-        private static AssetReference Register(string key, GameObject prefab)
+        internal static AssetReference Register(string key, GameObject prefab)
         {
             Addressables.Prefabs[key] = prefab;
             return new AssetReference(key);
@@ -149,7 +152,7 @@ namespace Start
             return asset;
         }
 
-        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        internal static GameObject Child(GameObject parent, string name, params Type[] components)
         {
             var child = new GameObject(name, typeof(RectTransform));
             child.transform.SetParent(parent.transform, false);
@@ -157,7 +160,7 @@ namespace Start
             return child;
         }
 
-        private static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
+        internal static T Screen<T>(string name, Transform parent = null) where T : ScreenControl
         {
             var root = new GameObject(name);
             root.transform.SetParent(parent ?? _prefabs, false);
@@ -187,7 +190,7 @@ namespace Start
             return icon;
         }
 
-        private static Button Button(GameObject parent, string name, UnityAction onClick = null)
+        internal static Button Button(GameObject parent, string name, UnityAction onClick = null)
         {
             var button = Child(parent, name, typeof(Button), typeof(CanvasGroup), typeof(HGButton));
             Child(button, "Text", typeof(TextMeshProUGUI));
@@ -195,7 +198,7 @@ namespace Start
             return button.GetComponent<Button>();
         }
 
-        private static Translate Text(GameObject parent, string name) =>
+        internal static Translate Text(GameObject parent, string name) =>
             Child(parent, name, typeof(TextMeshProUGUI), typeof(Translate)).GetComponent<Translate>();
 
         private static ScreenControl SplashScreen()
@@ -225,7 +228,7 @@ namespace Start
             return loading;
         }
 
-        private static T Dialog<T>(string name) where T : DialogControl
+        internal static T Dialog<T>(string name) where T : DialogControl
         {
             var root = new GameObject(name, typeof(RectTransform));
             root.transform.SetParent(_prefabs, false);

@@ -66,7 +66,8 @@ namespace CALRIVAN {
             lock (_lock) {
                 _state = QueueState.Running;
                 if (_coordinatorCoroutine == null) {
-                    _coordinatorCoroutine = owner.StartCoroutine(Coordinator());
+                    var coordinator = owner.StartCoroutine(Coordinator());
+                    if (_state == QueueState.Running) _coordinatorCoroutine = coordinator;
                 }
             }
         }

@@ -208,7 +208,7 @@ namespace Agents.HeistEvents.Combat
                     {HeistTeam.TeamA, debugTeamDefinition.teamDefinition}
                 }
             };
-            MainControl.SetCurrentHeist(heist);
+            MainControl.SetCurrentHeist(heist, false);
             MainControl.HeistProgress().SetActiveTeam(debugTeamDefinition);
             MainControl.HeistProgress().InitRun();
 

@@ -1,0 +1,393 @@
+using System;
+using System.Collections.Generic;
+using Agents.Common;
+using Agents.Common.Cards;
+using Agents.Common.Cards.CardInstance;
+using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.Players;
+using Agents.HeistEvents.Combat.Players.Avatars.Instance;
+using Agents.HeistEvents.Combat.Table;
+using Agents.HeistEvents.Combat.Table.Deck;
+using Agents.HeistEvents.Combat.Table.Garbage;
+using Agents.HeistEvents.Combat.Table.Grave;
+using Agents.HeistEvents.Combat.Table.Hand;
+using Agents.HeistEvents.Combat.Table.Equipment;
+using Agents.HeistEvents.Combat.Players.Avatars;
+using Agents.HeistEvents.Combat.Players.Avatars.Instance.HudNotification;
+using Agents.HeistEvents.Combat.Players.Cards;
+using Agents.HeistEvents.Combat.Tutorial;
+using Agents.UI.Components;
+using CALRIVAN.Interaction.DeckCardSelector;
+using Agents.Main;
+using Agents.Misc;
+using AlvoNia.Logic.AI;
+using AlvoNia.Agents.Common.Cards;
+using Spine.Unity;
+using VisualMockup;
+using CALRIVAN.Interaction;
+using CALRIVAN.Queue;
+using CALRIVAN.Queue.CardItems.Combat.Misc;
+using CALRIVAN.Queue.CardItems.Combat.Basic;
+using CALRIVAN.Queue.CardItems.Combat.StatusEffect;
+using CALRIVAN.Queue.CardItems.Combat.Targeting;
+using CALRIVAN.Queue.CardItems.Common.Basic;
+using CALRIVAN.Queue.CardItems.Common.Misc;
+using CALRIVAN.Serialization;
+using CALRIVAN.Generics;
+using Combat;
+using ScriptableObjects;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using UnityEngine.UI;
+using static Start.MainScene;
+
+namespace Start
+{
+    public static class CombatPrefabs
+    {
+        public const string DevCombatDefinition = "Combat_guards";
+
+        public static void Build(MainControl control)
+        {
+            Card("strike", 1, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), Damage(6), Discard());
+            Card("sweep", 2, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ALL), Pay(), Damage(3), Discard());
+            Card("guard_up", 1, CardInstanceStats.CardType.Utility, Target(PlayerSelector.Kind.SELF, PlayerSelector.Cardinality.ONE), Pay(), queue => queue.AddComponent<GiveShield>().shieldPoints = 5, Discard());
+            Card("taser", 2, CardInstanceStats.CardType.Special, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), queue => queue.AddComponent<GiveStun>(), Discard());
+            Card("rummage", 0, CardInstanceStats.CardType.Utility, Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<DrawCards>().count = 2, Discard());
+            var intent = Intent(_prefabs.gameObject, "Intent");
+            Enemy(Card("guard_punch", 1, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), Damage(3), Discard()), intent);
+            Enemy(Card("boss_crush", 1, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), Damage(50), Discard()), intent);
+            var notifications = ScriptableObject.CreateInstance<HudNotificationList>();
+            foreach (var type in new[] { "HP--negative", "HP--positive", "Miss", "Pass" }) notifications.items.Add(type, Notification(type));
+            var bottomPanel = BottomPanel();
+            Register("Player_Alex", Player("Player_Alex", notifications, bottomPanel).gameObject);
+            Register("Player_guard", Player("Player_guard", notifications, bottomPanel).gameObject);
+            Register("Combat", Combat().gameObject);
+        }
+
+        public static MainControl BuildDevCombat(string definition = DevCombatDefinition) => MainScene.Build(control =>
+        {
+            var combat = UnityEngine.Object.Instantiate(Addressables.Prefabs["Combat"], _prefabs).GetComponent<CombatControl>();
+            combat.gameObject.SetActive(false);
+            combat.transform.SetParent(null, false);
+            combat.devCombatDefinition = Addressables.LoadAssetAsync<CombatDefinition>(definition).WaitForCompletion();
+            combat.devGraph = Addressables.LoadAssetAsync<TextAsset>("DevCombatGraph").WaitForCompletion();
+            var dev = Child(combat.UI.gameObject, "DevCombat", typeof(DevCombatControl)).GetComponent<DevCombatControl>();
+            combat.devCombatControl = dev;
+            dev.playerSelector = Child(dev.gameObject, "Player", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            dev.cardsSelector = Child(dev.gameObject, "Card", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            Button(dev.gameObject, "Init", combat.DebugInit);
+            control.currentProgress = new SaveData { started = true };
+            foreach (var character in control.initialCharacterStates) control.currentProgress.SetCharacter(character.id, character);
+            return combat;
+        });
+
+        private static Action<GameObject> Target(PlayerSelector.Kind kind, PlayerSelector.Cardinality cardinality) => queue =>
+        {
+            var item = queue.AddComponent<SelectTargetPlayer>();
+            item.targetKind = kind;
+            item.targetCardinality = cardinality;
+        };
+
+        private static Action<GameObject> Discard() => queue => queue.AddComponent<MoveCardToGarbage>();
+
+        private static Action<GameObject> Pay() => queue => queue.AddComponent<PayAP>();
+
+        private static Action<GameObject> Damage(int points) => queue => queue.AddComponent<DealDamage>().damageHp = points;
+
+        private static CardTypeIcons _icons;
+        private static GameObject _keyword;
+
+        private static Nameplate Nameplate(GameObject parent, string name)
+        {
+            var nameplate = Child(parent, name, typeof(Nameplate)).GetComponent<Nameplate>();
+            nameplate.text = Child(nameplate.gameObject, "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            return nameplate;
+        }
+
+        private static CardInstanceControl Card(string id, int cost, CardInstanceStats.CardType type, params Action<GameObject>[] items)
+        {
+            if (_icons == null)
+            {
+                _icons = ScriptableObject.CreateInstance<CardTypeIcons>();
+                _icons.sprites = new GenericDictionary<CardInstanceStats.CardType, Sprite>();
+                foreach (CardInstanceStats.CardType t in Enum.GetValues(typeof(CardInstanceStats.CardType))) _icons.sprites[t] = new Sprite { name = "CardType" + t };
+                _keyword = new GameObject("Keyword", typeof(RectTransform));
+                _keyword.transform.SetParent(_prefabs, false);
+                Text(_keyword, "Title");
+                Text(_keyword, "Description");
+            }
+            var root = new GameObject("Card_" + id, typeof(RectTransform));
+            root.transform.SetParent(_prefabs, false);
+            var stats = root.AddComponent<CardInstanceStats>();
+            stats.costAP = cost;
+            stats.type = type;
+            stats.userActivable = true;
+            stats.discardable = true;
+            var card = root.AddComponent<CardInstanceControl>();
+            card.cardId = id;
+            var viewObject = Child(root, "View", typeof(Canvas), typeof(GraphicRaycaster), typeof(CardInstanceSelectable), typeof(CardInstanceView));
+            var view = viewObject.GetComponent<CardInstanceView>();
+            card.Model = stats;
+            card.View = view;
+            view.Control = card;
+            view.canvas = viewObject.GetComponent<Canvas>();
+            view.selectable = viewObject.GetComponent<CardInstanceSelectable>();
+            view.dockFill = (RectTransform)Child(viewObject, "DockFill").transform;
+            view.viewHolder = (RectTransform)Child(viewObject, "ViewHolder").transform;
+            var holder = view.viewHolder.gameObject;
+            view.activationLinePoint = Child(holder, "ActivationPoint").transform;
+            var front = Child(holder, "Front", typeof(CanvasGroup));
+            view.frontSide = front.GetComponent<CanvasGroup>();
+            view.backSide = Child(holder, "Back", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+            view.apCostTMP = Child(front, "AP", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            view.titleTranslate = Text(front, "Title");
+            view.descriptionTranslate = Text(front, "Description");
+            view.typeImg = Child(front, "Type", typeof(Image)).GetComponent<Image>();
+            view.icons = _icons;
+            view.glow = Child(holder, "Glow", typeof(CanvasGroup), typeof(Animator)).GetComponent<CanvasGroup>();
+            view.glowAnimator = view.glow.GetComponent<Animator>();
+            view.upgradeParent = Child(front, "Upgrade");
+            view.upgradeProgress = (RectTransform)Child(view.upgradeParent, "Progress").transform;
+            view.tooltipTransform = Child(viewObject, "Tooltip").transform;
+            var tooltip = view.tooltipTransform.gameObject;
+            view.tooltipControl = Tooltip(tooltip, "Control");
+            view.tooltipKeywordsTransform = Child(tooltip, "Keywords").transform;
+            view.tooltipClassTypeGO = Child(tooltip, "ClassType");
+            view.tooltipCardClass = Nameplate(view.tooltipClassTypeGO, "Class");
+            view.tooltipCardType = Nameplate(view.tooltipClassTypeGO, "Type");
+            view.keywordPrefab = _keyword;
+            view.keywords = new CardInstanceView.CardKeyword[0];
+            view.upgradeParentTooltip = Child(tooltip, "Upgrade");
+            view.upgradeProgressTooltip = Child(view.upgradeParentTooltip, "Progress", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            var queue = Child(root, "Queue");
+            foreach (var item in items) item(queue);
+            Register(root.name, root);
+            return card;
+        }
+
+        private static void Enemy(CardInstanceControl card, IntentControl intent)
+        {
+            card.intentPrefab = intent;
+            card.AICardControl = card.gameObject.AddComponent<AICardControl>();
+            card.AICardControl.card = card;
+        }
+
+        private static HudNotificationControl Notification(string type)
+        {
+            var root = new GameObject("Notification " + type, typeof(RectTransform));
+            root.transform.SetParent(_prefabs, false);
+            var notification = root.AddComponent<HudNotificationControl>();
+            notification.valueText = Child(root, "Value", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            notification.content = notification.valueText.gameObject;
+            notification.animator = root.AddComponent<Animator>();
+            return notification;
+        }
+
+        private static TooltipControl Tooltip(GameObject parent, string name)
+        {
+            var tooltip = Child(parent, name, typeof(CanvasGroup), typeof(Animator), typeof(TooltipControl)).GetComponent<TooltipControl>();
+            tooltip.TooltipAnimator = tooltip.GetComponent<Animator>();
+            tooltip.bodyTranslate = Text(tooltip.gameObject, "Body");
+            return tooltip;
+        }
+
+        private static GameObject Effect(GameObject parent, string name)
+        {
+            var effect = Child(parent, name);
+            Child(effect, "PositiveLvl", typeof(TextMeshProUGUI));
+            return effect;
+        }
+
+        private static CombatPlayerControl Player(string name, HudNotificationList notifications, CombatBottomPanelControl bottomPanel)
+        {
+            var root = new GameObject(name, typeof(RectTransform));
+            root.transform.SetParent(_prefabs, false);
+            var stats = root.AddComponent<CombatPlayerStats>();
+            stats.alive = true;
+            var view = root.AddComponent<CombatPlayerView>();
+            var player = root.AddComponent<CombatPlayerControl>();
+            Child(root, "Animations");
+            Child(root, "Target");
+            player.bottomPanelPrefab = bottomPanel;
+            var cards = Child(root, "Cards", typeof(CombatCardsControl));
+            player.combatCardsControl = cards.GetComponent<CombatCardsControl>();
+            player.combatCardsControl.playerStats = stats;
+            Child(cards, "Deck", typeof(CombatDeckView), typeof(CombatDeckControl));
+            Child(cards, "Hand", typeof(CombatHandView), typeof(CombatHandControl));
+            Child(cards, "Garbage", typeof(CombatGarbageView), typeof(CombatGarbageControl));
+            Child(cards, "Grave", typeof(CombatGraveView), typeof(CombatGraveControl));
+            Child(cards, "Equipment", typeof(CombatEquipmentView), typeof(CombatEquipmentControl));
+
+            var scene = Child(root, "Scene", typeof(SkeletonAnimation), typeof(MeshRenderer), typeof(BoxCollider2D), typeof(AvatarSceneView)).GetComponent<AvatarSceneView>();
+            scene.avatarCollider = scene.GetComponent<BoxCollider2D>();
+            scene.playerControl = player;
+            scene.view = view;
+            scene.skeleton = scene.GetComponent<SkeletonAnimation>();
+            scene.outlineRenderer = Child(scene.gameObject, "Outline", typeof(MeshRenderer)).GetComponent<Renderer>();
+            view.viewScene = scene;
+
+            var hud = Child(root, "HUD", typeof(AvatarSelectable), typeof(AvatarHUDView)).GetComponent<AvatarHUDView>();
+            hud.playerControl = player;
+            hud.playerView = view;
+            view.viewHUD = hud;
+            view.selectable = hud.GetComponent<AvatarSelectable>();
+            var ui = hud.gameObject;
+            hud.targetting = Child(ui, "Targetting");
+            hud.activeIndicator = Child(ui, "ActiveIndicator");
+            hud.HPText = Child(ui, "HP", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            hud.ShieldText = Child(ui, "Shield", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            hud.healthImage = Child(ui, "HealthBar", typeof(Image)).GetComponent<Image>();
+            hud.shieldImage = Child(ui, "ShieldBar", typeof(Image)).GetComponent<Image>();
+            hud.statAnimator = ui.AddComponent<Animator>();
+            var effects = Child(ui, "StatusEffects");
+            hud.StatusEffectsTransform = effects.transform;
+            var tooltips = Child(ui, "StatusEffectsTooltips");
+            hud.statusEffectsTooltipsParent = tooltips.transform;
+            hud.shieldTooltip = Tooltip(tooltips, "ShieldTooltip");
+            hud.effectHaste = Effect(effects, "Haste"); hud.effectHasteTooltip = Tooltip(tooltips, "HasteTooltip");
+            hud.effectInjury = Effect(effects, "Injury"); hud.effectInjuryTooltip = Tooltip(tooltips, "InjuryTooltip");
+            hud.effectToxic = Effect(effects, "Toxic"); hud.effectToxicTooltip = Tooltip(tooltips, "ToxicTooltip");
+            hud.effectSlow = Effect(effects, "Slow"); hud.effectSlowTooltip = Tooltip(tooltips, "SlowTooltip");
+            hud.effectStealth = Effect(effects, "Stealth"); hud.effectStealthTooltip = Tooltip(tooltips, "StealthTooltip");
+            hud.effectStun = Effect(effects, "Stun"); hud.effectStunTooltip = Tooltip(tooltips, "StunTooltip");
+            hud.effectPayback = Effect(effects, "Payback"); hud.effectPaybackTooltip = Tooltip(tooltips, "PaybackTooltip");
+            hud.effectBurn = Effect(effects, "Burn"); hud.effectBurnTooltip = Tooltip(tooltips, "BurnTooltip");
+            hud.effectBleed = Effect(effects, "Bleed"); hud.effectBleedTooltip = Tooltip(tooltips, "BleedTooltip");
+            hud.effectMark = Effect(effects, "Mark"); hud.effectMarkTooltip = Tooltip(tooltips, "MarkTooltip");
+            hud.indicatorsGroup = Child(ui, "Intents", typeof(HorizontalLayoutGroup)).GetComponent<HorizontalLayoutGroup>();
+            hud.indicatorsTooltipsParent = Child(ui, "IntentsTooltips").transform;
+            hud.stunIndicator = Intent(ui, "StunIndicator");
+            hud.notificationPrefabs = notifications;
+            hud.notificationParent = Child(ui, "Notifications").transform;
+            return player;
+        }
+
+        private static IntentControl Intent(GameObject parent, string name)
+        {
+            var intent = Child(parent, name, typeof(IntentControl)).GetComponent<IntentControl>();
+            intent.tooltip = Tooltip(intent.gameObject, "Tooltip");
+            return intent;
+        }
+
+        private static PlayableDirector Director(GameObject parent, string name, float duration = 0.5f)
+        {
+            var director = Child(parent, name, typeof(PlayableDirector)).GetComponent<PlayableDirector>();
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.fixedDuration = duration;
+            director.playableAsset = timeline;
+            director.playOnAwake = false;
+            return director;
+        }
+
+        private static CombatBottomPanelControl BottomPanel()
+        {
+            var root = new GameObject("BottomPanel", typeof(RectTransform), typeof(CanvasGroup));
+            root.transform.SetParent(_prefabs, false);
+            var panel = root.AddComponent<CombatBottomPanelControl>();
+            panel.mainCanvasGroup = root.GetComponent<CanvasGroup>();
+            panel.lastUsedMode = CombatBottomPanelControl.Mode.CardType;
+            panel.apIndicator = Child(root, "AP", typeof(Animator));
+            panel.apAnimator = panel.apIndicator.GetComponent<Animator>();
+            panel.stateAP = Child(panel.apIndicator, "Text", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            panel.captionBarAnimator = Child(root, "CaptionBar", typeof(Animator)).GetComponent<Animator>();
+            panel.lastUsedType = Child(root, "LastUsedType", typeof(Animator)).GetComponent<Animator>();
+            return panel;
+        }
+
+        private static CombatControl Combat()
+        {
+            var combat = Screen<CombatControl>("Combat");
+            var root = combat.gameObject;
+            var ui = combat.UI.gameObject;
+            var state = root.AddComponent<CombatState>();
+            root.AddComponent<CombatView>();
+            Director(Child(root, "Animations"), "PlayerDamage");
+            combat.sceneTransform = Child(root, "Scene").transform;
+            combat.playersTransform = Child(root, "Players").transform;
+            combat.AIWaitTime = 0.1f;
+            combat.tutorialTag = "TUTORIAL::COMBAT";
+
+            var avatars = Child(root, "Avatars", typeof(AvatarsControl)).GetComponent<AvatarsControl>();
+            avatars.sceneAvatarsParent = combat.sceneTransform;
+            avatars.playerInitPositions = Positions(combat.sceneTransform.gameObject, "Player", 6);
+            avatars.enemyInitPositions = Positions(combat.sceneTransform.gameObject, "Enemy", 6);
+            combat.avatarsControl = avatars;
+
+            var table = Child(ui, "Table", typeof(CombatTableView), typeof(CombatTableControl));
+            var tableControl = table.GetComponent<CombatTableControl>();
+            var tableView = table.GetComponent<CombatTableView>();
+            combat.combatTableControl = tableControl;
+            tableControl.deckPositionMain = Child(table, "DeckMain").transform;
+            tableControl.deckPositionEnemy = Child(table, "DeckEnemy").transform;
+            tableControl.garbagePositionMain = Child(table, "GarbageMain").transform;
+            tableControl.garbagePositionEnemy = Child(table, "GarbageEnemy").transform;
+            tableControl.handPositionMain = Child(table, "HandMain").transform;
+            tableControl.handPositionEnemy = Child(table, "HandEnemy").transform;
+            tableControl.handActivationPositionMain = Child(table, "ActivationMain").transform;
+            tableControl.handActivationPositionEnemy = Child(table, "ActivationEnemy").transform;
+            tableControl.handActivationScaleMain = tableControl.handActivationScaleEnemy = Vector3.one;
+            tableControl.cardsTransform = (RectTransform)Child(table, "Cards").transform;
+            tableControl.endTurnBtn = Button(table, "EndTurn", tableControl.EndTurnClicked);
+            tableControl.endTurnAnimator = tableControl.endTurnBtn.gameObject.AddComponent<Animator>();
+            tableControl.deckBtn = Button(table, "Deck", tableControl.DeckClicked);
+            tableControl.garbageBtn = Button(table, "Garbage", tableControl.GarbageClicked);
+            tableView.stateDeckTMP = Child(tableControl.deckBtn.gameObject, "Count", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            tableView.stateGarbageTMP = Child(tableControl.garbageBtn.gameObject, "Count", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            tableView.playerBottomPanels = Child(table, "BottomPanels").transform;
+            tableView.messageTurnPlayer = Director(table, "MessageTurnPlayer");
+            tableView.messageTurnEnemy = Director(table, "MessageTurnEnemy");
+            tableView.messageNotEnoughAP = Director(table, "MessageNotEnoughAP");
+
+            var selectors = Child(ui, "Selectors");
+            state.PlayerSelector = Child(selectors, "PlayerSelector", typeof(Canvas), typeof(LineRenderer), typeof(PlayerSelector)).GetComponent<PlayerSelector>();
+            state.HandCardSelector = Child(selectors, "HandCardSelector", typeof(Canvas), typeof(HandCardSelector)).GetComponent<HandCardSelector>();
+            state.CardTypeSelector = Child(selectors, "CardTypeSelector", typeof(Canvas), typeof(CardTypeSelector)).GetComponent<CardTypeSelector>();
+            state.DeckCardSelector = Child(selectors, "DeckCardSelector", typeof(Canvas), typeof(DeckCardSelector)).GetComponent<DeckCardSelector>();
+            state.APCostSelector = Child(selectors, "APCostSelector", typeof(Canvas), typeof(APCostSelector)).GetComponent<APCostSelector>();
+            state.HPCostSelector = Child(selectors, "HPCostSelector", typeof(Canvas), typeof(HPCostSelector)).GetComponent<HPCostSelector>();
+
+            combat.topPanelControl = Child(ui, "TopPanel", typeof(TopPanelControl)).GetComponent<TopPanelControl>();
+            combat.combatTutorialControl = Tutorial(ui);
+            combat.OverrideEscape = true;
+            return combat;
+        }
+
+        private static CombatTutorialControl Tutorial(GameObject ui)
+        {
+            var tutorial = Child(ui, "Tutorial", typeof(Canvas), typeof(CombatTutorialControl)).GetComponent<CombatTutorialControl>();
+            var root = tutorial.gameObject;
+            tutorial.step1 = TutorialStep(root, 1, tutorial.ToStep2);
+            tutorial.step2 = TutorialStep(root, 2, tutorial.ToStep3);
+            tutorial.step3 = TutorialStep(root, 3, tutorial.ToStep4);
+            tutorial.step4 = TutorialStep(root, 4, tutorial.ToStep5);
+            tutorial.step4_focus = Child(root, "Step4Focus");
+            tutorial.step5 = TutorialStep(root, 5, tutorial.ToStep6);
+            tutorial.step5_focus = Child(root, "Step5Focus");
+            tutorial.step6 = TutorialStep(root, 6, tutorial.Hide);
+            root.SetActive(false);
+            return tutorial;
+        }
+
+        private static DialogControl TutorialStep(GameObject parent, int step, UnityAction next)
+        {
+            var dialog = Child(parent, "Step" + step, typeof(DialogControl)).GetComponent<DialogControl>();
+            Text(dialog.gameObject, "Message").id = "ui.combat.dialogs.tutorial_step_" + step;
+            dialog.primaryBtn = Button(dialog.gameObject, "Next", next).GetComponent<HGButton>();
+            dialog.primaryBtn.textId = step == 6 ? "ui.combat.buttons.tutorial_finish" : "ui.combat.buttons.tutorial_next";
+            dialog.gameObject.SetActive(false);
+            return dialog;
+        }
+
+        private static InitPosition[] Positions(GameObject parent, string name, int count)
+        {
+            var positions = new InitPosition[count];
+            for (var i = 0; i < count; i++) positions[i] = new InitPosition { point = Child(parent, name + i) };
+            return positions;
+        }
+    }
+}
