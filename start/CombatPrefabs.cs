@@ -51,16 +51,20 @@ namespace Start
     {
         public const string DevCombatDefinition = "Combat_guards";
 
-        public static void Build(MainControl control)
+        private static Transform _prefabs;
+
+        public static void Build(MainControl control, Transform prefabs)
         {
-            Card("strike", 1, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), Damage(6), Discard());
-            Card("sweep", 2, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ALL), Pay(), Damage(3), Discard());
-            Card("guard_up", 1, CardInstanceStats.CardType.Utility, Target(PlayerSelector.Kind.SELF, PlayerSelector.Cardinality.ONE), Pay(), queue => queue.AddComponent<GiveShield>().shieldPoints = 5, Discard());
-            Card("taser", 2, CardInstanceStats.CardType.Special, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), queue => queue.AddComponent<GiveStun>(), Discard());
-            Card("rummage", 0, CardInstanceStats.CardType.Utility, Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<DrawCards>().count = 2, Discard());
+            _prefabs = prefabs;
+            Items("strike", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(6), Discard());
+            Items("strike_heavy", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(10), Discard());
+            Items("strike_swift", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(3), Discard());
+            Items("block", Target(PlayerSelector.Kind.SELF), Pay(), queue => queue.AddComponent<GiveShield>().shieldPoints = 5, Discard());
+            Items("taser", Target(PlayerSelector.Kind.ENEMY), Pay(), queue => queue.AddComponent<GiveStun>(), Discard());
+            Items("dash", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<DrawCards>().count = 1, Discard());
             var intent = Intent(_prefabs.gameObject, "Intent");
-            Enemy(Card("guard_punch", 1, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), Damage(3), Discard()), intent);
-            Enemy(Card("boss_crush", 1, CardInstanceStats.CardType.Attack, Target(PlayerSelector.Kind.ENEMY, PlayerSelector.Cardinality.ONE), Pay(), Damage(50), Discard()), intent);
+            Enemy(Items("guard_punch", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(3), Discard()), intent);
+            Enemy(Items("boss_crush", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(50), Discard()), intent);
             var notifications = ScriptableObject.CreateInstance<HudNotificationList>();
             foreach (var type in new[] { "HP--negative", "HP--positive", "Miss", "Pass" }) notifications.items.Add(type, Notification(type));
             var bottomPanel = BottomPanel();
@@ -69,24 +73,24 @@ namespace Start
             Register("Combat", Combat().gameObject);
         }
 
-        public static MainControl BuildDevCombat(string definition = DevCombatDefinition) => MainScene.Build(control =>
+        public static ScreenControl DevCombat(MainControl control, Transform parent)
         {
-            var combat = UnityEngine.Object.Instantiate(Addressables.Prefabs["Combat"], _prefabs).GetComponent<CombatControl>();
+            var combat = UnityEngine.Object.Instantiate(Addressables.Prefabs["Combat"], parent).GetComponent<CombatControl>();
             combat.gameObject.SetActive(false);
             combat.transform.SetParent(null, false);
-            combat.devCombatDefinition = Addressables.LoadAssetAsync<CombatDefinition>(definition).WaitForCompletion();
+            combat.devCombatDefinition = Addressables.LoadAssetAsync<CombatDefinition>(DevCombatDefinition).WaitForCompletion();
             combat.devGraph = Addressables.LoadAssetAsync<TextAsset>("DevCombatGraph").WaitForCompletion();
             var dev = Child(combat.UI.gameObject, "DevCombat", typeof(DevCombatControl)).GetComponent<DevCombatControl>();
             combat.devCombatControl = dev;
             dev.playerSelector = Child(dev.gameObject, "Player", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
             dev.cardsSelector = Child(dev.gameObject, "Card", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
             Button(dev.gameObject, "Init", combat.DebugInit);
-            control.currentProgress = new SaveData { started = true };
+            control.currentProgress.started = true;
             foreach (var character in control.initialCharacterStates) control.currentProgress.SetCharacter(character.id, character);
             return combat;
-        });
+        }
 
-        private static Action<GameObject> Target(PlayerSelector.Kind kind, PlayerSelector.Cardinality cardinality) => queue =>
+        private static Action<GameObject> Target(PlayerSelector.Kind kind, PlayerSelector.Cardinality cardinality = PlayerSelector.Cardinality.ONE) => queue =>
         {
             var item = queue.AddComponent<SelectTargetPlayer>();
             item.targetKind = kind;
@@ -99,74 +103,10 @@ namespace Start
 
         private static Action<GameObject> Damage(int points) => queue => queue.AddComponent<DealDamage>().damageHp = points;
 
-        private static CardTypeIcons _icons;
-        private static GameObject _keyword;
-
-        private static Nameplate Nameplate(GameObject parent, string name)
+        private static CardInstanceControl Items(string id, params Action<GameObject>[] items)
         {
-            var nameplate = Child(parent, name, typeof(Nameplate)).GetComponent<Nameplate>();
-            nameplate.text = Child(nameplate.gameObject, "Text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            return nameplate;
-        }
-
-        private static CardInstanceControl Card(string id, int cost, CardInstanceStats.CardType type, params Action<GameObject>[] items)
-        {
-            if (_icons == null)
-            {
-                _icons = ScriptableObject.CreateInstance<CardTypeIcons>();
-                _icons.sprites = new GenericDictionary<CardInstanceStats.CardType, Sprite>();
-                foreach (CardInstanceStats.CardType t in Enum.GetValues(typeof(CardInstanceStats.CardType))) _icons.sprites[t] = new Sprite { name = "CardType" + t };
-                _keyword = new GameObject("Keyword", typeof(RectTransform));
-                _keyword.transform.SetParent(_prefabs, false);
-                Text(_keyword, "Title");
-                Text(_keyword, "Description");
-            }
-            var root = new GameObject("Card_" + id, typeof(RectTransform));
-            root.transform.SetParent(_prefabs, false);
-            var stats = root.AddComponent<CardInstanceStats>();
-            stats.costAP = cost;
-            stats.type = type;
-            stats.userActivable = true;
-            stats.discardable = true;
-            var card = root.AddComponent<CardInstanceControl>();
-            card.cardId = id;
-            var viewObject = Child(root, "View", typeof(Canvas), typeof(GraphicRaycaster), typeof(CardInstanceSelectable), typeof(CardInstanceView));
-            var view = viewObject.GetComponent<CardInstanceView>();
-            card.Model = stats;
-            card.View = view;
-            view.Control = card;
-            view.canvas = viewObject.GetComponent<Canvas>();
-            view.selectable = viewObject.GetComponent<CardInstanceSelectable>();
-            view.dockFill = (RectTransform)Child(viewObject, "DockFill").transform;
-            view.viewHolder = (RectTransform)Child(viewObject, "ViewHolder").transform;
-            var holder = view.viewHolder.gameObject;
-            view.activationLinePoint = Child(holder, "ActivationPoint").transform;
-            var front = Child(holder, "Front", typeof(CanvasGroup));
-            view.frontSide = front.GetComponent<CanvasGroup>();
-            view.backSide = Child(holder, "Back", typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-            view.apCostTMP = Child(front, "AP", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            view.titleTranslate = Text(front, "Title");
-            view.descriptionTranslate = Text(front, "Description");
-            view.typeImg = Child(front, "Type", typeof(Image)).GetComponent<Image>();
-            view.icons = _icons;
-            view.glow = Child(holder, "Glow", typeof(CanvasGroup), typeof(Animator)).GetComponent<CanvasGroup>();
-            view.glowAnimator = view.glow.GetComponent<Animator>();
-            view.upgradeParent = Child(front, "Upgrade");
-            view.upgradeProgress = (RectTransform)Child(view.upgradeParent, "Progress").transform;
-            view.tooltipTransform = Child(viewObject, "Tooltip").transform;
-            var tooltip = view.tooltipTransform.gameObject;
-            view.tooltipControl = Tooltip(tooltip, "Control");
-            view.tooltipKeywordsTransform = Child(tooltip, "Keywords").transform;
-            view.tooltipClassTypeGO = Child(tooltip, "ClassType");
-            view.tooltipCardClass = Nameplate(view.tooltipClassTypeGO, "Class");
-            view.tooltipCardType = Nameplate(view.tooltipClassTypeGO, "Type");
-            view.keywordPrefab = _keyword;
-            view.keywords = new CardInstanceView.CardKeyword[0];
-            view.upgradeParentTooltip = Child(tooltip, "Upgrade");
-            view.upgradeProgressTooltip = Child(view.upgradeParentTooltip, "Progress", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            var queue = Child(root, "Queue");
-            foreach (var item in items) item(queue);
-            Register(root.name, root);
+            var card = Addressables.Prefabs["Card_" + id].GetComponent<CardInstanceControl>();
+            foreach (var item in items) item(card.transform.Find("Queue").gameObject);
             return card;
         }
 

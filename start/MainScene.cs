@@ -14,6 +14,7 @@ using Agents.UI.ScreenHelpers;
 using AlvoNia;
 using AlvoNia.Agents.UI.Components;
 using AlvoNia.Gamepad;
+using AlvoNia.ScriptableObjects.Gamepad;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using Combat;
@@ -33,7 +34,7 @@ using UnityEngine.UI.Extensions;
 
 namespace Start
 {
-    public static class MainScene
+    public static partial class MainScene
     {
         public const string InitIntermissionId = "intermission_1";
         public const int SaveSlots = 3;
@@ -41,17 +42,17 @@ namespace Start
 
         private static readonly Dictionary<string, string[]> ActionMaps = new Dictionary<string, string[]>
         {
-            { "UI", new[] { "Cancel", "Submit", "Click", "Point", "PanView", "Toggle", "ToggleSecondary", "Inspect", "RightClick", "Pause", "Navigate" } },
-            { "Cards", new[] { "AbilityInspect", "CostSelectorAdd", "CostSelectorRemove", "SelectorConfirm", "SelectorClear", "DeckInspect", "GarbageInspect", "EndTurn", "JackOut" } },
-            { "Hacking", new[] { "InspectMode", "ObjectivesPanelToggle", "ObjectivesNavigate" } },
-            { "HeistMap", new[] { "Scroll", "Inspect", "TeamDeckbuilder", "TeamCharacterScreen", "ObjectivesToggle", "ObjectivesNavigate", "AssetsToggle" } },
-            { "Hub", new[] { "ToggleObjectives" } },
-            { "WorldMap", new[] { "ToggleObjectives", "Focus" } },
-            { "DeckBuilder", new[] { "RemoveCard", "SlotAction" } },
-            { "CombatSuccess", new[] { "Continue", "Deckbuilder", "UpgradeCard" } },
-            { "CharacterScreen", new[] { "OpenDeckbuilder" } },
-            { "MainMenu", new[] { "DeleteProfile" } },
-            { "Masterplan", new[] { "Database" } }
+            { "UI", new[] { "Cancel=buttonEast", "Submit=buttonSouth", "Click", "Point", "PanView=rightStick", "Toggle=rightShoulder", "ToggleSecondary=leftShoulder", "Inspect=buttonNorth", "RightClick", "Pause=start", "Navigate=leftStick" } },
+            { "Cards", new[] { "AbilityInspect=leftTrigger", "CostSelectorAdd=dpad/right", "CostSelectorRemove=dpad/left", "SelectorConfirm=buttonWest", "SelectorClear=buttonEast", "DeckInspect=leftShoulder", "GarbageInspect=rightShoulder", "EndTurn=buttonNorth", "JackOut=select" } },
+            { "Hacking", new[] { "InspectMode=leftStickPress", "ObjectivesPanelToggle=select", "ObjectivesNavigate=dpad" } },
+            { "HeistMap", new[] { "Scroll=rightStick", "Inspect=leftStickPress", "TeamDeckbuilder=buttonWest", "TeamCharacterScreen=buttonNorth", "ObjectivesToggle=select", "ObjectivesNavigate=dpad", "AssetsToggle=leftTrigger" } },
+            { "Hub", new[] { "ToggleObjectives=select" } },
+            { "WorldMap", new[] { "ToggleObjectives=select", "Focus=buttonNorth" } },
+            { "DeckBuilder", new[] { "RemoveCard=buttonWest", "SlotAction=buttonNorth" } },
+            { "CombatSuccess", new[] { "Continue=buttonSouth", "Deckbuilder=buttonWest", "UpgradeCard=buttonNorth" } },
+            { "CharacterScreen", new[] { "OpenDeckbuilder=buttonWest" } },
+            { "MainMenu", new[] { "DeleteProfile=buttonWest" } },
+            { "Masterplan", new[] { "Database=buttonNorth" } }
         };
 
         [Serializable]
@@ -60,10 +61,10 @@ namespace Start
             public List<CharacterState> items;
         }
 
-        internal static Transform _prefabs;
+        private static Transform _prefabs;
         private static GamepadIconControl _gamepadIcon;
 
-        public static MainControl Build(Func<MainControl, ScreenControl> devScreen = null)
+        public static MainControl Build(string scene = null)
         {
             Engine.Reset();
             var prefabs = new GameObject("Prefabs");
@@ -73,7 +74,6 @@ namespace Start
 
             var main = new GameObject("Main");
             main.SetActive(false);
-            var scene = devScreen == null ? null : main.AddComponent<SceneObjects>();
             var control = main.AddComponent<MainControl>();
             main.AddComponent<EventSystem>();
             var inputModule = main.AddComponent<InputSystemUIInputModule>();
@@ -97,6 +97,7 @@ namespace Start
             control.characterStateRegistry = Asset<CharacterStateRegistry>("CharacterStateRegistry");
             control.marketStateRegistry = Asset<MarketStateRegistry>("MarketStateRegistry");
             control.cyberwareRegistry = Asset<CyberwareRegistry>("CyberwareRegistry");
+            control.gamepadSprites = Asset<GamepadSpritesDefinition>("GamepadSprites");
             control.initialCharacterStates = JsonUtility.FromJson<CharacterStates>(File.ReadAllText(Path.Combine(Addressables.DataPath, "InitialCharacterStates.json"))).items;
             control.initIntermissionId = InitIntermissionId;
             control.defaultDeckRefs = new GenericDictionary<string, AssetReferenceT<DeckDefinition>>
@@ -125,11 +126,11 @@ namespace Start
             {
                 { "MainMenu", Register("MainMenu", MainMenu().gameObject) }
             };
-            Register("Hub", Hub().gameObject);
-            CombatPrefabs.Build(control);
-            if (scene != null) scene.Place(control, devScreen(control));
+            CampaignPrefabs.Build(control);
+            ScreenPrefabs.Build(control, _prefabs);
+            CombatPrefabs.Build(control, _prefabs);
 
-            main.SetActive(true);
+            Engine.LoadScene(new[] { main, DevTools() }.Concat(scene == null ? new GameObject[0] : new[] { DevScene(control, scene) }).ToArray());
             return control;
         }
 
@@ -147,7 +148,11 @@ namespace Start
             foreach (var map in ActionMaps)
             {
                 var actionMap = asset.AddActionMap(map.Key);
-                foreach (var action in map.Value) actionMap.AddAction(action);
+                foreach (var action in map.Value.Select(a => a.Split('=')))
+                {
+                    var added = actionMap.AddAction(action[0]);
+                    if (action.Length > 1) added.bindings.Add(new InputBinding { path = "<Gamepad>/" + action[1], groups = "Gamepad" });
+                }
             }
             return asset;
         }
@@ -264,9 +269,10 @@ namespace Start
             menu.menuButtonsGroup = Child(ui, "MenuButtons");
             view.startBtn = Button(menu.menuButtonsGroup, "Play");
             view.startBtn.onClick.AddPersistentListener(menu.ToggleProfileSlots, true);
-            Button(menu.menuButtonsGroup, "Settings", menu.Settings);
+            Button(menu.menuButtonsGroup, "Settings", menu.Settings).GetComponent<HGButton>().textId = "ui.main_menu.buttons.settings";
             Button(menu.menuButtonsGroup, "Credits", menu.OpenCredits);
             view.exitBtn = Button(menu.menuButtonsGroup, "Exit", menu.ExitGame);
+            view.exitBtn.GetComponent<HGButton>().textId = "ui.main_menu.buttons.exit";
             menu.profileSlotsGroup = Child(ui, "ProfileSlots");
             menu.profileSlotsGroup.SetActive(false);
             menu.profileSlotsList = new MainMenuControl.ProfileSlot[SaveSlots];
@@ -292,22 +298,6 @@ namespace Start
             var slot = Child(parent, name, typeof(Button), typeof(MainMenuProfileSlot)).GetComponent<MainMenuProfileSlot>();
             slot.index = index;
             return slot;
-        }
-
-        private static HubControl Hub()
-        {
-            var hub = Screen<HubControl>("Hub");
-            hub.gameObject.AddComponent<Model>();
-            hub.gameObject.AddComponent<HubView>();
-            var ui = hub.UI.gameObject;
-            hub.scrollView = Child(ui, "ScrollView", typeof(ScrollRect)).GetComponent<ScrollRect>();
-            hub.scrollView.viewport = (RectTransform)Child(hub.scrollView.gameObject, "Viewport").transform;
-            hub.scrollView.content = (RectTransform)Child(hub.scrollView.viewport.gameObject, "Content").transform;
-            var objectives = Child(ui, "Objectives", typeof(Animator), typeof(IntermissionObjectivesList)).GetComponent<IntermissionObjectivesList>();
-            objectives.animator = objectives.GetComponent<Animator>();
-            objectives.layout = Child(objectives.gameObject, "Layout", typeof(FlowLayoutGroup)).GetComponent<FlowLayoutGroup>();
-            hub.objectivesList = objectives;
-            return hub;
         }
 
         private static PauseMenuControl PauseMenu()

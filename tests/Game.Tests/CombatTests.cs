@@ -14,12 +14,10 @@ namespace Game.Tests
 {
     public class CombatTests
     {
-        private static CombatControl EnterCombat(GameRun run, string definition = CombatPrefabs.DevCombatDefinition)
+        private static CombatControl EnterCombat(GameRun run)
         {
-            run.Main = CombatPrefabs.BuildDevCombat(definition);
-            run.Screens = new ScreenLog(run.Main);
-            run.Until(() => run.Main.activeScreen is CombatControl combat && combat.state == ScreenControl.State.Resumed);
-            var control = (CombatControl)run.Main.activeScreen;
+            UnityEngine.Random.InitState(1);
+            var control = (CombatControl)run.Start("dev-combat").activeScreen;
             Click(control.devCombatControl.transform.Find("Init"));
             return control;
         }
@@ -63,7 +61,7 @@ namespace Game.Tests
             var alex = combat.Model.humanCharacters.Single();
             var guard = combat.Model.enemyCharacters.Single();
             Assert.Equal(5, alex.combatCardsControl.Hand().CardsCount());
-            Assert.Equal(5, alex.combatCardsControl.Deck().CardsCount());
+            Assert.Equal(3, alex.combatCardsControl.Deck().CardsCount());
             Assert.Equal(2, guard.combatCardsControl.Hand().CardsCount());
             Assert.Equal(2, guard.ObtainView().viewHUD.indicatorsGroup.GetComponentsInChildren<AlvoNia.Agents.Common.Cards.IntentControl>().Length);
             Assert.Equal(3, alex.Model.AP);
