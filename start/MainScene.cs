@@ -61,7 +61,7 @@ namespace Start
             public List<CharacterState> items;
         }
 
-        private static Transform _prefabs;
+        internal static Transform _prefabs;
         private static GamepadIconControl _gamepadIcon;
 
         public static MainControl Build(string scene = null)
@@ -128,6 +128,7 @@ namespace Start
             };
             CampaignPrefabs.Build(control);
             ScreenPrefabs.Build(control, _prefabs);
+            HeistMapPrefabs.Build(control);
             CombatPrefabs.Build(control, _prefabs);
 
             Engine.LoadScene(new[] { main, DevTools() }.Concat(scene == null ? new GameObject[0] : new[] { DevScene(control, scene) }).ToArray());

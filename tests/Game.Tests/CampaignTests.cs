@@ -1,6 +1,8 @@
 using System.Linq;
 using Agents.BlackMarket;
 using Agents.DeckBuilder;
+using Agents.HeistEvents;
+using Agents.HeistMap;
 using Agents.Hub;
 using Agents.MainMenu;
 using Agents.Masterplan;
@@ -60,7 +62,8 @@ namespace Game.Tests
         {
             Click(Content(map.scrollView, "heist_1").transform);
             Click(run.Helper<MissionModalControl>().dialog.primaryBtn);
-            Open<SimpleScreenControl>(run, "HeistMap");
+            Open<HeistEventScreenControl>(run, "Cutscene").FinalizeNode();
+            Open<HeistMapControl>(run);
         }
 
         private static WorldMapControl EndFirstHeist(GameRun run)
@@ -140,7 +143,7 @@ namespace Game.Tests
             Assert.Empty(run.Main.activeScreenHelpers);
             StartHeist(run, map);
             Assert.Equal("heist_1", run.Main.HeistProgress().heistId);
-            Assert.Equal("start", run.Main.HeistProgress().teamStates.Single().lastNodeId);
+            Assert.Equal("start", run.Main.HeistProgress().teamStates[0].lastNodeId);
             Assert.Empty(Engine.Errors);
         }
 
@@ -219,7 +222,7 @@ namespace Game.Tests
             var slot = SavedSlot((MainMenuControl)run.Start().activeScreen);
             Assert.Equal("The first job", slot.locationTranslate.GetComponent<TextMeshProUGUI>().text);
             Click(slot);
-            Open<SimpleScreenControl>(run, "HeistMap");
+            Open<HeistMapControl>(run);
             Assert.Equal("heist_1", run.Main.HeistProgress().heistId);
             Assert.Equal("enabled", run.Main.ProgressState("EVENT::contact"));
             Assert.Empty(Engine.Errors);
