@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using Agents.Common;
 using Agents.Common.Cards;
 using Agents.Common.Cards.CardInstance;
+using Agents.DeckBuilder;
 using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.EncounterResult;
+using Agents.UI.ScreenHelpers.CardUpgrade;
 using Agents.HeistEvents.Combat.Players;
 using Agents.HeistEvents.Combat.Players.Avatars.Instance;
 using Agents.HeistEvents.Combat.Table;
@@ -294,7 +297,32 @@ namespace Start
             combat.topPanelControl = Child(ui, "TopPanel", typeof(TopPanelControl)).GetComponent<TopPanelControl>();
             combat.combatTutorialControl = Tutorial(ui);
             combat.OverrideEscape = true;
+            combat.successScreenHelper = Success();
+            combat.failedScreenHelper = Screen<EventResultControl>("CombatFailed");
+            combat.failedScreenHelper.mainButton = Button(combat.failedScreenHelper.UI.gameObject, "Retry");
             return combat;
+        }
+
+        private static CombatSuccessScreen Success()
+        {
+            var success = Screen<CombatSuccessScreen>("CombatSuccess");
+            var ui = success.UI.gameObject;
+            success.lootItemList = ScriptableObject.CreateInstance<LootItemList>();
+            foreach (var key in new[] { "money--positive", "cardupgrade--positive" })
+            {
+                var item = Child(_prefabs.gameObject, "Loot " + key, typeof(LootItemControl)).GetComponent<LootItemControl>();
+                item.valueTranslate = Text(item.gameObject, "Value");
+                item.actionBtn = Button(item.gameObject, "Action");
+                success.lootItemList.items.Add(key, item);
+            }
+            success.contentScrollRect = Child(ui, "Content", typeof(ScrollRect)).GetComponent<ScrollRect>();
+            success.contentItemList = Child(success.contentScrollRect.gameObject, "List").transform;
+            success.outcomeListItemPrefab = Child(_prefabs.gameObject, "Outcome", typeof(OutcomeListItemControl)).GetComponent<OutcomeListItemControl>();
+            success.continueBtn = Button(ui, "Continue");
+            success.deckbuilderBtn = Button(ui, "Deckbuilder");
+            success.upgradeHelper = Addressables.Prefabs["CardUpgrade"].GetComponent<CardUpgradeScreenHelper>();
+            success.deckBuilder = Addressables.Prefabs["DeckBuilder"].GetComponent<DeckBuilderControl>();
+            return success;
         }
 
         private static CombatTutorialControl Tutorial(GameObject ui)

@@ -135,6 +135,7 @@ namespace CALRIVAN.Interaction {
 
       if (_setup.kind == Kind.NONE) {
         EndSelection();
+        _selectionEvent?.Invoke();
         return;
       }
       if (_setup.automatic) {

@@ -2,6 +2,8 @@ using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
 using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.EncounterResult;
+using Logic.Heist;
 using CALRIVAN.Generics;
 using Start;
 using UnityEngine;
@@ -52,6 +54,56 @@ namespace Game.Tests
             return true;
         }
 
+        private static CombatControl HeistCombat(GameRun run)
+        {
+            UnityEngine.Random.InitState(1);
+            HeistMapTests.HeistMap(run);
+            HeistMapTests.Submit(run, "combat");
+            run.Until(() => run.Main.activeScreen is CombatControl { state: ScreenControl.State.Resumed });
+            return (CombatControl)run.Main.activeScreen;
+        }
+
+        private static void EndTurn(GameRun run, CombatControl combat)
+        {
+            Click(combat.combatTableControl.endTurnBtn);
+            run.Until(() => !combat.Model.CurrentSideIsPlayer() || combat.Model.CurrentState() == CardsBaseState.State.GameOver);
+        }
+
+        [Fact]
+        public void WinningAppliesTheLootAndContinueCarriesOnTheMapLosingRollsTheRunBack()
+        {
+            using var run = new GameRun();
+            var combat = HeistCombat(run);
+            var alex = combat.Model.humanCharacters.Single();
+            while (run.Helper<CombatSuccessScreen>() == null)
+            {
+                PlayerTurn(run, combat);
+                var card = alex.combatCardsControl.Hand().Cards().FirstOrDefault(card => card.cardId.StartsWith("strike") && card.ObtainStats().APCost() <= alex.Model.AP);
+                if (card != null) Play(run, combat, card);
+                else EndTurn(run, combat);
+                run.Until(() => combat.Model.CurrentState() != CardsBaseState.State.GameOver || run.Helper<CombatSuccessScreen>() != null);
+            }
+            Assert.Equal(30, run.Main.CurrentProgressScope().GetMoney());
+            Click(run.Helper<CombatSuccessScreen>().continueBtn);
+            run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
+            Assert.Equal("break_1", run.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
+
+            Assert.Empty(Engine.Errors);
+
+            using var lost = new GameRun();
+            combat = HeistCombat(lost);
+            while (lost.Helper<EventResultControl>() == null)
+            {
+                PlayerTurn(lost, combat);
+                EndTurn(lost, combat);
+                lost.Until(() => combat.Model.CurrentSideIsPlayer() || lost.Helper<EventResultControl>() != null, 30);
+            }
+            Click(lost.Helper<EventResultControl>().mainButton);
+            lost.Until(() => HeistMapTests.Map(lost.Main) is { interaction: true });
+            Assert.Equal("start", lost.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
+            Assert.Empty(Engine.Errors);
+        }
+
         [Fact]
         public void TheEncounterOpensWithDecksHandsIntentsAndThePlayersTurn()
         {
@@ -66,7 +118,7 @@ namespace Game.Tests
             Assert.Equal(2, guard.ObtainView().viewHUD.indicatorsGroup.GetComponentsInChildren<AlvoNia.Agents.Common.Cards.IntentControl>().Length);
             Assert.Equal(3, alex.Model.AP);
             Assert.Equal(40, alex.Model.HP);
-            Assert.Equal(30, guard.Model.HP);
+            Assert.Equal(18, guard.Model.HP);
             Assert.Empty(Engine.Errors);
         }
 
@@ -80,13 +132,13 @@ namespace Game.Tests
             var guard = combat.Model.enemyCharacters.Single();
             var strike = alex.combatCardsControl.Hand().Cards().First(card => card.cardId == "strike");
             Assert.True(Play(run, combat, strike));
-            Assert.Equal(24, guard.Model.HP);
+            Assert.Equal(12, guard.Model.HP);
             Assert.Equal(2, alex.Model.AP);
             Assert.Contains(strike, alex.combatCardsControl.Garbage().Cards());
             CardInstanceControl refused = null;
             while (refused == null)
             {
-                var card = alex.combatCardsControl.Hand().Cards().First();
+                var card = alex.combatCardsControl.Hand().Cards().OrderBy(card => card.cardId == "strike").First();
                 if (!Play(run, combat, card)) refused = card;
             }
             Assert.Contains(refused, alex.combatCardsControl.Hand().Cards());

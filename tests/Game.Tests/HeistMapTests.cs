@@ -22,7 +22,7 @@ namespace Game.Tests
 {
     public class HeistMapTests
     {
-        private static MainControl HeistMap(GameRun run)
+        internal static MainControl HeistMap(GameRun run)
         {
             var main = NewGame(run);
             StartHeist(run);
@@ -47,7 +47,7 @@ namespace Game.Tests
             run.Helper<MissionModalControl>().dialog.primaryBtn.GetComponent<Button>().onClick.Invoke();
         }
 
-        private static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
+        internal static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
 
         private static NodeItemControl Node(MainControl main, string name) =>
             Map(main).stages.Values.SelectMany(stage => stage.nodes).First(node => node.name == name);
@@ -58,7 +58,7 @@ namespace Game.Tests
             return run.Main;
         }
 
-        private static void Submit(GameRun run, string node)
+        internal static void Submit(GameRun run, string node)
         {
             EventSystem.current.SetSelectedGameObject(Node(run.Main, node).gameObject);
             run.Main.InputActions().FindAction("UI/Submit").Perform();
