@@ -20,7 +20,8 @@ namespace Start
         public static readonly Dictionary<string, Func<MainControl, Transform, ScreenControl>> DevScreens = new Dictionary<string, Func<MainControl, Transform, ScreenControl>>
         {
             { "helper-testing", HelperTesting },
-            { "dev-heist-map", HeistMap }
+            { "dev-heist-map", HeistMap },
+            { "dev-combat", CombatPrefabs.DevCombat }
         };
 
         private static GameObject DevScene(MainControl control, string scene)

@@ -131,6 +131,7 @@ namespace Start
             HeistMapPrefabs.Build(control);
             StoryPrefabs.Build(control);
             HackingPrefabs.Build(control);
+            CombatPrefabs.Build(control, _prefabs);
 
             Engine.LoadScene(new[] { main, DevTools() }.Concat(scene == null ? new GameObject[0] : new[] { DevScene(control, scene) }).ToArray());
             return control;

@@ -160,6 +160,7 @@ namespace Start
             card.Model.costAP = data.costAP;
             card.Model.upgradeLimit = data.upgradeLimit;
             card.Model.upgradeIds = data.upgradeIds;
+            card.Model.userActivable = card.Model.discardable = true;
             Child(card.gameObject, "Queue");
             var view = Get<CardInstanceView>(card.gameObject, "View", typeof(Canvas), typeof(GraphicRaycaster), typeof(CardInstanceSelectable));
             card.View = view;
@@ -170,6 +171,7 @@ namespace Start
             view.viewHolder = Rect(view.gameObject, "ViewHolder");
             view.frontSide = Get<CanvasGroup>(view.viewHolder.gameObject, "Front");
             view.backSide = Get<CanvasGroup>(view.viewHolder.gameObject, "Back");
+            view.activationLinePoint = Child(view.viewHolder.gameObject, "ActivationPoint").transform;
             var front = view.frontSide.gameObject;
             view.apCostTMP = Tmp(front, "AP");
             view.titleTranslate = Text(front, "Title");

@@ -150,8 +150,9 @@ namespace AlvoNia
                 _shownState = current;
             }
 
+            if (!isActiveAndEnabled) return;
             var up = current != null && MainControl.IsGamepadOn();
-            if (up == _shownUp || !isActiveAndEnabled) return;
+            if (up == _shownUp) return;
             _shownUp = up;
             StartCoroutine(up ? AnimateLayoutUp() : AnimateLayoutDown());
         }

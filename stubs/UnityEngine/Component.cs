@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: the component model, enabled state and coroutines.
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: the component model, enabled state (active and enabled once woken) and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,7 +57,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => m_Enabled && awoken && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

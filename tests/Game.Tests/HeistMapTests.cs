@@ -67,7 +67,8 @@ namespace Game.Tests
         private static void Run(GameRun run, string node, string screen)
         {
             Submit(run, node);
-            Event(run, screen).FinalizeNode();
+            Event(run, screen);
+            run.Main.FinishActiveNode();
             run.Until(() => Map(run.Main) is { interaction: true });
         }
 
@@ -136,10 +137,10 @@ namespace Game.Tests
             using var run = new GameRun();
             var main = HeistMap(run);
             Submit(run, "combat");
-            var combat = Event(run, "Combat");
+            Event(run, "Combat");
             main.CurrentProgressScope().IncreaseAlertness(8);
             main.CurrentProgressScope().AddAsset("keycard");
-            combat.FinalizeNode();
+            main.FinishActiveNode();
             run.Until(() => Map(main) != null);
             var map = Map(main);
             Assert.False(map.interaction);

@@ -78,7 +78,7 @@ namespace Game.Tests
             hub.OpenDeckBuilder();
             var builder = run.Helper<DeckBuilderControl>();
             Assert.Equal("8 / 8", builder.currentCountTMP.text);
-            Assert.Equal(3, builder.cardsList.content.GetComponentsInChildren<Agents.DeckBuilder.CardsList.CardListItemControl>().Length);
+            Assert.Equal(4, builder.cardsList.content.GetComponentsInChildren<Agents.DeckBuilder.CardsList.CardListItemControl>().Length);
             Select(Slot(builder, "block").record.listItemControl);
             Perform(run, "DeckBuilder/RemoveCard");
             Assert.Equal("7 / 8", builder.currentCountTMP.text);
@@ -89,7 +89,7 @@ namespace Game.Tests
             Assert.True(builder.saveBtn.interactable);
             Perform(run, "UI/Toggle", 1f);
             Click(run.Helper<DialogScreenHelper>().GetDialog<DeckBuilderConfirmDialogControl>().confirmBtn);
-            Assert.Equal(2, Count(run, "block"));
+            Assert.Equal(1, Count(run, "block"));
             Assert.Equal(3, Count(run, "dash"));
 
             hub.OpenDeckBuilder();

@@ -28,7 +28,8 @@ namespace Game.Tests
         {
             var main = HeistMap(run);
             Submit(run, "combat");
-            Event(run, "Combat").FinalizeNode();
+            Event(run, "Combat");
+            main.FinishActiveNode();
             run.Until(() => Map(main) is { interaction: true });
             return main;
         }

@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using Agents.Common;
+using Agents.Common.Cards;
+using Agents.Common.Cards.CardInstance;
+using Agents.DeckBuilder;
+using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.EncounterResult;
+using Agents.UI.ScreenHelpers.CardUpgrade;
+using Agents.HeistEvents.Combat.Players;
+using Agents.HeistEvents.Combat.Players.Avatars.Instance;
+using Agents.HeistEvents.Combat.Table;
+using Agents.HeistEvents.Combat.Table.Deck;
+using Agents.HeistEvents.Combat.Table.Garbage;
+using Agents.HeistEvents.Combat.Table.Grave;
+using Agents.HeistEvents.Combat.Table.Hand;
+using Agents.HeistEvents.Combat.Table.Equipment;
+using Agents.HeistEvents.Combat.Players.Avatars;
+using Agents.HeistEvents.Combat.Players.Avatars.Instance.HudNotification;
+using Agents.HeistEvents.Combat.Players.Cards;
+using Agents.HeistEvents.Combat.Tutorial;
+using Agents.UI.Components;
+using CALRIVAN.Interaction.DeckCardSelector;
+using Agents.Main;
+using Agents.Misc;
+using AlvoNia.Logic.AI;
+using AlvoNia.Agents.Common.Cards;
+using Spine.Unity;
+using VisualMockup;
+using CALRIVAN.Interaction;
+using CALRIVAN.Queue;
+using CALRIVAN.Queue.CardItems.Combat.Misc;
+using CALRIVAN.Queue.CardItems.Combat.Basic;
+using CALRIVAN.Queue.CardItems.Combat.StatusEffect;
+using CALRIVAN.Queue.CardItems.Combat.Targeting;
+using CALRIVAN.Queue.CardItems.Common.Basic;
+using CALRIVAN.Queue.CardItems.Common.Misc;
+using CALRIVAN.Serialization;
+using CALRIVAN.Generics;
+using Combat;
+using ScriptableObjects;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using UnityEngine.UI;
+using static Start.MainScene;
+
+namespace Start
+{
+    public static class CombatPrefabs
+    {
+        public const string DevCombatDefinition = "Combat_guards";
+
+        private static Transform _prefabs;
+
+        public static void Build(MainControl control, Transform prefabs)
+        {
+            _prefabs = prefabs;
+            Items("strike", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(6), Discard());
+            Items("strike_heavy", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(10), Discard());
+            Items("strike_swift", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(3), Discard());
+            Items("block", Target(PlayerSelector.Kind.SELF), Pay(), queue => queue.AddComponent<GiveShield>().shieldPoints = 5, Discard());
+            Items("taser", Target(PlayerSelector.Kind.ENEMY), Pay(), queue => queue.AddComponent<GiveStun>(), Discard());
+            Items("dash", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<DrawCards>().count = 1, Discard());
+            var intent = Intent(_prefabs.gameObject, "Intent");
+            Enemy(Items("guard_punch", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(3), Discard()), intent);
+            Enemy(Items("boss_crush", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(50), Discard()), intent);
+            var notifications = ScriptableObject.CreateInstance<HudNotificationList>();
+            foreach (var type in new[] { "HP--negative", "HP--positive", "Miss", "Pass" }) notifications.items.Add(type, Notification(type));
+            var bottomPanel = BottomPanel();
+            Register("Player_Alex", Player("Player_Alex", notifications, bottomPanel).gameObject);
+            Register("Player_guard", Player("Player_guard", notifications, bottomPanel).gameObject);
+            Register("Combat", Combat().gameObject);
+        }
+
+        public static ScreenControl DevCombat(MainControl control, Transform parent)
+        {
+            var combat = UnityEngine.Object.Instantiate(Addressables.Prefabs["Combat"], parent).GetComponent<CombatControl>();
+            combat.gameObject.SetActive(false);
+            combat.transform.SetParent(null, false);
+            combat.devCombatDefinition = Addressables.LoadAssetAsync<CombatDefinition>(DevCombatDefinition).WaitForCompletion();
+            combat.devGraph = Addressables.LoadAssetAsync<TextAsset>("DevCombatGraph").WaitForCompletion();
+            var dev = Child(combat.UI.gameObject, "DevCombat", typeof(DevCombatControl)).GetComponent<DevCombatControl>();
+            combat.devCombatControl = dev;
+            dev.playerSelector = Child(dev.gameObject, "Player", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            dev.cardsSelector = Child(dev.gameObject, "Card", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            Button(dev.gameObject, "Init", combat.DebugInit);
+            control.currentProgress.started = true;
+            foreach (var character in control.initialCharacterStates) control.currentProgress.SetCharacter(character.id, character);
+            return combat;
+        }
+
+        private static Action<GameObject> Target(PlayerSelector.Kind kind, PlayerSelector.Cardinality cardinality = PlayerSelector.Cardinality.ONE) => queue =>
+        {
+            var item = queue.AddComponent<SelectTargetPlayer>();
+            item.targetKind = kind;
+            item.targetCardinality = cardinality;
+        };
+
+        private static Action<GameObject> Discard() => queue => queue.AddComponent<MoveCardToGarbage>();
+
+        private static Action<GameObject> Pay() => queue => queue.AddComponent<PayAP>();
+
+        private static Action<GameObject> Damage(int points) => queue => queue.AddComponent<DealDamage>().damageHp = points;
+
+        private static CardInstanceControl Items(string id, params Action<GameObject>[] items)
+        {
+            var card = Addressables.Prefabs["Card_" + id].GetComponent<CardInstanceControl>();
+            foreach (var item in items) item(card.transform.Find("Queue").gameObject);
+            return card;
+        }
+
+        private static void Enemy(CardInstanceControl card, IntentControl intent)
+        {
+            card.intentPrefab = intent;
+            card.AICardControl = card.gameObject.AddComponent<AICardControl>();
+            card.AICardControl.card = card;
+        }
+
+        private static HudNotificationControl Notification(string type)
+        {
+            var root = new GameObject("Notification " + type, typeof(RectTransform));
+            root.transform.SetParent(_prefabs, false);
+            var notification = root.AddComponent<HudNotificationControl>();
+            notification.valueText = Child(root, "Value", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            notification.content = notification.valueText.gameObject;
+            notification.animator = root.AddComponent<Animator>();
+            return notification;
+        }
+
+        private static TooltipControl Tooltip(GameObject parent, string name)
+        {
+            var tooltip = Child(parent, name, typeof(CanvasGroup), typeof(Animator), typeof(TooltipControl)).GetComponent<TooltipControl>();
+            tooltip.TooltipAnimator = tooltip.GetComponent<Animator>();
+            tooltip.bodyTranslate = Text(tooltip.gameObject, "Body");
+            return tooltip;
+        }
+
+        private static GameObject Effect(GameObject parent, string name)
+        {
+            var effect = Child(parent, name);
+            Child(effect, "PositiveLvl", typeof(TextMeshProUGUI));
+            return effect;
+        }
+
+        private static CombatPlayerControl Player(string name, HudNotificationList notifications, CombatBottomPanelControl bottomPanel)
+        {
+            var root = new GameObject(name, typeof(RectTransform));
+            root.transform.SetParent(_prefabs, false);
+            var stats = root.AddComponent<CombatPlayerStats>();
+            stats.alive = true;
+            var view = root.AddComponent<CombatPlayerView>();
+            var player = root.AddComponent<CombatPlayerControl>();
+            Child(root, "Animations");
+            Child(root, "Target");
+            player.bottomPanelPrefab = bottomPanel;
+            var cards = Child(root, "Cards", typeof(CombatCardsControl));
+            player.combatCardsControl = cards.GetComponent<CombatCardsControl>();
+            player.combatCardsControl.playerStats = stats;
+            Child(cards, "Deck", typeof(CombatDeckView), typeof(CombatDeckControl));
+            Child(cards, "Hand", typeof(CombatHandView), typeof(CombatHandControl));
+            Child(cards, "Garbage", typeof(CombatGarbageView), typeof(CombatGarbageControl));
+            Child(cards, "Grave", typeof(CombatGraveView), typeof(CombatGraveControl));
+            Child(cards, "Equipment", typeof(CombatEquipmentView), typeof(CombatEquipmentControl));
+
+            var scene = Child(root, "Scene", typeof(SkeletonAnimation), typeof(MeshRenderer), typeof(BoxCollider2D), typeof(AvatarSceneView)).GetComponent<AvatarSceneView>();
+            scene.avatarCollider = scene.GetComponent<BoxCollider2D>();
+            scene.playerControl = player;
+            scene.view = view;
+            scene.skeleton = scene.GetComponent<SkeletonAnimation>();
+            scene.outlineRenderer = Child(scene.gameObject, "Outline", typeof(MeshRenderer)).GetComponent<Renderer>();
+            view.viewScene = scene;
+
+            var hud = Child(root, "HUD", typeof(AvatarSelectable), typeof(AvatarHUDView)).GetComponent<AvatarHUDView>();
+            hud.playerControl = player;
+            hud.playerView = view;
+            view.viewHUD = hud;
+            view.selectable = hud.GetComponent<AvatarSelectable>();
+            var ui = hud.gameObject;
+            hud.targetting = Child(ui, "Targetting");
+            hud.activeIndicator = Child(ui, "ActiveIndicator");
+            hud.HPText = Child(ui, "HP", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            hud.ShieldText = Child(ui, "Shield", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            hud.healthImage = Child(ui, "HealthBar", typeof(Image)).GetComponent<Image>();
+            hud.shieldImage = Child(ui, "ShieldBar", typeof(Image)).GetComponent<Image>();
+            hud.statAnimator = ui.AddComponent<Animator>();
+            var effects = Child(ui, "StatusEffects");
+            hud.StatusEffectsTransform = effects.transform;
+            var tooltips = Child(ui, "StatusEffectsTooltips");
+            hud.statusEffectsTooltipsParent = tooltips.transform;
+            hud.shieldTooltip = Tooltip(tooltips, "ShieldTooltip");
+            hud.effectHaste = Effect(effects, "Haste"); hud.effectHasteTooltip = Tooltip(tooltips, "HasteTooltip");
+            hud.effectInjury = Effect(effects, "Injury"); hud.effectInjuryTooltip = Tooltip(tooltips, "InjuryTooltip");
+            hud.effectToxic = Effect(effects, "Toxic"); hud.effectToxicTooltip = Tooltip(tooltips, "ToxicTooltip");
+            hud.effectSlow = Effect(effects, "Slow"); hud.effectSlowTooltip = Tooltip(tooltips, "SlowTooltip");
+            hud.effectStealth = Effect(effects, "Stealth"); hud.effectStealthTooltip = Tooltip(tooltips, "StealthTooltip");
+            hud.effectStun = Effect(effects, "Stun"); hud.effectStunTooltip = Tooltip(tooltips, "StunTooltip");
+            hud.effectPayback = Effect(effects, "Payback"); hud.effectPaybackTooltip = Tooltip(tooltips, "PaybackTooltip");
+            hud.effectBurn = Effect(effects, "Burn"); hud.effectBurnTooltip = Tooltip(tooltips, "BurnTooltip");
+            hud.effectBleed = Effect(effects, "Bleed"); hud.effectBleedTooltip = Tooltip(tooltips, "BleedTooltip");
+            hud.effectMark = Effect(effects, "Mark"); hud.effectMarkTooltip = Tooltip(tooltips, "MarkTooltip");
+            hud.indicatorsGroup = Child(ui, "Intents", typeof(HorizontalLayoutGroup)).GetComponent<HorizontalLayoutGroup>();
+            hud.indicatorsTooltipsParent = Child(ui, "IntentsTooltips").transform;
+            hud.stunIndicator = Intent(ui, "StunIndicator");
+            hud.notificationPrefabs = notifications;
+            hud.notificationParent = Child(ui, "Notifications").transform;
+            return player;
+        }
+
+        private static IntentControl Intent(GameObject parent, string name)
+        {
+            var intent = Child(parent, name, typeof(IntentControl)).GetComponent<IntentControl>();
+            intent.tooltip = Tooltip(intent.gameObject, "Tooltip");
+            return intent;
+        }
+
+        private static PlayableDirector Director(GameObject parent, string name, float duration = 0.5f)
+        {
+            var director = Child(parent, name, typeof(PlayableDirector)).GetComponent<PlayableDirector>();
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.fixedDuration = duration;
+            director.playableAsset = timeline;
+            director.playOnAwake = false;
+            return director;
+        }
+
+        private static CombatBottomPanelControl BottomPanel()
+        {
+            var root = new GameObject("BottomPanel", typeof(RectTransform), typeof(CanvasGroup));
+            root.transform.SetParent(_prefabs, false);
+            var panel = root.AddComponent<CombatBottomPanelControl>();
+            panel.mainCanvasGroup = root.GetComponent<CanvasGroup>();
+            panel.lastUsedMode = CombatBottomPanelControl.Mode.CardType;
+            panel.apIndicator = Child(root, "AP", typeof(Animator));
+            panel.apAnimator = panel.apIndicator.GetComponent<Animator>();
+            panel.stateAP = Child(panel.apIndicator, "Text", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            panel.captionBarAnimator = Child(root, "CaptionBar", typeof(Animator)).GetComponent<Animator>();
+            panel.lastUsedType = Child(root, "LastUsedType", typeof(Animator)).GetComponent<Animator>();
+            return panel;
+        }
+
+        private static CombatControl Combat()
+        {
+            var combat = Screen<CombatControl>("Combat");
+            var root = combat.gameObject;
+            var ui = combat.UI.gameObject;
+            var state = root.AddComponent<CombatState>();
+            root.AddComponent<CombatView>();
+            Director(Child(root, "Animations"), "PlayerDamage");
+            combat.sceneTransform = Child(root, "Scene").transform;
+            combat.playersTransform = Child(root, "Players").transform;
+            combat.AIWaitTime = 0.1f;
+            combat.tutorialTag = "TUTORIAL::COMBAT";
+
+            var avatars = Child(root, "Avatars", typeof(AvatarsControl)).GetComponent<AvatarsControl>();
+            avatars.sceneAvatarsParent = combat.sceneTransform;
+            avatars.playerInitPositions = Positions(combat.sceneTransform.gameObject, "Player", 6);
+            avatars.enemyInitPositions = Positions(combat.sceneTransform.gameObject, "Enemy", 6);
+            combat.avatarsControl = avatars;
+
+            var table = Child(ui, "Table", typeof(CombatTableView), typeof(CombatTableControl));
+            var tableControl = table.GetComponent<CombatTableControl>();
+            var tableView = table.GetComponent<CombatTableView>();
+            combat.combatTableControl = tableControl;
+            tableControl.deckPositionMain = Child(table, "DeckMain").transform;
+            tableControl.deckPositionEnemy = Child(table, "DeckEnemy").transform;
+            tableControl.garbagePositionMain = Child(table, "GarbageMain").transform;
+            tableControl.garbagePositionEnemy = Child(table, "GarbageEnemy").transform;
+            tableControl.handPositionMain = Child(table, "HandMain").transform;
+            tableControl.handPositionEnemy = Child(table, "HandEnemy").transform;
+            tableControl.handActivationPositionMain = Child(table, "ActivationMain").transform;
+            tableControl.handActivationPositionEnemy = Child(table, "ActivationEnemy").transform;
+            tableControl.handActivationScaleMain = tableControl.handActivationScaleEnemy = Vector3.one;
+            tableControl.cardsTransform = (RectTransform)Child(table, "Cards").transform;
+            tableControl.endTurnBtn = Button(table, "EndTurn", tableControl.EndTurnClicked);
+            tableControl.endTurnAnimator = tableControl.endTurnBtn.gameObject.AddComponent<Animator>();
+            tableControl.deckBtn = Button(table, "Deck", tableControl.DeckClicked);
+            tableControl.garbageBtn = Button(table, "Garbage", tableControl.GarbageClicked);
+            tableView.stateDeckTMP = Child(tableControl.deckBtn.gameObject, "Count", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            tableView.stateGarbageTMP = Child(tableControl.garbageBtn.gameObject, "Count", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            tableView.playerBottomPanels = Child(table, "BottomPanels").transform;
+            tableView.messageTurnPlayer = Director(table, "MessageTurnPlayer");
+            tableView.messageTurnEnemy = Director(table, "MessageTurnEnemy");
+            tableView.messageNotEnoughAP = Director(table, "MessageNotEnoughAP");
+
+            var selectors = Child(ui, "Selectors");
+            state.PlayerSelector = Child(selectors, "PlayerSelector", typeof(Canvas), typeof(LineRenderer), typeof(PlayerSelector)).GetComponent<PlayerSelector>();
+            state.HandCardSelector = Child(selectors, "HandCardSelector", typeof(Canvas), typeof(HandCardSelector)).GetComponent<HandCardSelector>();
+            state.CardTypeSelector = Child(selectors, "CardTypeSelector", typeof(Canvas), typeof(CardTypeSelector)).GetComponent<CardTypeSelector>();
+            state.DeckCardSelector = Child(selectors, "DeckCardSelector", typeof(Canvas), typeof(DeckCardSelector)).GetComponent<DeckCardSelector>();
+            state.APCostSelector = Child(selectors, "APCostSelector", typeof(Canvas), typeof(APCostSelector)).GetComponent<APCostSelector>();
+            state.HPCostSelector = Child(selectors, "HPCostSelector", typeof(Canvas), typeof(HPCostSelector)).GetComponent<HPCostSelector>();
+
+            combat.topPanelControl = Child(ui, "TopPanel", typeof(TopPanelControl)).GetComponent<TopPanelControl>();
+            combat.combatTutorialControl = Tutorial(ui);
+            combat.OverrideEscape = true;
+            combat.successScreenHelper = Success();
+            combat.failedScreenHelper = Screen<EventResultControl>("CombatFailed");
+            combat.failedScreenHelper.mainButton = Button(combat.failedScreenHelper.UI.gameObject, "Retry");
+            return combat;
+        }
+
+        private static CombatSuccessScreen Success()
+        {
+            var success = Screen<CombatSuccessScreen>("CombatSuccess");
+            var ui = success.UI.gameObject;
+            success.lootItemList = ScriptableObject.CreateInstance<LootItemList>();
+            foreach (var key in new[] { "money--positive", "cardupgrade--positive" })
+            {
+                var item = Child(_prefabs.gameObject, "Loot " + key, typeof(LootItemControl)).GetComponent<LootItemControl>();
+                item.valueTranslate = Text(item.gameObject, "Value");
+                item.actionBtn = Button(item.gameObject, "Action");
+                success.lootItemList.items.Add(key, item);
+            }
+            success.contentScrollRect = Child(ui, "Content", typeof(ScrollRect)).GetComponent<ScrollRect>();
+            success.contentItemList = Child(success.contentScrollRect.gameObject, "List").transform;
+            success.outcomeListItemPrefab = Child(_prefabs.gameObject, "Outcome", typeof(OutcomeListItemControl)).GetComponent<OutcomeListItemControl>();
+            success.continueBtn = Button(ui, "Continue");
+            success.deckbuilderBtn = Button(ui, "Deckbuilder");
+            success.upgradeHelper = Addressables.Prefabs["CardUpgrade"].GetComponent<CardUpgradeScreenHelper>();
+            success.deckBuilder = Addressables.Prefabs["DeckBuilder"].GetComponent<DeckBuilderControl>();
+            return success;
+        }
+
+        private static CombatTutorialControl Tutorial(GameObject ui)
+        {
+            var tutorial = Child(ui, "Tutorial", typeof(Canvas), typeof(CombatTutorialControl)).GetComponent<CombatTutorialControl>();
+            var root = tutorial.gameObject;
+            tutorial.step1 = TutorialStep(root, 1, tutorial.ToStep2);
+            tutorial.step2 = TutorialStep(root, 2, tutorial.ToStep3);
+            tutorial.step3 = TutorialStep(root, 3, tutorial.ToStep4);
+            tutorial.step4 = TutorialStep(root, 4, tutorial.ToStep5);
+            tutorial.step4_focus = Child(root, "Step4Focus");
+            tutorial.step5 = TutorialStep(root, 5, tutorial.ToStep6);
+            tutorial.step5_focus = Child(root, "Step5Focus");
+            tutorial.step6 = TutorialStep(root, 6, tutorial.Hide);
+            root.SetActive(false);
+            return tutorial;
+        }
+
+        private static DialogControl TutorialStep(GameObject parent, int step, UnityAction next)
+        {
+            var dialog = Child(parent, "Step" + step, typeof(DialogControl)).GetComponent<DialogControl>();
+            Text(dialog.gameObject, "Message").id = "ui.combat.dialogs.tutorial_step_" + step;
+            dialog.primaryBtn = Button(dialog.gameObject, "Next", next).GetComponent<HGButton>();
+            dialog.primaryBtn.textId = step == 6 ? "ui.combat.buttons.tutorial_finish" : "ui.combat.buttons.tutorial_next";
+            dialog.gameObject.SetActive(false);
+            return dialog;
+        }
+
+        private static InitPosition[] Positions(GameObject parent, string name, int count)
+        {
+            var positions = new InitPosition[count];
+            for (var i = 0; i < count; i++) positions[i] = new InitPosition { point = Child(parent, name + i) };
+            return positions;
+        }
+    }
+}

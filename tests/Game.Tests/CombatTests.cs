@@ -1,0 +1,165 @@
+using System.Linq;
+using Agents.Common;
+using Agents.Common.Cards.CardInstance;
+using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.EncounterResult;
+using Logic.Heist;
+using CALRIVAN.Generics;
+using Start;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CombatTests
+    {
+        private static CombatControl EnterCombat(GameRun run)
+        {
+            UnityEngine.Random.InitState(1);
+            var control = (CombatControl)run.Start("dev-combat").activeScreen;
+            Click(control.devCombatControl.transform.Find("Init"));
+            return control;
+        }
+
+        private static void Click(Component component) => component.GetComponent<Button>().onClick.Invoke();
+
+        private static void Perform(GameRun run, string action) => run.Main.InputActions().FindAction(action).Perform();
+
+        private static void Submit(GameRun run, GameObject target)
+        {
+            EventSystem.current.SetSelectedGameObject(target);
+            Perform(run, "UI/Submit");
+        }
+
+        private static void PlayerTurn(GameRun run, CombatControl combat)
+        {
+            if (combat.combatTutorialControl.isActiveAndEnabled) Perform(run, "UI/Cancel");
+            run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl && combat.Model.CurrentSideIsPlayer());
+        }
+
+        private static bool Play(GameRun run, CombatControl combat, CardInstanceControl card)
+        {
+            var alex = combat.Model.humanCharacters[0];
+            Submit(run, card.ObtainView().gameObject);
+            if (card.ObtainStats().APCost() > alex.Model.AP) return false;
+            Mouse.current.position.value = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height * 0.6f);
+            run.Until(() => combat.Model.PlayerSelector.IsSelecting() || combat.Model.CurrentState() == CardsBaseState.State.TurnControl && combat.Model.ActivatedCard() == null);
+            var selector = combat.Model.PlayerSelector;
+            if (selector.IsSelecting() && selector.SelectablePlayers.Count == 1) Submit(run, selector.SelectablePlayers[0].ObtainView().viewHUD.gameObject);
+            else if (selector.IsSelecting()) Perform(run, "UI/Submit");
+            run.Until(() => combat.Model.CurrentState() != CardsBaseState.State.CardQueue && combat.Model.CurrentState() != CardsBaseState.State.CardSelector && combat.Model.ActivatedCard() == null);
+            return true;
+        }
+
+        private static CombatControl HeistCombat(GameRun run)
+        {
+            UnityEngine.Random.InitState(1);
+            HeistMapTests.HeistMap(run);
+            HeistMapTests.Submit(run, "combat");
+            run.Until(() => run.Main.activeScreen is CombatControl { state: ScreenControl.State.Resumed });
+            return (CombatControl)run.Main.activeScreen;
+        }
+
+        private static void EndTurn(GameRun run, CombatControl combat)
+        {
+            Click(combat.combatTableControl.endTurnBtn);
+            run.Until(() => !combat.Model.CurrentSideIsPlayer() || combat.Model.CurrentState() == CardsBaseState.State.GameOver);
+        }
+
+        [Fact]
+        public void WinningAppliesTheLootAndContinueCarriesOnTheMapLosingRollsTheRunBack()
+        {
+            using var run = new GameRun();
+            var combat = HeistCombat(run);
+            var alex = combat.Model.humanCharacters.Single();
+            while (run.Helper<CombatSuccessScreen>() == null)
+            {
+                PlayerTurn(run, combat);
+                var card = alex.combatCardsControl.Hand().Cards().FirstOrDefault(card => card.cardId.StartsWith("strike") && card.ObtainStats().APCost() <= alex.Model.AP);
+                if (card != null) Play(run, combat, card);
+                else EndTurn(run, combat);
+                run.Until(() => combat.Model.CurrentState() != CardsBaseState.State.GameOver || run.Helper<CombatSuccessScreen>() != null);
+            }
+            Assert.Equal(30, run.Main.CurrentProgressScope().GetMoney());
+            Click(run.Helper<CombatSuccessScreen>().continueBtn);
+            run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
+            Assert.Equal("break_1", run.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
+
+            Assert.Empty(Engine.Errors);
+
+            using var lost = new GameRun();
+            combat = HeistCombat(lost);
+            while (lost.Helper<EventResultControl>() == null)
+            {
+                PlayerTurn(lost, combat);
+                EndTurn(lost, combat);
+                lost.Until(() => combat.Model.CurrentSideIsPlayer() || lost.Helper<EventResultControl>() != null, 30);
+            }
+            Click(lost.Helper<EventResultControl>().mainButton);
+            lost.Until(() => HeistMapTests.Map(lost.Main) is { interaction: true });
+            Assert.Equal("start", lost.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheEncounterOpensWithDecksHandsIntentsAndThePlayersTurn()
+        {
+            using var run = new GameRun();
+            var combat = EnterCombat(run);
+            PlayerTurn(run, combat);
+            var alex = combat.Model.humanCharacters.Single();
+            var guard = combat.Model.enemyCharacters.Single();
+            Assert.Equal(5, alex.combatCardsControl.Hand().CardsCount());
+            Assert.Equal(3, alex.combatCardsControl.Deck().CardsCount());
+            Assert.Equal(2, guard.combatCardsControl.Hand().CardsCount());
+            Assert.Equal(2, guard.ObtainView().viewHUD.indicatorsGroup.GetComponentsInChildren<AlvoNia.Agents.Common.Cards.IntentControl>().Length);
+            Assert.Equal(3, alex.Model.AP);
+            Assert.Equal(40, alex.Model.HP);
+            Assert.Equal(18, guard.Model.HP);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ACardPlayedOnAnEnemyPaysDamagesAndIsDiscardedAndAnUnpayableCardIsRefused()
+        {
+            using var run = new GameRun();
+            var combat = EnterCombat(run);
+            PlayerTurn(run, combat);
+            var alex = combat.Model.humanCharacters.Single();
+            var guard = combat.Model.enemyCharacters.Single();
+            var strike = alex.combatCardsControl.Hand().Cards().First(card => card.cardId == "strike");
+            Assert.True(Play(run, combat, strike));
+            Assert.Equal(12, guard.Model.HP);
+            Assert.Equal(2, alex.Model.AP);
+            Assert.Contains(strike, alex.combatCardsControl.Garbage().Cards());
+            CardInstanceControl refused = null;
+            while (refused == null)
+            {
+                var card = alex.combatCardsControl.Hand().Cards().OrderBy(card => card.cardId == "strike").First();
+                if (!Play(run, combat, card)) refused = card;
+            }
+            Assert.Contains(refused, alex.combatCardsControl.Hand().Cards());
+            Assert.True(combat.combatTableControl.View.messageNotEnoughAP.state == UnityEngine.Playables.PlayState.Playing);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void EndTurnLetsTheEnemyPlayItsIntentsThenThePlayersNextTurnBegins()
+        {
+            using var run = new GameRun();
+            var combat = EnterCombat(run);
+            PlayerTurn(run, combat);
+            var alex = combat.Model.humanCharacters.Single();
+            Click(combat.combatTableControl.endTurnBtn);
+            run.Until(() => !combat.Model.CurrentSideIsPlayer());
+            PlayerTurn(run, combat);
+            Assert.Equal(34, alex.Model.HP);
+            Assert.Equal(2, combat.Model.enemyCharacters[0].combatCardsControl.Garbage().CardsCount());
+            Assert.Equal(3, alex.Model.AP);
+            Assert.Empty(Engine.Errors);
+        }
+    }
+}
