@@ -69,7 +69,7 @@ namespace Start
             Enemy(Items("guard_punch", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(3), Discard()), intent);
             Enemy(Items("boss_crush", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(50), Discard()), intent);
             var notifications = ScriptableObject.CreateInstance<HudNotificationList>();
-            foreach (var type in new[] { "HP--negative", "HP--positive", "Miss", "Pass" }) notifications.items.Add(type, Notification(type));
+            foreach (var type in new[] { "HP--negative", "HP--positive", "Miss", "Pass", "Haste", "Toxic", "Slow", "Payback", "Stun", "Stealth", "Burn", "Bleed", "Injury", "Mark", "Trashed" }) notifications.items.Add(type, Notification(type));
             var bottomPanel = BottomPanel();
             Register("Player_Alex", Player("Player_Alex", notifications, bottomPanel).gameObject);
             Register("Player_guard", Player("Player_guard", notifications, bottomPanel).gameObject);
@@ -87,7 +87,18 @@ namespace Start
             combat.devCombatControl = dev;
             dev.playerSelector = Child(dev.gameObject, "Player", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
             dev.cardsSelector = Child(dev.gameObject, "Card", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            dev.apInput = Child(dev.gameObject, "AP", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+            dev.hpInput = Child(dev.gameObject, "HP", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+            dev.shieldInput = Child(dev.gameObject, "Shield", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
             Button(dev.gameObject, "Init", combat.DebugInit);
+            Button(dev.gameObject, "SuccessWithUpgrade", combat.SuccessWithUpgrade);
+            foreach (var (name, action) in new (string, UnityAction)[]
+                     {
+                         ("AddCard", dev.AddCard), ("ClearHand", dev.ClearHand), ("SetAP", dev.SetAP), ("SetHP", dev.SetHP), ("SetShield", dev.SetShield),
+                         ("AddHaste", dev.AddHaste), ("RemoveHaste", dev.RemoveHaste), ("AddToxic", dev.AddToxic), ("RemoveToxic", dev.RemoveToxic),
+                         ("AddSlow", dev.AddSlow), ("RemoveSlow", dev.RemoveSlow), ("AddPayback", dev.AddPayback), ("RemovePayback", dev.RemovePayback)
+                     })
+                Button(dev.gameObject, name, action);
             control.currentProgress.started = true;
             foreach (var character in control.initialCharacterStates) control.currentProgress.SetCharacter(character.id, character);
             return combat;

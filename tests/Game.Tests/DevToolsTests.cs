@@ -2,6 +2,10 @@ using System.Linq;
 using Agents.Common.Utils;
 using Agents.MainMenu;
 using Agents.Main;
+using Agents.Common;
+using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.Players;
+using CALRIVAN.Effects.Combat;
 using Agents.HeistMap;
 using UnityEngine.EventSystems;
 using AlvoNia;
@@ -92,6 +96,33 @@ namespace Game.Tests
             Assert.Null(EventSystem.current.currentSelectedGameObject);
             Assert.Empty(Engine.Errors);
         }
+
+        [Fact]
+        public void TheDevCombatPanelSetsAPlayersHpAddsACardToTheHandAndAddsAndRemovesAnEffect()
+        {
+            using var run = new GameRun();
+            var combat = (CombatControl)run.Start("dev-combat").activeScreen;
+            var panel = combat.devCombatControl;
+            Press(panel, "Init");
+            run.Main.InputActions().FindAction("UI/Cancel").Perform();
+            run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl && combat.Model.CurrentSideIsPlayer());
+            var alex = combat.Model.humanCharacters[0];
+            panel.hpInput.text = "12";
+            Press(panel, "SetHP");
+            Assert.Equal(12, alex.Model.HP);
+            var hand = alex.combatCardsControl.Hand().CardsCount();
+            panel.cardsSelector.value = panel.cardsSelector.options.FindIndex(option => option.text.StartsWith("taser"));
+            Press(panel, "AddCard");
+            Assert.Equal(hand + 1, alex.combatCardsControl.Hand().CardsCount());
+            Assert.Equal("taser", alex.combatCardsControl.Hand().Cards().Last().cardId);
+            Press(panel, "AddHaste");
+            Assert.Single(alex.GetComponent<CombatPlayerStats>().Effects().OfType<HasteDefinition>());
+            Press(panel, "RemoveHaste");
+            Assert.Empty(alex.GetComponent<CombatPlayerStats>().Effects().OfType<HasteDefinition>());
+            Assert.Empty(Engine.Errors);
+        }
+
+        private static void Press(Component panel, string button) => panel.transform.Find(button).GetComponent<Button>().onClick.Invoke();
 
         [Fact]
         public void SwitchingTheLanguageInTheSettingsTranslatesTheOpenMainMenu()
