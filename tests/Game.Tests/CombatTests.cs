@@ -1,6 +1,8 @@
 using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
+using Agents.DeckBuilder;
+using Agents.UI.ScreenHelpers.CardUpgrade;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.EncounterResult;
 using Logic.Heist;
@@ -70,7 +72,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WinningAppliesTheLootAndContinueCarriesOnTheMapLosingRollsTheRunBack()
+        public void WinningAppliesTheLootUpgradesACardOpensTheDeckBuilderAndContinueCarriesOnTheMapLosingRollsTheRunBack()
         {
             using var run = new GameRun();
             var combat = HeistCombat(run);
@@ -84,7 +86,15 @@ namespace Game.Tests
                 run.Until(() => combat.Model.CurrentState() != CardsBaseState.State.GameOver || run.Helper<CombatSuccessScreen>() != null);
             }
             Assert.Equal(30, run.Main.CurrentProgressScope().GetMoney());
-            Click(run.Helper<CombatSuccessScreen>().continueBtn);
+            var success = run.Helper<CombatSuccessScreen>();
+            Click(success.outcomeListItems.Last().lootItemControl.actionBtn);
+            Click(run.Helper<CardUpgradeScreenHelper>().upgradeRightPlaceholder.Find("Pick"));
+            run.Until(() => run.Main.activeScreenHelpers.Last() == success);
+            Assert.Equal("strike_swift", run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("strike").upgradedToId);
+            Click(success.deckbuilderBtn);
+            Click(run.Helper<DeckBuilderControl>().backBtn);
+            run.Until(() => run.Main.activeScreenHelpers.Last() == success);
+            Click(success.continueBtn);
             run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
             Assert.Equal("break_1", run.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
 
@@ -159,6 +169,28 @@ namespace Game.Tests
             Assert.Equal(34, alex.Model.HP);
             Assert.Equal(2, combat.Model.enemyCharacters[0].combatCardsControl.Garbage().CardsCount());
             Assert.Equal(3, alex.Model.AP);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheFirstCombatShowsTheTutorialStepsAndTheNextCombatSkipsThem()
+        {
+            using var run = new GameRun();
+            var combat = HeistCombat(run);
+            var tutorial = combat.combatTutorialControl;
+            foreach (var step in new[] { tutorial.step1, tutorial.step2, tutorial.step3, tutorial.step4, tutorial.step5, tutorial.step6 })
+            {
+                run.Until(() => step.isActiveAndEnabled);
+                Click(step.primaryBtn);
+            }
+            Assert.True(run.Main.GlobalProgress().ContainsTag(combat.tutorialTag));
+            run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Perform(run, "UI/Pause");
+            Click(run.Helper<Agents.PauseMenu.PauseMenuControl>().UI.transform.Find("ResetHeistCheckpoint"));
+            run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
+            HeistMapTests.Submit(run, "combat");
+            run.Until(() => run.Main.activeScreen is CombatControl { state: ScreenControl.State.Resumed } next && next.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Assert.False(((CombatControl)run.Main.activeScreen).combatTutorialControl.isActiveAndEnabled);
             Assert.Empty(Engine.Errors);
         }
     }

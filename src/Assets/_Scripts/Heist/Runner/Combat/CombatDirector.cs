@@ -356,7 +356,7 @@ namespace Agents.HeistEvents.Combat
 
                 targetControl.TakeHit(attacker, damage, _attackData.damageItem.IgnoreShield(),
                     _attackData.damageItem.IgnoreStealth(), false, _attackData.damageItem.GiveStun(),
-                    false, _attackData.damageItem.AttackerKeepStealth());
+                    false, _attackData.damageItem.AttackerKeepStealth(), true);
 
                 hpLost = hp > targetControl.Model.HP;
                 shield = !_attackData.damageItem.IgnoreShield() && (shieldModel > 0);
@@ -464,7 +464,7 @@ namespace Agents.HeistEvents.Combat
                 var hp = targetPlayer.Model.HP;
                 var shield = targetPlayer.Model.Shield;
 
-                targetPlayer.TakeHit(null, paybackEffect != null ? paybackEffect.points : 0);
+                targetPlayer.TakeHit(null, paybackEffect != null ? paybackEffect.points : 0, keepStun: true);
 
                 var isShield = (shield > 0);
                 var shieldDestroyed = (shield - targetPlayer.Model.Shield > 0) && targetPlayer.Model.Shield == 0;
