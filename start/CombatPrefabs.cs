@@ -5,6 +5,10 @@ using Agents.Common.Cards;
 using Agents.Common.Cards.CardInstance;
 using Agents.DeckBuilder;
 using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.CharacterInspect;
+using Agents.HeistEvents.Hacking;
+using AlvoNia.Agents.UI.Components;
+using AlvoNia.Agents.Common;
 using Agents.HeistEvents.Combat.EncounterResult;
 using Agents.UI.ScreenHelpers.CardUpgrade;
 using Agents.HeistEvents.Combat.Players;
@@ -297,6 +301,10 @@ namespace Start
             combat.topPanelControl = Child(ui, "TopPanel", typeof(TopPanelControl)).GetComponent<TopPanelControl>();
             combat.combatTutorialControl = Tutorial(ui);
             combat.OverrideEscape = true;
+            combat.cardInspectPrefab = Addressables.Prefabs["CardInspect"].GetComponent<CardInspectControl>();
+            combat.deckScreenHelper = UnityEngine.Object.Instantiate(Addressables.Prefabs["Hacking"].GetComponent<HackingControl>().deckScreenHelper, _prefabs);
+            (combat.deckScreenHelper.name, combat.deckScreenHelper.hackingOverride) = ("DeckScreen", false);
+            combat.enemyInspectPrefab = EnemyInspect(combat.deckScreenHelper.cardSlotPrefab, combat.cardInspectPrefab);
             combat.successScreenHelper = Success();
             combat.failedScreenHelper = Screen<EventResultControl>("CombatFailed");
             combat.failedScreenHelper.mainButton = Button(combat.failedScreenHelper.UI.gameObject, "Retry");
@@ -323,6 +331,30 @@ namespace Start
             success.upgradeHelper = Addressables.Prefabs["CardUpgrade"].GetComponent<CardUpgradeScreenHelper>();
             success.deckBuilder = Addressables.Prefabs["DeckBuilder"].GetComponent<DeckBuilderControl>();
             return success;
+        }
+
+        private static EnemyInspectControl EnemyInspect(CardSlotControl slot, CardInspectControl cardInspect)
+        {
+            var inspect = Screen<EnemyInspectControl>("EnemyInspect");
+            var ui = inspect.UI.gameObject;
+            (inspect.cardSlotPrefab, inspect.cardInspectPrefab) = (slot, cardInspect);
+            inspect.tabController = Child(ui, "Tabs", typeof(TabController)).GetComponent<TabController>();
+            foreach (var tag in new[] { "Deck", "Garbage" })
+            {
+                var content = Child(inspect.tabController.gameObject, tag + "Content", typeof(ScrollRect)).GetComponent<ScrollRect>();
+                content.viewport = (RectTransform)Child(content.gameObject, "Viewport", typeof(RectMask2D)).transform;
+                inspect.tabController.tabs.Add(new TabController.TabItem
+                {
+                    tabTag = tag, tabAnimator = Child(inspect.tabController.gameObject, tag, typeof(Animator)).GetComponent<Animator>(), tabContent = (RectTransform)content.transform, tabScrollContent = (RectTransform)Child(content.viewport.gameObject, "Grid").transform
+                });
+            }
+            (inspect.leftArrow, inspect.rightArrow) = (Button(ui, "Left", inspect.SwipeEnemyLeft), Button(ui, "Right", inspect.SwipeEnemyRight));
+            Button(ui, "Close", inspect.OnCloseBtnClick);
+            (inspect.corporationImage, inspect.characterImage) = (Child(ui, "Corporation", typeof(Image)).GetComponent<Image>(), Child(ui, "Character", typeof(Image)).GetComponent<Image>());
+            TMP_Text State(string name) => Child(ui, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            (inspect.characterHealthState, inspect.characterShieldState, inspect.characterAPState) = (State("HP"), State("Shield"), State("AP"));
+            (inspect.characterCardsInHandState, inspect.characterDeckSizeState, inspect.tabCardsCount, inspect.tabGarbageCount) = (State("Hand"), State("DeckSize"), State("CardsCount"), State("GarbageCount"));
+            return inspect;
         }
 
         private static CombatTutorialControl Tutorial(GameObject ui)

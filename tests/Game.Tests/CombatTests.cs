@@ -2,8 +2,12 @@ using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
 using Agents.DeckBuilder;
+using Agents.UI.ScreenHelpers;
 using Agents.UI.ScreenHelpers.CardUpgrade;
 using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.CharacterInspect;
+using Agents.HeistEvents.Combat.DeckScreen;
+using AlvoNia.Agents.Common;
 using Agents.HeistEvents.Combat.EncounterResult;
 using Logic.Heist;
 using CALRIVAN.Generics;
@@ -191,6 +195,34 @@ namespace Game.Tests
             HeistMapTests.Submit(run, "combat");
             run.Until(() => run.Main.activeScreen is CombatControl { state: ScreenControl.State.Resumed } next && next.Model.CurrentState() == CardsBaseState.State.TurnControl);
             Assert.False(((CombatControl)run.Main.activeScreen).combatTutorialControl.isActiveAndEnabled);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void InspectOpensTheDeckAndGarbageACardAndAnEnemy()
+        {
+            using var run = new GameRun();
+            var combat = EnterCombat(run);
+            PlayerTurn(run, combat);
+            var card = combat.Model.humanCharacters[0].combatCardsControl.Hand().Cards()[0];
+            Perform(run, "Cards/GarbageInspect");
+            run.Until(() => run.Helper<DeckScreenControl>() is { state: ScreenControl.State.Resumed });
+            var screen = run.Helper<DeckScreenControl>();
+            Assert.Equal(("3", "0", "Garbage"), (screen.View.deckCount.text, screen.View.garbageCount.text, screen.tabController.SelectedTab.tabTag));
+            Perform(run, "Cards/DeckInspect");
+            screen.View.deckGrid.GetComponentInChildren<CardSlotControl>().OnRightClick.Invoke();
+            Assert.NotNull(run.Helper<DialogScreenHelper>().GetDialog<CardInspectControl>());
+            run.Main.DismissHelperScreen();
+            Click(screen.closingX);
+            run.Until(() => combat.state == ScreenControl.State.Resumed);
+            EventSystem.current.SetSelectedGameObject(card.ObtainView().gameObject);
+            Perform(run, "UI/Inspect");
+            Assert.NotNull(run.Helper<DialogScreenHelper>().GetDialog<CardInspectControl>());
+            run.Main.DismissHelperScreen();
+            run.Until(() => combat.state == ScreenControl.State.Resumed);
+            EventSystem.current.SetSelectedGameObject(combat.Model.enemyCharacters[0].ObtainView().viewHUD.gameObject);
+            Perform(run, "UI/Inspect");
+            Assert.Equal("18/18", run.Helper<EnemyInspectControl>().characterHealthState.text);
             Assert.Empty(Engine.Errors);
         }
     }
