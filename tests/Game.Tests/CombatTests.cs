@@ -1,7 +1,13 @@
 using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
+using Agents.DeckBuilder;
+using Agents.UI.ScreenHelpers;
+using Agents.UI.ScreenHelpers.CardUpgrade;
 using Agents.HeistEvents.Combat;
+using Agents.HeistEvents.Combat.CharacterInspect;
+using Agents.HeistEvents.Combat.DeckScreen;
+using AlvoNia.Agents.Common;
 using Agents.HeistEvents.Combat.EncounterResult;
 using Logic.Heist;
 using CALRIVAN.Generics;
@@ -70,7 +76,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WinningAppliesTheLootAndContinueCarriesOnTheMapLosingRollsTheRunBack()
+        public void WinningAppliesTheLootUpgradesACardOpensTheDeckBuilderAndContinueCarriesOnTheMapLosingRollsTheRunBack()
         {
             using var run = new GameRun();
             var combat = HeistCombat(run);
@@ -84,7 +90,15 @@ namespace Game.Tests
                 run.Until(() => combat.Model.CurrentState() != CardsBaseState.State.GameOver || run.Helper<CombatSuccessScreen>() != null);
             }
             Assert.Equal(30, run.Main.CurrentProgressScope().GetMoney());
-            Click(run.Helper<CombatSuccessScreen>().continueBtn);
+            var success = run.Helper<CombatSuccessScreen>();
+            Click(success.outcomeListItems.Last().lootItemControl.actionBtn);
+            Click(run.Helper<CardUpgradeScreenHelper>().upgradeRightPlaceholder.Find("Pick"));
+            run.Until(() => run.Main.activeScreenHelpers.Last() == success);
+            Assert.Equal("strike_swift", run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("strike").upgradedToId);
+            Click(success.deckbuilderBtn);
+            Click(run.Helper<DeckBuilderControl>().backBtn);
+            run.Until(() => run.Main.activeScreenHelpers.Last() == success);
+            Click(success.continueBtn);
             run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
             Assert.Equal("break_1", run.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
 
@@ -159,6 +173,56 @@ namespace Game.Tests
             Assert.Equal(34, alex.Model.HP);
             Assert.Equal(2, combat.Model.enemyCharacters[0].combatCardsControl.Garbage().CardsCount());
             Assert.Equal(3, alex.Model.AP);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void TheFirstCombatShowsTheTutorialStepsAndTheNextCombatSkipsThem()
+        {
+            using var run = new GameRun();
+            var combat = HeistCombat(run);
+            var tutorial = combat.combatTutorialControl;
+            foreach (var step in new[] { tutorial.step1, tutorial.step2, tutorial.step3, tutorial.step4, tutorial.step5, tutorial.step6 })
+            {
+                run.Until(() => step.isActiveAndEnabled);
+                Click(step.primaryBtn);
+            }
+            Assert.True(run.Main.GlobalProgress().ContainsTag(combat.tutorialTag));
+            run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Perform(run, "UI/Pause");
+            Click(run.Helper<Agents.PauseMenu.PauseMenuControl>().UI.transform.Find("ResetHeistCheckpoint"));
+            run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
+            HeistMapTests.Submit(run, "combat");
+            run.Until(() => run.Main.activeScreen is CombatControl { state: ScreenControl.State.Resumed } next && next.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Assert.False(((CombatControl)run.Main.activeScreen).combatTutorialControl.isActiveAndEnabled);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void InspectOpensTheDeckAndGarbageACardAndAnEnemy()
+        {
+            using var run = new GameRun();
+            var combat = EnterCombat(run);
+            PlayerTurn(run, combat);
+            var card = combat.Model.humanCharacters[0].combatCardsControl.Hand().Cards()[0];
+            Perform(run, "Cards/GarbageInspect");
+            run.Until(() => run.Helper<DeckScreenControl>() is { state: ScreenControl.State.Resumed });
+            var screen = run.Helper<DeckScreenControl>();
+            Assert.Equal(("3", "0", "Garbage"), (screen.View.deckCount.text, screen.View.garbageCount.text, screen.tabController.SelectedTab.tabTag));
+            Perform(run, "Cards/DeckInspect");
+            screen.View.deckGrid.GetComponentInChildren<CardSlotControl>().OnRightClick.Invoke();
+            Assert.NotNull(run.Helper<DialogScreenHelper>().GetDialog<CardInspectControl>());
+            run.Main.DismissHelperScreen();
+            Click(screen.closingX);
+            run.Until(() => combat.state == ScreenControl.State.Resumed);
+            EventSystem.current.SetSelectedGameObject(card.ObtainView().gameObject);
+            Perform(run, "UI/Inspect");
+            Assert.NotNull(run.Helper<DialogScreenHelper>().GetDialog<CardInspectControl>());
+            run.Main.DismissHelperScreen();
+            run.Until(() => combat.state == ScreenControl.State.Resumed);
+            EventSystem.current.SetSelectedGameObject(combat.Model.enemyCharacters[0].ObtainView().viewHUD.gameObject);
+            Perform(run, "UI/Inspect");
+            Assert.Equal("18/18", run.Helper<EnemyInspectControl>().characterHealthState.text);
             Assert.Empty(Engine.Errors);
         }
     }
