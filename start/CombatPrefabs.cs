@@ -39,6 +39,13 @@ using CALRIVAN.Queue.CardItems.Combat.StatusEffect;
 using CALRIVAN.Queue.CardItems.Combat.Targeting;
 using CALRIVAN.Queue.CardItems.Common.Basic;
 using CALRIVAN.Queue.CardItems.Common.Misc;
+using CALRIVAN.Queue.CardItems.Common.Cost;
+using CALRIVAN.Queue.CardItems.Common.StacksManipulation;
+using CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer;
+using CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger;
+using AlvoNia.HG.Queue.CardItems.Common.StacksManipulation;
+using AlvoNia.ScriptableObjects.Animations;
+using Animation.Timeline;
 using CALRIVAN.Serialization;
 using CALRIVAN.Generics;
 using Combat;
@@ -69,6 +76,12 @@ namespace Start
             Items("block", Target(PlayerSelector.Kind.SELF), Pay(), queue => queue.AddComponent<GiveShield>().shieldPoints = 5, Discard());
             Items("taser", Target(PlayerSelector.Kind.ENEMY), Pay(), queue => queue.AddComponent<GiveStun>(), Discard());
             Items("dash", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<DrawCards>().count = 1, Discard());
+            Items("overclock", Target(PlayerSelector.Kind.SELF), queue => queue.AddComponent<SelectAPCost>(), Pay(), queue => (queue.AddComponent<TransformAPCostModifier>().transformTo, queue.GetComponent<TransformAPCostModifier>().multiplier) = (TransformAPCostModifier.Effect.Shield, 3), queue => queue.AddComponent<GiveShield>(), Discard());
+            var gun = Items("old_faithful", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<Equip>(), queue => queue.AddComponent<OldFaithful>().rearmAnimation = "Rearm");
+            gun.equipmentItem = gun.GetComponentInChildren<OldFaithful>(true);
+            Items("bullet", Target(PlayerSelector.Kind.ENEMY), queue => queue.AddComponent<CostGun>(), Pay(), Damage(4, "Shoot"), Discard());
+            Items("holster", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<UnequipGun>(), Discard());
+            Items("stim", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => (queue.AddComponent<CombatStim>().damagePoints, queue.GetComponent<CombatStim>().apPoints) = (2, 1), Discard());
             var intent = Intent(_prefabs.gameObject, "Intent");
             Enemy(Items("guard_punch", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(3), Discard()), intent);
             Enemy(Items("boss_crush", Target(PlayerSelector.Kind.ENEMY), Pay(), Damage(50), Discard()), intent);
@@ -119,7 +132,11 @@ namespace Start
 
         private static Action<GameObject> Pay() => queue => queue.AddComponent<PayAP>();
 
-        private static Action<GameObject> Damage(int points) => queue => queue.AddComponent<DealDamage>().damageHp = points;
+        private static Action<GameObject> Damage(int points, string timeline = null) => queue =>
+        {
+            var damage = queue.AddComponent<DealDamage>();
+            (damage.damageHp, damage.animate, damage.animationTimeline) = (points, timeline != null, timeline);
+        };
 
         private static CardInstanceControl Items(string id, params Action<GameObject>[] items)
         {
@@ -169,12 +186,15 @@ namespace Start
             stats.alive = true;
             var view = root.AddComponent<CombatPlayerView>();
             var player = root.AddComponent<CombatPlayerControl>();
-            Child(root, "Animations");
+            var animations = Child(root, "Animations");
+            foreach (var timeline in new[] { "Hit", "Hit--Light", "Shield", "Shield--Destroyed", "Death" }) Director(animations, timeline);
+            foreach (var timeline in new[] { "Shoot", "Rearm" }) HitSignal(Director(animations, timeline), player);
             Child(root, "Target");
             player.bottomPanelPrefab = bottomPanel;
             var cards = Child(root, "Cards", typeof(CombatCardsControl));
             player.combatCardsControl = cards.GetComponent<CombatCardsControl>();
             player.combatCardsControl.playerStats = stats;
+            player.combatCardsControl.reshufflePrefab = Child(_prefabs.gameObject, "Reshuffle " + name, typeof(Canvas), typeof(CanvasGroup));
             Child(cards, "Deck", typeof(CombatDeckView), typeof(CombatDeckControl));
             Child(cards, "Hand", typeof(CombatHandView), typeof(CombatHandControl));
             Child(cards, "Garbage", typeof(CombatGarbageView), typeof(CombatGarbageControl));
@@ -242,6 +262,16 @@ namespace Start
             return director;
         }
 
+        private static void HitSignal(PlayableDirector director, CombatPlayerControl player)
+        {
+            var emitter = ScriptableObject.CreateInstance<SignalEmitterWithScriptableObject>();
+            (emitter.time, emitter.asset, emitter.parameter) = (0.2, ScriptableObject.CreateInstance<SignalAsset>(), ScriptableObject.CreateInstance<HitProperties>());
+            ((TimelineAsset)director.playableAsset).markers.Add(emitter);
+            var pair = new SignalReceiverForScriptableObject.SignalAssetEventPair { signalAsset = emitter.asset, events = new SignalReceiverForScriptableObject.SignalAssetEventPair.ParameterizedEvent() };
+            pair.events.AddPersistentListener(player.OnSignalHit);
+            director.gameObject.AddComponent<SignalReceiverForScriptableObject>().signalAssetEventPairs = new[] { pair };
+        }
+
         private static CombatBottomPanelControl BottomPanel()
         {
             var root = new GameObject("BottomPanel", typeof(RectTransform), typeof(CanvasGroup));
@@ -307,6 +337,17 @@ namespace Start
             state.CardTypeSelector = Child(selectors, "CardTypeSelector", typeof(Canvas), typeof(CardTypeSelector)).GetComponent<CardTypeSelector>();
             state.DeckCardSelector = Child(selectors, "DeckCardSelector", typeof(Canvas), typeof(DeckCardSelector)).GetComponent<DeckCardSelector>();
             state.APCostSelector = Child(selectors, "APCostSelector", typeof(Canvas), typeof(APCostSelector)).GetComponent<APCostSelector>();
+            var apCost = state.APCostSelector;
+            apCost.apCostTMP = Child(apCost.gameObject, "Value", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            (apCost.increaseBtn, apCost.decreaseBtn, apCost.confirmBtn) = (Button(apCost.gameObject, "Increase", apCost.Increase), Button(apCost.gameObject, "Decrease", apCost.Decrease), Button(apCost.gameObject, "Confirm", apCost.SetValue));
+            var hand = state.HandCardSelector;
+            hand.confirmButton = Button(hand.gameObject, "Confirm", hand.ConfirmSelection);
+            hand.titleTranslate = Text(hand.gameObject, "Title");
+            (hand.exactSlots, hand.flexibleSlots) = (Child(hand.gameObject, "ExactSlots"), Child(hand.gameObject, "FlexibleSlots"));
+            (hand.SlotsTransform, hand.flexibleSlotsTransform) = (hand.exactSlots.transform, hand.flexibleSlots.transform);
+            hand.cardSlotExactPrefab = hand.cardSlotFlexiblePrefab = Child(_prefabs.gameObject, "HandCardSelectorSlot", typeof(HandCardSelectorSlot)).GetComponent<HandCardSelectorSlot>();
+            hand.cardSlotExactPrefab.slot = Child(hand.cardSlotExactPrefab.gameObject, "Slot", typeof(Selectable), typeof(CardSlotControl)).GetComponent<CardSlotControl>();
+            (hand.cardSlotExactPrefab.slot.selectable, hand.cardSlotExactPrefab.slot.pointer) = (hand.cardSlotExactPrefab.slot.GetComponent<Selectable>(), Child(hand.cardSlotExactPrefab.slot.gameObject, "Pointer").transform);
             state.HPCostSelector = Child(selectors, "HPCostSelector", typeof(Canvas), typeof(HPCostSelector)).GetComponent<HPCostSelector>();
 
             combat.topPanelControl = Child(ui, "TopPanel", typeof(TopPanelControl)).GetComponent<TopPanelControl>();

@@ -83,7 +83,9 @@ namespace Start
         private static GenericDictionary<CardType, Sprite> TypeSprites() => new GenericDictionary<CardType, Sprite>
         {
             { CardType.Attack, new Sprite { name = "Attack" } },
-            { CardType.Utility, new Sprite { name = "Utility" } }
+            { CardType.Utility, new Sprite { name = "Utility" } },
+            { CardType.Gun, new Sprite { name = "Gun" } },
+            { CardType.Ammo, new Sprite { name = "Ammo" } }
         };
 
         private static T Get<T>(GameObject parent, string name, params Type[] more) where T : Component =>
@@ -160,7 +162,7 @@ namespace Start
             card.Model.costAP = data.costAP;
             card.Model.upgradeLimit = data.upgradeLimit;
             card.Model.upgradeIds = data.upgradeIds;
-            card.Model.userActivable = card.Model.discardable = true;
+            card.Model.userActivable = card.Model.discardable = card.Model.userSelectable = true;
             Child(card.gameObject, "Queue");
             var view = Get<CardInstanceView>(card.gameObject, "View", typeof(Canvas), typeof(GraphicRaycaster), typeof(CardInstanceSelectable));
             card.View = view;

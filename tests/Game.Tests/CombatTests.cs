@@ -11,6 +11,8 @@ using AlvoNia.Agents.Common;
 using Agents.HeistEvents.Combat.EncounterResult;
 using Logic.Heist;
 using CALRIVAN.Generics;
+using CALRIVAN.Effects.Combat;
+using CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer;
 using Start;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -54,10 +56,19 @@ namespace Game.Tests
             Mouse.current.position.value = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height * 0.6f);
             run.Until(() => combat.Model.PlayerSelector.IsSelecting() || combat.Model.CurrentState() == CardsBaseState.State.TurnControl && combat.Model.ActivatedCard() == null);
             var selector = combat.Model.PlayerSelector;
-            if (selector.IsSelecting() && selector.SelectablePlayers.Count == 1) Submit(run, selector.SelectablePlayers[0].ObtainView().viewHUD.gameObject);
+            if (selector.IsSelecting() && card.GetActivationMode() == CALRIVAN.Queue.CardItems.Combat.Targeting.ISelectorItem.ActivationMode.MouseFollow) ClickMouse(run);
+            else if (selector.IsSelecting() && selector.SelectablePlayers.Count == 1) Submit(run, selector.SelectablePlayers[0].ObtainView().viewHUD.gameObject);
             else if (selector.IsSelecting()) Perform(run, "UI/Submit");
-            run.Until(() => combat.Model.CurrentState() != CardsBaseState.State.CardQueue && combat.Model.CurrentState() != CardsBaseState.State.CardSelector && combat.Model.ActivatedCard() == null);
+            run.Until(() => combat.Model.HandCardSelector.IsSelecting() || combat.Model.APCostSelector.IsSelecting() || combat.Model.CurrentState() != CardsBaseState.State.CardQueue && combat.Model.CurrentState() != CardsBaseState.State.CardSelector && combat.Model.ActivatedCard() == null);
             return true;
+        }
+
+        private static void ClickMouse(GameRun run)
+        {
+            Mouse.current.leftButton.isPressed = true;
+            var frame = Time.frameCount;
+            run.Until(() => Time.frameCount > frame + 1);
+            Mouse.current.leftButton.isPressed = false;
         }
 
         private static CombatControl HeistCombat(GameRun run)
@@ -173,6 +184,54 @@ namespace Game.Tests
             Assert.Equal(34, alex.Model.HP);
             Assert.Equal(2, combat.Model.enemyCharacters[0].combatCardsControl.Garbage().CardsCount());
             Assert.Equal(3, alex.Model.AP);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void ShieldStunDrawDiscardCostSelectorAndClassItemsActAcrossTurns()
+        {
+            using var run = new GameRun();
+            var combat = EnterCombat(run);
+            PlayerTurn(run, combat);
+            var (alex, guard, panel) = (combat.Model.humanCharacters.Single(), combat.Model.enemyCharacters.Single(), combat.devCombatControl);
+            Click(panel.transform.Find("ClearHand"));
+            foreach (var id in new[] { "stim", "old_faithful", "bullet", "holster", "dash", "dash", "overclock", "taser" })
+            {
+                panel.cardsSelector.value = panel.cardsSelector.options.FindIndex(option => option.text.StartsWith(id + " "));
+                Click(panel.transform.Find("AddCard"));
+            }
+            CardInstanceControl Card(string id) => alex.combatCardsControl.Hand().Cards().First(card => card.cardId == id);
+            Play(run, combat, Card("stim"));
+            Play(run, combat, Card("old_faithful"));
+            Assert.Equal(("old_faithful", 38, 3), (alex.combatCardsControl.Equipment().Cards().Single().cardId, alex.Model.HP, alex.Model.AP));
+            Play(run, combat, Card("bullet"));
+            run.Until(() => combat.Model.HandCardSelector.IsSelecting());
+            Submit(run, Card("dash").ObtainView().gameObject);
+            Click(combat.Model.HandCardSelector.confirmButton);
+            run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Assert.Equal((14, 36, 4, 5), (guard.Model.HP, alex.Model.HP, alex.Model.AP, alex.combatCardsControl.Hand().CardsCount()));
+            Assert.Contains(alex.combatCardsControl.Garbage().Cards(), card => card.cardId == "dash");
+            Play(run, combat, Card("holster"));
+            Assert.Equal((0, 32, 5), (alex.combatCardsControl.Equipment().CardsCount(), alex.Model.HP, alex.Model.AP));
+            Play(run, combat, Card("dash"));
+            Assert.Equal((4, 30, 6), (alex.combatCardsControl.Hand().CardsCount(), alex.Model.HP, alex.Model.AP));
+            Play(run, combat, Card("overclock"));
+            var cost = combat.Model.APCostSelector;
+            Click(cost.increaseBtn);
+            Click(cost.increaseBtn);
+            Click(cost.confirmBtn);
+            run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Assert.Equal((6, 4, 28), (alex.Model.Shield, alex.Model.AP, alex.Model.HP));
+            EndTurn(run, combat);
+            PlayerTurn(run, combat);
+            Assert.Equal((0, 3, 28), (alex.Model.Shield, alex.Model.AP, alex.Model.HP));
+            Assert.Empty(alex.Model.Effects().OfType<CombatStimDefinition>());
+            Play(run, combat, Card("taser"));
+            Assert.Single(guard.Model.Effects().OfType<StunDefinition>());
+            EndTurn(run, combat);
+            PlayerTurn(run, combat);
+            Assert.Equal((28, 2), (alex.Model.HP, guard.combatCardsControl.Garbage().CardsCount()));
+            Assert.Empty(guard.Model.Effects());
             Assert.Empty(Engine.Errors);
         }
 
