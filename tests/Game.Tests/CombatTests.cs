@@ -133,7 +133,7 @@ namespace Game.Tests
         public void TheEncounterOpensWithDecksHandsIntentsAndThePlayersTurn()
         {
             using var run = new GameRun();
-            var combat = EnterCombat(run);
+            var combat = HeistCombat(run);
             PlayerTurn(run, combat);
             var alex = combat.Model.humanCharacters.Single();
             var guard = combat.Model.enemyCharacters.Single();
@@ -151,7 +151,7 @@ namespace Game.Tests
         public void ACardPlayedOnAnEnemyPaysDamagesAndIsDiscardedAndAnUnpayableCardIsRefused()
         {
             using var run = new GameRun();
-            var combat = EnterCombat(run);
+            var combat = HeistCombat(run);
             PlayerTurn(run, combat);
             var alex = combat.Model.humanCharacters.Single();
             var guard = combat.Model.enemyCharacters.Single();
@@ -175,7 +175,7 @@ namespace Game.Tests
         public void EndTurnLetsTheEnemyPlayItsIntentsThenThePlayersNextTurnBegins()
         {
             using var run = new GameRun();
-            var combat = EnterCombat(run);
+            var combat = HeistCombat(run);
             PlayerTurn(run, combat);
             var alex = combat.Model.humanCharacters.Single();
             Click(combat.combatTableControl.endTurnBtn);
