@@ -77,7 +77,7 @@ namespace Start
             Items("taser", Target(PlayerSelector.Kind.ENEMY), Pay(), queue => queue.AddComponent<GiveStun>(), Discard());
             Items("dash", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<DrawCards>().count = 1, Discard());
             Items("overclock", Target(PlayerSelector.Kind.SELF), queue => queue.AddComponent<SelectAPCost>(), Pay(), queue => (queue.AddComponent<TransformAPCostModifier>().transformTo, queue.GetComponent<TransformAPCostModifier>().multiplier) = (TransformAPCostModifier.Effect.Shield, 3), queue => queue.AddComponent<GiveShield>(), Discard());
-            var gun = Items("old_faithful", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<Equip>(), queue => queue.AddComponent<OldFaithful>().rearmAnimation = "Rearm");
+            var gun = Items("old_faithful", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<Equip>(), queue => (queue.AddComponent<OldFaithful>().rearmAnimation, queue.GetComponent<OldFaithful>().equipmentId) = ("Rearm", "old_faithful"));
             gun.equipmentItem = gun.GetComponentInChildren<OldFaithful>(true);
             Items("bullet", Target(PlayerSelector.Kind.ENEMY), queue => queue.AddComponent<CostGun>(), Pay(), Damage(4, "Shoot"), Discard());
             Items("holster", Target(PlayerSelector.Kind.NONE, PlayerSelector.Cardinality.NONE), Pay(), queue => queue.AddComponent<UnequipGun>(), Discard());
@@ -89,16 +89,19 @@ namespace Start
             foreach (var type in new[] { "HP--negative", "HP--positive", "Miss", "Pass", "Haste", "Toxic", "Slow", "Payback", "Stun", "Stealth", "Burn", "Bleed", "Injury", "Mark", "Trashed" }) notifications.items.Add(type, Notification(type));
             var bottomPanel = BottomPanel();
             Register("Player_Alex", Player("Player_Alex", notifications, bottomPanel).gameObject);
+            Register("Player_Werner", Player("Player_Werner", notifications, BottomPanel(CombatBottomPanelControl.Mode.Equipment)).gameObject);
             Register("Player_guard", Player("Player_guard", notifications, bottomPanel).gameObject);
             Register("Combat", Combat().gameObject);
         }
 
-        public static ScreenControl DevCombat(MainControl control, Transform parent)
+        public static ScreenControl DevCombat(MainControl control, Transform parent) => DevCombat(control, parent, DevCombatDefinition);
+
+        public static ScreenControl DevCombat(MainControl control, Transform parent, string definition)
         {
             var combat = UnityEngine.Object.Instantiate(Addressables.Prefabs["Combat"], parent).GetComponent<CombatControl>();
             combat.gameObject.SetActive(false);
             combat.transform.SetParent(null, false);
-            combat.devCombatDefinition = Addressables.LoadAssetAsync<CombatDefinition>(DevCombatDefinition).WaitForCompletion();
+            combat.devCombatDefinition = Addressables.LoadAssetAsync<CombatDefinition>(definition).WaitForCompletion();
             combat.devGraph = Addressables.LoadAssetAsync<TextAsset>("DevCombatGraph").WaitForCompletion();
             var dev = Child(combat.UI.gameObject, "DevCombat", typeof(DevCombatControl)).GetComponent<DevCombatControl>();
             combat.devCombatControl = dev;
@@ -272,18 +275,24 @@ namespace Start
             director.gameObject.AddComponent<SignalReceiverForScriptableObject>().signalAssetEventPairs = new[] { pair };
         }
 
-        private static CombatBottomPanelControl BottomPanel()
+        private static CombatBottomPanelControl BottomPanel(CombatBottomPanelControl.Mode mode = CombatBottomPanelControl.Mode.CardType)
         {
-            var root = new GameObject("BottomPanel", typeof(RectTransform), typeof(CanvasGroup));
+            var root = new GameObject("BottomPanel " + mode, typeof(RectTransform), typeof(CanvasGroup));
             root.transform.SetParent(_prefabs, false);
             var panel = root.AddComponent<CombatBottomPanelControl>();
             panel.mainCanvasGroup = root.GetComponent<CanvasGroup>();
-            panel.lastUsedMode = CombatBottomPanelControl.Mode.CardType;
+            panel.lastUsedMode = mode;
             panel.apIndicator = Child(root, "AP", typeof(Animator));
             panel.apAnimator = panel.apIndicator.GetComponent<Animator>();
             panel.stateAP = Child(panel.apIndicator, "Text", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
             panel.captionBarAnimator = Child(root, "CaptionBar", typeof(Animator)).GetComponent<Animator>();
             panel.lastUsedType = Child(root, "LastUsedType", typeof(Animator)).GetComponent<Animator>();
+            if (mode == CombatBottomPanelControl.Mode.CardType) return panel;
+            panel.equipmentNameTranslate = Text(root, "EquipmentName");
+            panel.equipmentDefaultTooltipControl = Tooltip(root, "EquipmentDefaultTooltip");
+            panel.equipmentGunTooltipControl = Tooltip(root, "EquipmentGunTooltip");
+            var gun = panel.equipmentGunTooltipControl.gameObject;
+            (panel.equipmentTooltipTitleTranslate, panel.equipmentTooltipTypeTranslate, panel.equipmentTooltipDescriptionTranslate) = (Text(gun, "Title"), Text(gun, "Type"), Text(gun, "Description"));
             return panel;
         }
 

@@ -21,7 +21,8 @@ namespace Start
         {
             { "helper-testing", HelperTesting },
             { "dev-heist-map", HeistMap },
-            { "dev-combat", CombatPrefabs.DevCombat }
+            { "dev-combat", CombatPrefabs.DevCombat },
+            { "dev-combat-team", (control, parent) => CombatPrefabs.DevCombat(control, parent, "Combat_team") }
         };
 
         private static GameObject DevScene(MainControl control, string scene)

@@ -102,7 +102,8 @@ namespace Start
             control.initIntermissionId = InitIntermissionId;
             control.defaultDeckRefs = new GenericDictionary<string, AssetReferenceT<DeckDefinition>>
             {
-                { Cards.Constants.AlexPrimaryDeckId, new AssetReferenceT<DeckDefinition>("Deck_" + Cards.Constants.AlexPrimaryDeckId) }
+                { Cards.Constants.AlexPrimaryDeckId, new AssetReferenceT<DeckDefinition>("Deck_" + Cards.Constants.AlexPrimaryDeckId) },
+                { "Werner--primary", new AssetReferenceT<DeckDefinition>("Deck_Werner--primary") }
             };
             control.saveSlots = new SaveData[SaveSlots];
             control.sounds = new List<AssetReference>();

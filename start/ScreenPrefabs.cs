@@ -38,6 +38,7 @@ namespace Start
     public static class ScreenPrefabs
     {
         public const string CharacterId = "Alex";
+        private static readonly string[] Characters = { CharacterId, Cards.Constants.WernerCharacterId };
 
         [Serializable]
         private class CardData
@@ -252,7 +253,7 @@ namespace Start
         {
             var builder = Screen<DeckBuilderControl>("DeckBuilder");
             var ui = builder.UI.gameObject;
-            builder.tabController = Tabs(ui, _ => builder.TabToggleCharacter, CharacterId);
+            builder.tabController = Tabs(ui, _ => builder.TabToggleCharacter, Characters);
             builder.cardsGrid = Scroll(ui, "CardsGrid");
             builder.cardsList = Scroll(ui, "CardsList");
             builder.scrollView = builder.cardsGrid;
@@ -274,10 +275,7 @@ namespace Start
             item.cardTypeImg = Get<Image>(item.gameObject, "Type");
             item.cardTypeSprites = TypeSprites();
             item.indicators = Indicators(item.gameObject);
-            builder.characterRecords = new[]
-            {
-                new Agents.DeckBuilder.CharacterRecord { characterId = CharacterId, tabControl = builder.tabController.tabs[0].tabControl, listItemPrefab = item }
-            };
+            builder.characterRecords = builder.tabController.tabs.Select(tab => new Agents.DeckBuilder.CharacterRecord { characterId = tab.tabTag, tabControl = tab.tabControl, listItemPrefab = item }).ToArray();
             var confirm = Dialog<DeckBuilderConfirmDialogControl>("DeckBuilderConfirmDialog");
             confirm.confirmBtn = confirm.primaryBtn.GetComponent<Button>();
             confirm.discardBtn = Button(confirm.gameObject, "Discard");
@@ -291,15 +289,12 @@ namespace Start
         {
             var screen = Screen<CharacterScreenControl>("CharacterScreen");
             var ui = screen.UI.gameObject;
-            screen.tabController = Tabs(ui, _ => screen.SetCharacter, CharacterId);
-            screen.characters = new[]
+            screen.tabController = Tabs(ui, _ => screen.SetCharacter, Characters);
+            screen.characters = Characters.Select(id => new AlvoNia.Agents.CharacterScreen.CharacterRecord
             {
-                new AlvoNia.Agents.CharacterScreen.CharacterRecord
-                {
-                    characterId = CharacterId, displayAP = true, displayHandSize = true, displayDeckSize = true, avatar = Child(ui, "Avatar" + CharacterId)
-                }
-            };
-            screen.characters[0].avatar.SetActive(false);
+                characterId = id, displayAP = true, displayHandSize = true, displayDeckSize = true, avatar = Child(ui, "Avatar" + id)
+            }).ToArray();
+            foreach (var character in screen.characters) character.avatar.SetActive(false);
             screen.backBtn = Button(ui, "Back", screen.Dismiss);
             screen.buttonsGroup = Child(ui, "Buttons");
             screen.deckbuilderBtn = Button(screen.buttonsGroup, "Deckbuilder", screen.OpenDeckbuilder);

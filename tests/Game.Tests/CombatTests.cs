@@ -24,10 +24,10 @@ namespace Game.Tests
 {
     public class CombatTests
     {
-        private static CombatControl EnterCombat(GameRun run)
+        private static CombatControl EnterCombat(GameRun run, string scene = "dev-combat")
         {
             UnityEngine.Random.InitState(1);
-            var control = (CombatControl)run.Start("dev-combat").activeScreen;
+            var control = (CombatControl)run.Start(scene).activeScreen;
             Click(control.devCombatControl.transform.Find("Init"));
             return control;
         }
@@ -258,10 +258,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void InspectOpensTheDeckAndGarbageACardAndAnEnemy()
+        public void InspectOpensTheDeckAndGarbageACardAnEnemyAndWernersGun()
         {
             using var run = new GameRun();
-            var combat = EnterCombat(run);
+            var combat = EnterCombat(run, "dev-combat-team");
             PlayerTurn(run, combat);
             var card = combat.Model.humanCharacters[0].combatCardsControl.Hand().Cards()[0];
             Perform(run, "Cards/GarbageInspect");
@@ -282,6 +282,18 @@ namespace Game.Tests
             EventSystem.current.SetSelectedGameObject(combat.Model.enemyCharacters[0].ObtainView().viewHUD.gameObject);
             Perform(run, "UI/Inspect");
             Assert.Equal("18/18", run.Helper<EnemyInspectControl>().characterHealthState.text);
+            run.Main.DismissHelperScreen();
+            var werner = combat.Model.humanCharacters[1];
+            Click(combat.combatTableControl.endTurnBtn);
+            run.Until(() => combat.Model.currentCombatPlayerControl == werner && combat.Model.CurrentState() == CardsBaseState.State.TurnControl);
+            Play(run, combat, werner.combatCardsControl.Hand().Cards().First(card => card.cardId == "old_faithful"));
+            Gamepad.current = new Gamepad();
+            run.Main.MainPlayerInput().SwitchCurrentControlScheme("Gamepad");
+            var tooltip = combat.combatTableControl.View.CurrentBottomPanel().equipmentGunTooltipControl.TooltipAnimator;
+            run.Main.InputActions().FindAction("Cards/AbilityInspect").Perform(null, true);
+            Assert.True(tooltip.GetBool("Hovered"));
+            run.Main.InputActions().FindAction("Cards/AbilityInspect").Reset();
+            Assert.False(tooltip.GetBool("Hovered"));
             Assert.Empty(Engine.Errors);
         }
     }

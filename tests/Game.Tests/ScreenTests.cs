@@ -45,7 +45,7 @@ namespace Game.Tests
             stats.statRows.Single(row => row.statType == type).valueText.text;
 
         [Fact]
-        public void CharacterScreenInstallsCyberwareAndBackOffersTheDeckBuilderWhileTheDeckIsInvalid()
+        public void CharacterScreenInstallsCyberwareTogglesCharactersAndBackOffersTheDeckBuilderWhileTheDeckIsInvalid()
         {
             using var run = new GameRun();
             var hub = Hub(run);
@@ -53,17 +53,18 @@ namespace Game.Tests
             var screen = run.Helper<CharacterScreenControl>();
             var stats = screen.characterStatsControl;
             Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
-            var row = stats.cyberwareRowControls.Single();
-            Click(row.installBtn);
+            Click(stats.cyberwareRowControls.Single().installBtn);
             Assert.Equal("45/45", Stat(stats, StatsRowControl.Type.Health));
             Assert.Equal("9", Stat(stats, StatsRowControl.Type.DeckSize));
             Assert.True(stats.invalidDeckConfigGameObject.activeSelf);
             Assert.Equal("true", run.Main.ProgressState("TRACK_ACHIEVEMENT::chippin_in"));
             Perform(run, "UI/Toggle", 1f);
+            Assert.Equal(("Werner Krauss", 0), (stats.characterNameTranslate.GetComponent<TMPro.TMP_Text>().text, stats.cyberwareRowControls.Count));
+            Perform(run, "UI/Toggle", 1f);
             Click(screen.backBtn);
             Click(run.Helper<DialogScreenHelper>().GetDialog<MessageDialogControl>().primaryBtn);
             Click(run.Helper<DeckBuilderControl>().backBtn);
-            Click(row.uninstallBtn);
+            Click(stats.cyberwareRowControls.Single().uninstallBtn);
             Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
             Click(screen.backBtn);
             Assert.Empty(run.Main.activeScreenHelpers);
