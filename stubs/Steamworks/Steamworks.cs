@@ -163,11 +163,7 @@ public class SteamManager : MonoBehaviour
     private static readonly Queue<Action> Pending = new Queue<Action>();
     [NonSerialized] private bool _initialized;
 
-    static SteamManager() => Engine.Resetting += () =>
-    {
-        Pending.Clear();
-        _instance = null;
-    };
+    static SteamManager() => Engine.Resetting += Pending.Clear;
 
     private static SteamManager Instance =>
         _instance == null ? _instance = new GameObject("SteamManager").AddComponent<SteamManager>() : _instance;
