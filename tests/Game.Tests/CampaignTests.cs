@@ -20,16 +20,15 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     public class CampaignTests
     {
-        private static void Click(Component component) => component.GetComponent<Button>().onClick.Invoke();
+        private static void Click(Component component) => GameRun.Click(component);
 
         private static void Click(ScreenControl screen, string path) => Click(screen.UI.transform.Find(path));
-
-        private static void Perform(GameRun run, string action, object value = null) => run.Main.InputActions().FindAction(action).Perform(value);
 
         private static T Open<T>(GameRun run, string name = null) where T : ScreenControl
         {

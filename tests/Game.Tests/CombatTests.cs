@@ -19,6 +19,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -31,10 +32,6 @@ namespace Game.Tests
             Click(control.devCombatControl.transform.Find("Init"));
             return control;
         }
-
-        private static void Click(Component component) => component.GetComponent<Button>().onClick.Invoke();
-
-        private static void Perform(GameRun run, string action) => run.Main.InputActions().FindAction(action).Perform();
 
         private static void Submit(GameRun run, GameObject target)
         {

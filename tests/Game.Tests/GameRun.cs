@@ -42,6 +42,10 @@ namespace Game.Tests
             Assert.True(condition(), "condition not reached; errors: " + string.Join("\n", Engine.Errors));
         }
 
+        public static void Click(Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+        public static void Perform(GameRun run, string action, object value = null) => run.Main.InputActions().FindAction(action).Perform(value);
+
         public T Helper<T>() where T : CALRIVAN.Generics.ScreenControl => Main.activeScreenHelpers.OfType<T>().LastOrDefault();
 
         public void Dispose()

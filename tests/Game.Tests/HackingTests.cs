@@ -13,6 +13,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
@@ -87,8 +88,6 @@ namespace Game.Tests
             Assert.Equal(title, dialog.titleNameplate.text.text);
             return dialog;
         }
-
-        private static void Click(Component button) => button.GetComponent<Button>().onClick.Invoke();
 
         [Fact]
         public void CapturingThePrimaryObjectiveOpensTheObjectiveCompleteDialogAndJackingOutFinishesTheNode()

@@ -7,12 +7,13 @@ using CALRIVAN.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     public class MainMenuTests
     {
-        private static void Click(Component component) => component.GetComponent<Button>().onClick.Invoke();
+        private static void Click(Component component) => GameRun.Click(component);
 
         private static void Click(GameObject parent, string name) => Click(parent.transform.Find(name));
 

@@ -16,13 +16,12 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 
 namespace Game.Tests
 {
     public class ScreenTests
     {
-        private static void Click(Component component) => component.GetComponent<Button>().onClick.Invoke();
-
         private static HubControl Hub(GameRun run)
         {
             var main = run.Start();
@@ -30,8 +29,6 @@ namespace Game.Tests
             run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
             return (HubControl)main.activeScreen;
         }
-
-        private static void Perform(GameRun run, string action, object value = null) => run.Main.InputActions().FindAction(action).Perform(value);
 
         private static void Select(Component component) => EventSystem.current.SetSelectedGameObject(component.gameObject);
 

@@ -18,6 +18,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.Playables;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.GameRun;
 using static Game.Tests.HeistMapTests;
 
 namespace Game.Tests
@@ -43,8 +44,6 @@ namespace Game.Tests
         }
 
         private static string Text(Component component) => component.GetComponentInChildren<TMP_Text>(true).text;
-
-        private static void Perform(GameRun run, string action) => run.Main.InputActions().FindAction(action).Perform();
 
         [Fact]
         public void DialogueLinesShowOnTheSpeakersSideAndAdvanceOnSubmitOnClickAndByThemselves()
