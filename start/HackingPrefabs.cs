@@ -67,13 +67,6 @@ namespace Start
             new[] { "bridge", "tracer" }, new[] { "barrier", "garmr" }, new[] { "barrier", "heimdall" }, new[] { "heimdall", "jormungandr" }
         };
 
-        private static Sprite Sprite(string name) => new Sprite { name = name };
-
-        private static T Get<T>(GameObject parent, string name, params Type[] more) where T : Component =>
-            Child(parent, name, more.Prepend(typeof(T)).ToArray()).GetComponent<T>();
-
-        private static TextMeshProUGUI Tmp(GameObject parent, string name) => Get<TextMeshProUGUI>(parent, name);
-
         private static Image Img(GameObject parent, string name) => Get<Image>(parent, name);
 
         public static void Build(MainControl control)
@@ -106,13 +99,6 @@ namespace Start
             timeline.fixedDuration = 0.5;
             director.playableAsset = timeline;
             return director;
-        }
-
-        private static Nameplate Plate(GameObject parent, string name)
-        {
-            var plate = Get<Nameplate>(parent, name);
-            plate.text = Tmp(plate.gameObject, "Text");
-            return plate;
         }
 
         private static T LootDialog<T>(string name) where T : LootDialogControl

@@ -64,8 +64,6 @@ namespace Start
 
         private static TMP_Text Label(GameObject parent, string name) => Part<TextMeshProUGUI>(parent, name);
 
-        private static Sprite Sprite(string name) => new Sprite { name = name };
-
         private static TooltipControl Tooltip(GameObject parent, string name)
         {
             var tooltip = Part<TooltipControl>(parent, name, 0, 0, typeof(Animator), typeof(CanvasGroup));

@@ -161,6 +161,28 @@ namespace Start
             return asset;
         }
 
+        internal static T Get<T>(GameObject parent, string name, params Type[] more) where T : Component =>
+            Child(parent, name, more.Prepend(typeof(T)).ToArray()).GetComponent<T>();
+
+        internal static TextMeshProUGUI Tmp(GameObject parent, string name) => Get<TextMeshProUGUI>(parent, name);
+
+        internal static Sprite Sprite(string name) => new Sprite { name = name };
+
+        internal static Nameplate Plate(GameObject parent, string name)
+        {
+            var plate = Get<Nameplate>(parent, name);
+            plate.text = Tmp(plate.gameObject, "Text");
+            return plate;
+        }
+
+        internal static ScrollRect Scroll(GameObject parent, string name = "ScrollView")
+        {
+            var scroll = Get<ScrollRect>(parent, name);
+            scroll.viewport = (RectTransform)Child(scroll.gameObject, "Viewport").transform;
+            scroll.content = (RectTransform)Child(scroll.viewport.gameObject, "Content").transform;
+            return scroll;
+        }
+
         internal static GameObject Child(GameObject parent, string name, params Type[] components)
         {
             var child = new GameObject(name, typeof(RectTransform));

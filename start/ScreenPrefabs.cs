@@ -89,19 +89,7 @@ namespace Start
             { CardType.Ammo, new Sprite { name = "Ammo" } }
         };
 
-        private static T Get<T>(GameObject parent, string name, params Type[] more) where T : Component =>
-            Child(parent, name, more.Prepend(typeof(T)).ToArray()).GetComponent<T>();
-
         private static RectTransform Rect(GameObject parent, string name) => (RectTransform)Child(parent, name).transform;
-
-        private static TextMeshProUGUI Tmp(GameObject parent, string name) => Get<TextMeshProUGUI>(parent, name);
-
-        private static Nameplate Plate(GameObject parent, string name)
-        {
-            var plate = Get<Nameplate>(parent, name);
-            plate.text = Tmp(plate.gameObject, "Text");
-            return plate;
-        }
 
         private static StudioEventEmitter Emitter(GameObject parent, string name)
         {
@@ -118,14 +106,6 @@ namespace Start
             timeline.fixedDuration = 0.5;
             director.playableAsset = timeline;
             return director;
-        }
-
-        private static ScrollRect Scroll(GameObject parent, string name)
-        {
-            var scroll = Get<ScrollRect>(parent, name);
-            scroll.viewport = Rect(scroll.gameObject, "Viewport");
-            scroll.content = Rect(scroll.viewport.gameObject, "Content");
-            return scroll;
         }
 
         private static TabController Tabs(GameObject parent, Func<TabController, UnityAction<string>> onClick, params string[] tags)

@@ -47,31 +47,11 @@ namespace Start
             Addressables.Prefabs["DemoExitScreen"] = exit.gameObject;
         }
 
-        private static T Get<T>(GameObject parent, string name, params System.Type[] more) where T : Component =>
-            Child(parent, name, more.Prepend(typeof(T)).ToArray()).GetComponent<T>();
-
         private static GameObject Hidden(GameObject parent, string name)
         {
             var child = Child(parent, name);
             child.SetActive(false);
             return child;
-        }
-
-        private static Sprite Sprite(string name) => new Sprite { name = name };
-
-        private static Nameplate Plate(GameObject parent, string name)
-        {
-            var plate = Get<Nameplate>(parent, name);
-            plate.text = Get<TextMeshProUGUI>(plate.gameObject, "Text");
-            return plate;
-        }
-
-        private static ScrollRect Scroll(GameObject parent)
-        {
-            var scroll = Get<ScrollRect>(parent, "ScrollView");
-            scroll.viewport = (RectTransform)Child(scroll.gameObject, "Viewport").transform;
-            scroll.content = (RectTransform)Child(scroll.viewport.gameObject, "Content").transform;
-            return scroll;
         }
 
         private static EventResultControl Failed()
