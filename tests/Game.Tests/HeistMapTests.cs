@@ -158,21 +158,37 @@ namespace Game.Tests
             Assert.Empty(Engine.Errors);
         }
 
-        [Fact]
-        public void TheRunTakesTheNormalBranchWritesAndSwitchesByAValueChangesTheCharacterStateAndUnlocksAnAchievement()
+        private static MainControl PastHacking(GameRun run, int alertness)
         {
-            using var run = new GameRun();
             var main = HeistMap(run);
+            main.HeistProgress().IncreaseAlertness(alertness);
             Submit(run, "hacking");
             Event(run, "Cutscene").FinalizeNode();
             run.Until(() => main.activeScreen is Agents.HeistEvents.Hacking.HackingControl { state: ScreenControl.State.Resumed } hacking && hacking.Model.CurrentState() == Agents.Common.CardsBaseState.State.TurnControl);
             ((Agents.HeistEvents.Hacking.HackingControl)main.activeScreen).FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
+            return main;
+        }
+
+        [Fact]
+        public void TheRunTakesTheNormalBranchWritesAndSwitchesByAValueChangesTheCharacterStateAndUnlocksAnAchievement()
+        {
+            using var run = new GameRun();
+            var main = PastHacking(run, 0);
             Assert.Equal("1", main.ProgressState("VARIABLE::route"));
             Assert.Equal("heist_1", main.CurrentProgressScope().GetCurrentCharacterStateId());
-            
             Steamworks.SteamUserStats.GetAchievement("all_part_of_a_plan", out var achieved);
             Assert.True(achieved);
+            Assert.Equal("break_2", main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void AtFullAlertnessTheForkTakesItsAlertBranch()
+        {
+            using var run = new GameRun();
+            var main = PastHacking(run, HeistProgress.MaxAlertness);
+            Assert.Equal("2", main.ProgressState("VARIABLE::route"));
             Assert.Equal("break_2", main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
             Assert.Empty(Engine.Errors);
         }
