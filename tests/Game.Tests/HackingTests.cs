@@ -122,20 +122,39 @@ namespace Game.Tests
             Assert.Empty(Engine.Errors);
         }
 
+        private static void RunOutOfTurns(GameRun run, HackingControl hacking)
+        {
+            for (var turn = 5; turn > 0; turn--)
+            {
+                run.Until(() => hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
+                Click(hacking.tableControl.endTurnBtn);
+            }
+        }
+
         [Fact]
         public void WhenTheTurnsRunOutTheHackingFailsRollsTheRunBackAndRaisesTheAlertness()
         {
             using var run = new GameRun();
             var hacking = Hacking(run);
             var alertness = run.Main.HeistProgress().CurrentAlertness();
-            for (var turn = 5; turn > 0; turn--)
-            {
-                run.Until(() => hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
-                Click(hacking.tableControl.endTurnBtn);
-            }
+            RunOutOfTurns(run, hacking);
             Click(Dialog(run, "Hacking failed").primaryBtn);
             run.Until(() => run.Main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true });
             Assert.Equal(alertness + 1, run.Main.HeistProgress().CurrentAlertness());
+            Assert.Empty(Engine.Errors);
+        }
+
+        [Fact]
+        public void WhenTheTurnsRunOutWithTheObjectivesMetTheConnectionIsTracedAndTheNodeSucceeds()
+        {
+            using var run = new GameRun();
+            var hacking = Hacking(run);
+            Play(run, hacking, "capture", "end");
+            Click(((ObjectiveCompleteDialogControl)Dialog(run, "Objectives complete")).secondaryBtn);
+            RunOutOfTurns(run, hacking);
+            Click(Dialog(run, "Connection traced").primaryBtn);
+            run.Until(() => run.Main.activeScreen is Agents.HeistMap.HeistMapControl { interaction: true });
+            Assert.Equal("break_2", run.Main.HeistProgress().GetTeamState(Logic.Heist.HeistTeam.TeamA).lastNodeId);
             Assert.Empty(Engine.Errors);
         }
 
