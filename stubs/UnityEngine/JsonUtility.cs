@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -45,6 +46,8 @@ namespace UnityEngine
                 if (typeof(IEnumerable).IsAssignableFrom(objectType) && objectType.Namespace?.StartsWith("System") == true)
                     return base.CreateContract(objectType);
                 var contract = CreateObjectContract(objectType);
+                if (!objectType.IsAbstract && objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                    contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
                 {
                     contract.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());

@@ -109,7 +109,15 @@ namespace Game.Tests
             Click(success.continueBtn);
             run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
             Assert.Equal("break_1", run.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
-
+            run.Until(() => !run.Main.savingScreen.gameObject.activeSelf);
+            Perform(run, "UI/Pause");
+            Click(run.Helper<Agents.PauseMenu.PauseMenuControl>().UI.transform.Find("ExitToMenu"));
+            run.Until(() => run.Main.activeScreen is Agents.MainMenu.MainMenuControl { state: ScreenControl.State.Resumed });
+            Click(((Agents.MainMenu.MainMenuControl)run.Start().activeScreen).profileSlotsList[0].save);
+            run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
+            Assert.Equal("break_1", run.Main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);
+            Assert.Equal(30, run.Main.CurrentProgressScope().GetMoney());
+            Assert.Equal("strike_swift", run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("strike").upgradedToId);
             Assert.Empty(Engine.Errors);
 
             using var lost = new GameRun();
