@@ -150,12 +150,6 @@ namespace FMOD.Studio
             return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
-        public RESULT getPlaybackState(out PLAYBACK_STATE state)
-        {
-            state = State?.state ?? PLAYBACK_STATE.STOPPED;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
         public RESULT getDescription(out EventDescription description)
         {
             description = new EventDescription { handle = handle, path = State?.path };

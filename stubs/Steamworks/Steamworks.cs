@@ -94,13 +94,10 @@ namespace Steamworks
 
     public static class SteamFriends
     {
-        public static string overlayUrl { get; private set; }
-
         public static string GetPersonaName() => Environment.UserName;
 
         public static void ActivateGameOverlayToWebPage(string pchURL, EActivateGameOverlayToWebPageMode eMode = EActivateGameOverlayToWebPageMode.k_EActivateGameOverlayToWebPageMode_Default)
         {
-            overlayUrl = pchURL;
             Callback<GameOverlayActivated_t>.Post(new GameOverlayActivated_t { m_bActive = 1 });
         }
     }

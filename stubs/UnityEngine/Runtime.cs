@@ -49,11 +49,12 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
         public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static int targetFrameRate { get; set; } = -1;
-        public static string lastOpenedUrl { get; private set; }
 
         public static void Quit() => Engine.QuitRequested = true;
 
-        public static void OpenURL(string url) => lastOpenedUrl = url;
+        public static void OpenURL(string url)
+        {
+        }
     }
 
     public enum FullScreenMode

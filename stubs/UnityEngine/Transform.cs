@@ -34,12 +34,6 @@ namespace UnityEngine
             set => m_LocalScale = value;
         }
 
-        public Quaternion localRotation
-        {
-            get => m_LocalRotation;
-            set => m_LocalRotation = value;
-        }
-
         public Quaternion rotation
         {
             get => m_LocalRotation;
@@ -169,8 +163,6 @@ namespace UnityEngine
         [field: SerializeField] public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         [field: SerializeField] public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         [field: SerializeField] public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        [field: SerializeField] public Vector2 offsetMin { get; set; }
-        [field: SerializeField] public Vector2 offsetMax { get; set; }
 
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 

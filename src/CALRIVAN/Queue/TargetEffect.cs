@@ -1,11 +1,11 @@
 namespace CALRIVAN.Queue
 {
-    public enum TargetEffect
-    {
-        Bleed,
-        Burn,
-        Mark,
-        Stealth,
-        Toxic
-    }
+  public enum TargetEffect
+  {
+    Bleed,
+    Burn,
+    Mark,
+    Stealth,
+    Toxic
+  }
 }

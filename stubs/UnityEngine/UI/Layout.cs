@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's layout and canvas components: ScrollRect (normalised positions move the content within the viewport), layout groups and elements that keep their settings, CanvasScaler, GraphicRaycaster; no layout is computed.
+// Stand-in for UnityEngine.UI's layout and canvas components: ScrollRect (normalised positions move the content within the viewport), layout groups and elements that keep their settings, CanvasScaler, GraphicRaycaster, and UnityEngine.UI.Extensions' FlowLayoutGroup; no layout is computed.
 
 namespace UnityEngine.UI
 {

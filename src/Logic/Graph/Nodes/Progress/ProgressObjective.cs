@@ -1,8 +1,6 @@
-namespace Logic.Graph.Nodes.Progress
-{
-    public class ProgressObjective
-    {
-        public string id;
-        public string state;
-    }
+namespace Logic.Graph.Nodes.Progress {
+  public class ProgressObjective {
+    public string id;
+    public string state;
+  }
 }
