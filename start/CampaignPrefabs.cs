@@ -33,7 +33,6 @@ namespace Start
             Register("WorldMap", WorldMap().gameObject);
             Register("Riviera", Riviera().gameObject);
             Register("DebriefEvent", IntermissionEvent("DebriefEvent", "debrief").gameObject);
-            Register("HeistMap", Screen<SimpleScreenControl>("HeistMap").gameObject);
             control.screenMap.Add("Masterplan", Register("Masterplan", Masterplan().gameObject));
             Button(control.pauseMenuControl.UI.gameObject, "Masterplan", control.pauseMenuControl.OpenMasterplan);
         }

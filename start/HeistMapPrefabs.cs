@@ -30,7 +30,7 @@ namespace Start
     {
         public static readonly string[] EventScreens = { "Combat", "Hacking", "Dialogue", "Choice", "Cutscene" };
 
-        private static readonly Dictionary<string, (float x, float y, string stage)> Nodes = new Dictionary<string, (float, float, string)>
+        private static readonly Dictionary<string, (float x, float y, string stage)> Heist1Nodes = new Dictionary<string, (float, float, string)>
         {
             { "init_a", (200, 800, "Init") }, { "start", (500, 800, "Init") }, { "combat", (800, 1000, "Init") },
             { "hacking", (800, 600, "Init") }, { "break_1", (1100, 1000, "Init") }, { "dialogue", (1400, 1000, "Init") },
@@ -39,7 +39,7 @@ namespace Start
             { "break_b", (1100, 200, "Vault") }
         };
 
-        private static readonly string[][] Connections =
+        private static readonly string[][] Heist1Connections =
         {
             new[] { "init_a", "start" }, new[] { "start", "combat" }, new[] { "start", "hacking" }, new[] { "combat", "break_1" },
             new[] { "break_1", "dialogue" }, new[] { "break_1", "exit" }, new[] { "break_1", "exit_demo" }, new[] { "dialogue", "break_2" },
@@ -47,11 +47,19 @@ namespace Start
             new[] { "choice", "break_b" }, new[] { "break_b", "exit" }
         };
 
+        private static readonly Dictionary<string, (float x, float y, string stage)> Heist2Nodes = new Dictionary<string, (float, float, string)>
+        {
+            { "init", (200, 800, "Init") }, { "start", (500, 800, "Init") }, { "exit", (800, 800, "Init") }
+        };
+
+        private static readonly string[][] Heist2Connections = { new[] { "init", "start" }, new[] { "start", "exit" } };
+
         public static void Build(MainControl main)
         {
             foreach (var key in EventScreens) Addressables.Prefabs.TryAdd(key, Screen<HeistEventScreenControl>(key).gameObject);
             main.screenMap.Add("DemoExitScreen", Register("DemoExitScreen", Screen<ExitControl>("DemoExitScreen").gameObject));
-            Register("HeistMap_1", HeistMap().gameObject);
+            Register("HeistMap_1", HeistMap(Heist1Nodes, Heist1Connections).gameObject);
+            Register("HeistMap_2", HeistMap(Heist2Nodes, Heist2Connections).gameObject);
         }
 
         private static T Part<T>(GameObject parent, string name, float x = 0, float y = 0, params System.Type[] components) where T : Component
@@ -80,7 +88,7 @@ namespace Start
             return director;
         }
 
-        private static HeistMapControl HeistMap()
+        private static HeistMapControl HeistMap(Dictionary<string, (float x, float y, string stage)> positions, string[][] connections)
         {
             var map = Screen<HeistMapControl>("HeistMap");
             map.gameObject.AddComponent<Model>();
@@ -96,8 +104,8 @@ namespace Start
             var content = map.scrollView.content.gameObject;
             var icon = ScriptableObject.CreateInstance<HeistNodeIcon>();
             (icon.inactive, icon.active, icon.selectable, icon.depleted) = (Sprite("NodeInactive"), Sprite("NodeActive"), Sprite("NodeSelectable"), Sprite("NodeDepleted"));
-            var nodes = Nodes.ToDictionary(n => n.Key, n => Node(content, n.Key, n.Value.x, n.Value.y, icon));
-            foreach (var pair in Connections)
+            var nodes = positions.ToDictionary(n => n.Key, n => Node(content, n.Key, n.Value.x, n.Value.y, icon));
+            foreach (var pair in connections)
             {
                 var (from, to) = (nodes[pair[0]], nodes[pair[1]]);
                 var connection = Part<HeistNodeConnectionControl>(content, pair[0] + "-" + pair[1]);
@@ -107,14 +115,14 @@ namespace Start
                 to.connectionsIn = to.connectionsIn.Append(connection).ToArray();
             }
             foreach (var via in new[] { "start", "break_1", "break_2", "break_b", "vault_lock" })
-            foreach (var from in Connections.Where(c => c[1] == via))
-            foreach (var to in Connections.Where(c => c[0] == via))
+            foreach (var from in connections.Where(c => c[1] == via))
+            foreach (var to in connections.Where(c => c[0] == via))
             {
                 nodes[from[0]].waypointsOut = nodes[from[0]].waypointsOut.Append(nodes[via].transform).Distinct().ToArray();
                 nodes[to[1]].waypointsIn = nodes[to[1]].waypointsIn.Append(nodes[via].transform).Distinct().ToArray();
             }
             map.stages = new GenericDictionary<string, HeistMapStage>();
-            foreach (var stageNodes in Nodes.GroupBy(n => n.Value.stage, n => nodes[n.Key]))
+            foreach (var stageNodes in positions.GroupBy(n => n.Value.stage, n => nodes[n.Key]))
             {
                 var stage = Part<HeistMapStage>(ui, "Stage " + stageNodes.Key);
                 stage.nodes = stageNodes.ToArray();

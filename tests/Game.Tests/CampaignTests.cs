@@ -73,18 +73,25 @@ namespace Game.Tests
             Open<HeistMapControl>(run);
         }
 
+        private static void ExitHeist(GameRun run)
+        {
+            run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
+            HeistMapTests.Submit(run, "exit");
+        }
+
         private static WorldMapControl EndFirstHeist(GameRun run)
         {
             StartHeist(run, PlayEvent<WorldMapControl>(run, NewGame(run), "contact"));
-            run.Main.currentProgress.CommitHeist(run.Main);
+            HackingTests.Play(run, HackingTests.Hack(run), "capture", "end");
+            Click(HackingTests.Dialog(run, "Objectives complete").primaryBtn);
+            ExitHeist(run);
             return Open<WorldMapControl>(run);
         }
 
         private static void StartIntermission2(GameRun run)
         {
             Click(EndFirstHeist(run), "Back");
-            PlayEvent<SimpleScreenControl>(run, Open<HubControl>(run), "debrief");
-            Open<SimpleScreenControl>(run, "HeistMap");
+            PlayEvent<HeistMapControl>(run, Open<HubControl>(run), "debrief");
         }
 
         [Fact]
@@ -186,7 +193,8 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             StartIntermission2(run);
-            run.Main.currentProgress.CommitHeist(run.Main);
+            Assert.Equal("start", run.Main.HeistProgress().GetActiveTeam().lastNodeId);
+            ExitHeist(run);
             var menu = Open<MainMenuControl>(run);
             Assert.Null(run.Main.currentProgress);
             Assert.True(run.Main.saveSlots[0].finished);
@@ -194,6 +202,9 @@ namespace Game.Tests
             Assert.Equal("Game complete", slot.locationTranslate.GetComponent<TextMeshProUGUI>().text);
             Click(slot);
             Assert.Equal("Credits(Clone)", run.Main.activeScreenHelpers.Single().name);
+            Assert.Empty(Engine.Errors);
+            Assert.Equal("Game complete", SavedSlot((MainMenuControl)run.Start().activeScreen).locationTranslate.GetComponent<TextMeshProUGUI>().text);
+            Assert.True(run.Main.saveSlots[0].finished);
             Assert.Empty(Engine.Errors);
         }
 

@@ -22,13 +22,18 @@ namespace Game.Tests
         private static HackingControl Hacking(GameRun run)
         {
             HeistMapTests.HeistMap(run);
+            return Hack(run);
+        }
+
+        internal static HackingControl Hack(GameRun run)
+        {
             HeistMapTests.Submit(run, "hacking");
             HeistMapTests.Event(run, "Cutscene").FinalizeNode();
             run.Until(() => run.Main.activeScreen is HackingControl hacking && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
             return (HackingControl)run.Main.activeScreen;
         }
 
-        private static void Play(GameRun run, HackingControl hacking, string card, string node, System.Action<HackingNodeControl> hovered = null, bool played = true)
+        internal static void Play(GameRun run, HackingControl hacking, string card, string node, System.Action<HackingNodeControl> hovered = null, bool played = true)
         {
             EventSystem.current.SetSelectedGameObject(hacking.cardsControl.Hand().Cards().First(c => c.cardId == card).ObtainView().gameObject);
             run.Main.InputActions().FindAction("UI/Submit").Perform();
@@ -81,7 +86,7 @@ namespace Game.Tests
             Assert.Empty(Engine.Errors);
         }
 
-        private static MessageDialogControl Dialog(GameRun run, string title)
+        internal static MessageDialogControl Dialog(GameRun run, string title)
         {
             run.Until(() => run.Helper<DialogScreenHelper>() is { state: ScreenControl.State.Resumed });
             var dialog = (MessageDialogControl)run.Helper<DialogScreenHelper>().dialog;
