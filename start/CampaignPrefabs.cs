@@ -56,16 +56,6 @@ namespace Start
             return objectives;
         }
 
-        private static ScrollRect ScrollView(GameObject ui)
-        {
-            var scrollView = Child(ui, "ScrollView", typeof(ScrollRect)).GetComponent<ScrollRect>();
-            scrollView.viewport = (RectTransform)Child(scrollView.gameObject, "Viewport").transform;
-            scrollView.viewport.sizeDelta = new Vector2(1920, 1080);
-            scrollView.content = (RectTransform)Child(scrollView.viewport.gameObject, "Content").transform;
-            scrollView.content.sizeDelta = new Vector2(3840, 2160);
-            return scrollView;
-        }
-
         private static GameObject At(GameObject gameObject, float x, float y)
         {
             gameObject.transform.localPosition = new Vector3(x, y, 0);
@@ -77,7 +67,7 @@ namespace Start
             hub.gameObject.AddComponent<Model>();
             hub.gameObject.AddComponent<HubView>();
             var ui = hub.UI.gameObject;
-            hub.scrollView = ScrollView(ui);
+            hub.scrollView = Scroll(ui, "ScrollView", 3840, 2160);
             hub.objectivesList = Objectives(ui);
             foreach (var eventName in new[] { "contact", "debrief" })
             {
@@ -101,7 +91,7 @@ namespace Start
         {
             var map = Screen<WorldMapControl>("WorldMap");
             var ui = map.UI.gameObject;
-            map.scrollView = ScrollView(ui);
+            map.scrollView = Scroll(ui, "ScrollView", 3840, 2160);
             var content = map.scrollView.content.gameObject;
             map.sceneTransform = content.transform;
             At(Child(content, "FocusPoint", typeof(WorldMapFocusPoint)), -480, -270);
@@ -134,7 +124,7 @@ namespace Start
         {
             var riviera = Screen<RivieraControl>("Riviera");
             riviera.OverrideEscape = true;
-            riviera.scrollView = ScrollView(riviera.UI.gameObject);
+            riviera.scrollView = Scroll(riviera.UI.gameObject, "ScrollView", 3840, 2160);
             riviera.objectivesList = Objectives(riviera.UI.gameObject);
             Button(riviera.UI.gameObject, "Back", riviera.BackToWorldMap);
             return riviera;

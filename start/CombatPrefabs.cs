@@ -166,14 +166,6 @@ namespace Start
             return notification;
         }
 
-        private static TooltipControl Tooltip(GameObject parent, string name)
-        {
-            var tooltip = Child(parent, name, typeof(CanvasGroup), typeof(Animator), typeof(TooltipControl)).GetComponent<TooltipControl>();
-            tooltip.TooltipAnimator = tooltip.GetComponent<Animator>();
-            tooltip.bodyTranslate = Text(tooltip.gameObject, "Body");
-            return tooltip;
-        }
-
         private static GameObject Effect(GameObject parent, string name)
         {
             var effect = Child(parent, name);
@@ -253,16 +245,6 @@ namespace Start
             var intent = Child(parent, name, typeof(IntentControl)).GetComponent<IntentControl>();
             intent.tooltip = Tooltip(intent.gameObject, "Tooltip");
             return intent;
-        }
-
-        private static PlayableDirector Director(GameObject parent, string name, float duration = 0.5f)
-        {
-            var director = Child(parent, name, typeof(PlayableDirector)).GetComponent<PlayableDirector>();
-            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
-            timeline.fixedDuration = duration;
-            director.playableAsset = timeline;
-            director.playOnAwake = false;
-            return director;
         }
 
         private static void HitSignal(PlayableDirector director, CombatPlayerControl player)

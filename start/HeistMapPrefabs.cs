@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Agents.HeistEvents;
-using Agents.HeistEvents.Exit;
 using Agents.HeistMap;
 using Agents.HeistMap.Alertness;
 using Agents.HeistMap.Connections;
@@ -28,8 +26,6 @@ namespace Start
 {
     public static class HeistMapPrefabs
     {
-        public static readonly string[] EventScreens = { "Combat", "Hacking", "Dialogue", "Choice", "Cutscene" };
-
         private static readonly Dictionary<string, (float x, float y, string stage)> Heist1Nodes = new Dictionary<string, (float, float, string)>
         {
             { "init_a", (200, 800, "Init") }, { "start", (500, 800, "Init") }, { "combat", (800, 1000, "Init") },
@@ -56,8 +52,6 @@ namespace Start
 
         public static void Build(MainControl main)
         {
-            foreach (var key in EventScreens) Addressables.Prefabs.TryAdd(key, Screen<HeistEventScreenControl>(key).gameObject);
-            main.screenMap.Add("DemoExitScreen", Register("DemoExitScreen", Screen<ExitControl>("DemoExitScreen").gameObject));
             Register("HeistMap_1", HeistMap(Heist1Nodes, Heist1Connections).gameObject);
             Register("HeistMap_2", HeistMap(Heist2Nodes, Heist2Connections).gameObject);
         }
@@ -72,22 +66,6 @@ namespace Start
 
         private static TMP_Text Label(GameObject parent, string name) => Part<TextMeshProUGUI>(parent, name);
 
-        private static TooltipControl Tooltip(GameObject parent, string name)
-        {
-            var tooltip = Part<TooltipControl>(parent, name, 0, 0, typeof(Animator), typeof(CanvasGroup));
-            tooltip.TooltipAnimator = tooltip.GetComponent<Animator>();
-            tooltip.titleTranslate = Text(tooltip.gameObject, "Title");
-            tooltip.bodyTranslate = Text(tooltip.gameObject, "Body");
-            return tooltip;
-        }
-
-        private static PlayableDirector Director(GameObject parent, string name)
-        {
-            var director = Part<PlayableDirector>(parent, name, 0, 0, typeof(CanvasGroup));
-            director.playOnAwake = false;
-            return director;
-        }
-
         private static HeistMapControl HeistMap(Dictionary<string, (float x, float y, string stage)> positions, string[][] connections)
         {
             var map = Screen<HeistMapControl>("HeistMap");
@@ -96,11 +74,7 @@ namespace Start
             view.movementSpeed = 3000;
             var ui = map.UI.gameObject;
             ((RectTransform)ui.transform).sizeDelta = new Vector2(1920, 1080);
-            map.scrollView = Part<ScrollRect>(ui, "ScrollView");
-            map.scrollView.viewport = (RectTransform)Child(map.scrollView.gameObject, "Viewport").transform;
-            ((RectTransform)map.scrollView.viewport).sizeDelta = new Vector2(1920, 1080);
-            map.scrollView.content = (RectTransform)Child(map.scrollView.viewport.gameObject, "Content").transform;
-            map.scrollView.content.sizeDelta = new Vector2(2400, 1600);
+            map.scrollView = Scroll(ui, "ScrollView", 2400, 1600);
             var content = map.scrollView.content.gameObject;
             var icon = ScriptableObject.CreateInstance<HeistNodeIcon>();
             (icon.inactive, icon.active, icon.selectable, icon.depleted) = (Sprite("NodeInactive"), Sprite("NodeActive"), Sprite("NodeSelectable"), Sprite("NodeDepleted"));
@@ -146,10 +120,10 @@ namespace Start
             asset.valueTranslate = Text(asset.gameObject, "Value");
             map.lootItemList.items.Add("asset--positive", asset);
             map.moneyText = Label(ui, "Money");
-            map.eventObjectiveCompleteDirector = Director(ui, "ObjectiveComplete");
-            map.eventZoneUnlockedDirector = Director(ui, "ZoneUnlocked");
-            map.eventAlertTriggeredDirector = Director(ui, "AlertTriggered");
-            map.eventAlertnessIncreasedDirector = Director(ui, "AlertnessIncreased");
+            map.eventObjectiveCompleteDirector = Director(ui, "ObjectiveComplete", Timeline(0));
+            map.eventZoneUnlockedDirector = Director(ui, "ZoneUnlocked", Timeline(0));
+            map.eventAlertTriggeredDirector = Director(ui, "AlertTriggered", Timeline(0));
+            map.eventAlertnessIncreasedDirector = Director(ui, "AlertnessIncreased", Timeline(0));
             return map;
         }
 
@@ -232,19 +206,12 @@ namespace Start
             objectives.headerOptionalbjectives = Child(objectives.gameObject, "OptionalHeader").transform;
             var item = Part<ObjectivesListItemControl>(_prefabs.gameObject, "Objective", 0, 0, typeof(Animator));
             item.animator = item.GetComponent<Animator>();
-            item.title = Nameplate(item.gameObject, "Title");
-            item.titleDark = Nameplate(item.gameObject, "TitleDark");
+            item.title = Plate(item.gameObject, "Title");
+            item.titleDark = Plate(item.gameObject, "TitleDark");
             item.descriptionTranslate = Text(item.gameObject, "Description");
             item.checkImg = Part<Image>(item.gameObject, "Check");
             objectives.listItemPrefab = item;
             return objectives;
-        }
-
-        private static Nameplate Nameplate(GameObject parent, string name)
-        {
-            var nameplate = Part<Nameplate>(parent, name);
-            nameplate.text = Part<TextMeshProUGUI>(nameplate.gameObject, "Text");
-            return nameplate;
         }
     }
 }

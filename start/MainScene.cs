@@ -31,6 +31,7 @@ using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using VisualMockup;
 
 namespace Start
 {
@@ -175,12 +176,38 @@ namespace Start
             return plate;
         }
 
-        internal static ScrollRect Scroll(GameObject parent, string name = "ScrollView")
+        internal static ScrollRect Scroll(GameObject parent, string name = "ScrollView", float contentWidth = 0, float contentHeight = 0)
         {
             var scroll = Get<ScrollRect>(parent, name);
             scroll.viewport = (RectTransform)Child(scroll.gameObject, "Viewport").transform;
             scroll.content = (RectTransform)Child(scroll.viewport.gameObject, "Content").transform;
+            if (contentWidth > 0) (scroll.viewport.sizeDelta, scroll.content.sizeDelta) = (new Vector2(1920, 1080), new Vector2(contentWidth, contentHeight));
             return scroll;
+        }
+
+        internal static TimelineAsset Timeline(double duration, params TrackAsset[] tracks)
+        {
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            timeline.fixedDuration = duration;
+            timeline.tracks.AddRange(tracks);
+            return timeline;
+        }
+
+        internal static PlayableDirector Director(GameObject parent, string name, TimelineAsset timeline = null)
+        {
+            var director = Get<PlayableDirector>(parent, name, typeof(CanvasGroup));
+            director.playOnAwake = false;
+            director.playableAsset = timeline ?? Timeline(0.5);
+            return director;
+        }
+
+        internal static TooltipControl Tooltip(GameObject parent, string name)
+        {
+            var tooltip = Get<TooltipControl>(parent, name, typeof(Animator), typeof(CanvasGroup));
+            tooltip.TooltipAnimator = tooltip.GetComponent<Animator>();
+            tooltip.titleTranslate = Text(tooltip.gameObject, "Title");
+            tooltip.bodyTranslate = Text(tooltip.gameObject, "Body");
+            return tooltip;
         }
 
         internal static GameObject Child(GameObject parent, string name, params Type[] components)

@@ -44,7 +44,7 @@ namespace Start
             Addressables.Prefabs["Cutscene"] = Cutscene().gameObject;
             var exit = Screen<ExitControl>("DemoExitScreen");
             Button(exit.UI.gameObject, "MainMenu", exit.ExitToMainMenu).GetComponent<HGButton>().textId = "ui.exit.buttons.main_menu";
-            Addressables.Prefabs["DemoExitScreen"] = exit.gameObject;
+            main.screenMap.Add("DemoExitScreen", Register("DemoExitScreen", exit.gameObject));
         }
 
         private static GameObject Hidden(GameObject parent, string name)
@@ -130,22 +130,6 @@ namespace Start
             view.choiceButtonPrefab = ChoiceItem("DialogueChoice");
             view.specialButtonPrefab = ChoiceItem("DialogueSpecialChoice");
             return dialogue;
-        }
-
-        private static PlayableDirector Director(GameObject parent, string name, TimelineAsset timeline)
-        {
-            var director = Get<PlayableDirector>(parent, name);
-            director.playOnAwake = false;
-            director.playableAsset = timeline;
-            return director;
-        }
-
-        private static TimelineAsset Timeline(double duration, params TrackAsset[] tracks)
-        {
-            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
-            timeline.fixedDuration = duration;
-            timeline.tracks.AddRange(tracks);
-            return timeline;
         }
 
         private static ChoiceControl Choice(EventResultControl failed)
