@@ -88,7 +88,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CreditsOpenAndExitGameQuitsThroughItsConfirmation()
+        public void CreditsOpenAndCloseTheGamepadHidesTheCursorAndExitGameQuitsThroughItsConfirmation()
         {
             using var run = new GameRun();
             var main = run.Start();
@@ -96,6 +96,9 @@ namespace Game.Tests
             Click(menu.menuButtonsGroup, "Credits");
             Assert.Equal("Credits(Clone)", main.activeScreenHelpers.Single().name);
             main.DismissHelperScreen();
+            UnityEngine.InputSystem.Gamepad.current = new UnityEngine.InputSystem.Gamepad();
+            main.MainPlayerInput().SwitchCurrentControlScheme("Gamepad");
+            Assert.False(Object.FindObjectsOfType<RectTransform>(true).First(t => t.name == "VirtualCursor").gameObject.activeSelf);
             Click(menu.menuButtonsGroup, "Exit");
             Assert.False(Engine.QuitRequested);
             Assert.NotNull(run.Helper<Agents.UI.ScreenHelpers.DialogScreenHelper>().GetDialog<MessageDialogControl>());

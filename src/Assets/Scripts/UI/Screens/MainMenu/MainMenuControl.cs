@@ -43,8 +43,6 @@ namespace Agents.MainMenu
         {
             base.OnOpen();
 
-            MainControl.MainPlayerInput().onControlsChanged += OnControlsChanged;
-
             InitGamepadBar();
 
             foreach (var slots in profileSlotsList)
@@ -89,6 +87,7 @@ namespace Agents.MainMenu
         public override void OnResume(ScreenResult result = null)
         {
             base.OnResume(result);
+            MainControl.MainPlayerInput().onControlsChanged += OnControlsChanged;
             UpdateCursor();
             UpdateProfiles();
 
