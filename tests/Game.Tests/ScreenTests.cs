@@ -69,7 +69,7 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void DeckBuilderAddsAndRemovesCardsSavesAValidDeckAndBackLeavesWithoutSaving()
+        public void DeckBuilderAddsAndRemovesCardsSavesAValidDeckOnSwitchingCharacterAndBackLeavesWithoutSaving()
         {
             using var run = new GameRun();
             var hub = Hub(run);
@@ -89,9 +89,9 @@ namespace Game.Tests
             Click(run.Helper<DialogScreenHelper>().GetDialog<DeckBuilderConfirmDialogControl>().confirmBtn);
             Assert.Equal(1, Count(run, "block"));
             Assert.Equal(3, Count(run, "dash"));
+            Assert.Equal((builder, "Werner"), (run.Main.activeScreenHelpers.Last(), builder.tabController.SelectedTab.tabTag));
 
-            hub.OpenDeckBuilder();
-            builder = run.Helper<DeckBuilderControl>();
+            Perform(run, "UI/Toggle", 1f);
             Select(Slot(builder, "dash").record.listItemControl);
             Perform(run, "DeckBuilder/RemoveCard");
             Click(builder.backBtn);

@@ -402,7 +402,6 @@ namespace Agents.DeckBuilder
                 UnityAction onSaveAction = () =>
                 {
                     SaveDeck();
-                    MainControl.DismissHelperScreen();
                     SetCharacter(newCharacterId);
                 };
                 UnityAction onNotSaveAction = () =>
