@@ -335,12 +335,14 @@ namespace Start
             cardSlot.newItemIndicator = Child(cardSlot.gameObject, "New");
             cardSlot.priceTag = Plate(cardSlot.gameObject, "Price");
             cardSlot.checkmark = Child(cardSlot.gameObject, "Checkmark");
+            cardSlot.checkmark.SetActive(false);
             cardSlot.indicatorsControl = Indicators(cardSlot.gameObject);
             var cyberSlot = Get<MarketCyberwareSlotControl>(_prefabs, "MarketCyberwareSlot", typeof(Button));
             cyberSlot.button = cyberSlot.GetComponent<Button>();
             cyberSlot.pointer = Rect(cyberSlot.gameObject, "Pointer");
             cyberSlot.priceTag = Plate(cyberSlot.gameObject, "Price");
             cyberSlot.priceCheckmark = Get<Image>(cyberSlot.gameObject, "Checkmark");
+            cyberSlot.priceCheckmark.gameObject.SetActive(false);
             cyberSlot.newNotification = Get<Image>(cyberSlot.gameObject, "New");
             cyberSlot.titleTranslate = Text(cyberSlot.gameObject, "Title");
             cyberSlot.descriptionTranslate = Text(cyberSlot.gameObject, "Description");

@@ -139,6 +139,7 @@ namespace Game.Tests
             var cyberware = market.tabController.GetTab("Cyberware").tabScrollContent.GetComponentInChildren<MarketCyberwareSlotControl>();
             Assert.Equal("50", card.priceTag.text.text);
             Assert.Equal("40", cyberware.priceTag.text.text);
+            Assert.False(card.checkmark.activeSelf || cyberware.priceCheckmark.gameObject.activeSelf);
             Select(card);
             Perform(run, "UI/Submit");
             Assert.Equal(UnityEngine.Playables.PlayState.Playing, market.notEnoughMoneyTimeline.state);
@@ -154,6 +155,7 @@ namespace Game.Tests
             Select(cyberware);
             Perform(run, "UI/Submit");
             Assert.Equal(10, run.Main.CurrentProgressScope().GetMoney());
+            Assert.True(cyberware.priceCheckmark.gameObject.activeSelf);
             Click(market.backButton.transform);
             Assert.Empty(run.Main.activeScreenHelpers);
             Assert.Equal(1, run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("overclock").limit);
