@@ -209,6 +209,7 @@ namespace Start
             view.previewStateGameObject = Child(go, "Preview");
             (view.previewIconImage, view.previewStrengthTMP) = (Img(view.previewStateGameObject, "Icon"), Tmp(view.previewStateGameObject, "Strength"));
             (view.previewStrengthIcon, view.previewCapturedIcon, view.previewDestroyedIcon) = (Sprite("Strength"), Sprite("Captured"), Sprite("Destroyed"));
+            (view.virusEmptyIcon, view.virusInstalledIcon, view.previewVirusIcon, view.previewInaccessibleIcon) = (Sprite("VirusEmpty"), Sprite("VirusInstalled"), Sprite("PreviewVirus"), Sprite("Inaccessible"));
             if (view is HackingNodeRavensView ravens)
                 (ravens.ravensAnimator, ravens.muninnTooltipText, ravens.huginnTooltipText) = (Get<Animator>(go, "Ravens"), Tmp(go, "Muninn"), Tmp(go, "Huginn"));
 

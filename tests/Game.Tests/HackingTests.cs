@@ -189,6 +189,7 @@ namespace Game.Tests
             var hacking = Hacking(run);
             Play(run, hacking, "install_vukodlak", "barrier");
             Assert.Equal("vukodlak", Node(hacking, "barrier").CurrentStats().virusId);
+            Assert.Equal(("VirusInstalled", "VirusEmpty"), (Node(hacking, "barrier").View.virusImage.sprite.name, Node(hacking, "bridge").View.virusImage.sprite.name));
             EndTurn(run, hacking, 4);
             Assert.Equal(3, Node(hacking, "barrier").CurrentStats().strength);
             Play(run, hacking, "install_vukodlak", "barrier", played: false);
