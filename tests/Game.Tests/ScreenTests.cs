@@ -50,7 +50,7 @@ namespace Game.Tests
             var screen = run.Helper<CharacterScreenControl>();
             var stats = screen.characterStatsControl;
             Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
-            Click(stats.cyberwareRowControls.Single().installBtn);
+            Click(stats.cyberwareRowControls.First().installBtn);
             Assert.Equal("45/45", Stat(stats, StatsRowControl.Type.Health));
             Assert.Equal("9", Stat(stats, StatsRowControl.Type.DeckSize));
             Assert.True(stats.invalidDeckConfigGameObject.activeSelf);
@@ -61,7 +61,7 @@ namespace Game.Tests
             Click(screen.backBtn);
             Click(run.Helper<DialogScreenHelper>().GetDialog<MessageDialogControl>().primaryBtn);
             Click(run.Helper<DeckBuilderControl>().backBtn);
-            Click(stats.cyberwareRowControls.Single().uninstallBtn);
+            Click(stats.cyberwareRowControls.First().uninstallBtn);
             Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
             Click(screen.backBtn);
             Assert.Empty(run.Main.activeScreenHelpers);
@@ -129,7 +129,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BlackMarketRefusesWithoutMoneySellsACardAndCyberwareInspectsAndSwitchesTabs()
+        public void BlackMarketRefusesWithoutMoneySellsACardAndCyberwareInspectsAndSwitchesTabsAndFourInstalledCyberwareEarnHardwired()
         {
             using var run = new GameRun();
             var hub = Hub(run);
@@ -160,7 +160,10 @@ namespace Game.Tests
             Assert.Empty(run.Main.activeScreenHelpers);
             Assert.Equal(1, run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("overclock").limit);
             hub.OpenCharacterScreen();
-            Assert.Equal(2, run.Helper<CharacterScreenControl>().characterStatsControl.cyberwareRowControls.Count);
+            var rows = run.Helper<CharacterScreenControl>().characterStatsControl.cyberwareRowControls;
+            Assert.Equal(4, rows.Count);
+            rows.ForEach(row => Click(row.installBtn));
+            Assert.True(Steamworks.SteamUserStats.GetAchievement("hardwired", out var hardwired) && hardwired);
             Assert.Empty(Engine.Errors);
         }
     }
