@@ -62,9 +62,9 @@ namespace Start
             var ui = screen.UI.gameObject;
             Button(ui, "SteamAchievements").onClick.AddPersistentListener<ScreenControl>(screen.OpenHelperScreen, SteamPanel());
             var dialog = Dialog<MessageDialogControl>("TestDialog");
-            dialog.titleNameplate.translationId = "ui.helper_testing.dialog_title";
-            dialog.messageTranslate.id = "ui.helper_testing.dialog_message";
-            dialog.primaryBtn.textId = "ui.helper_testing.dialog_confirm";
+            dialog.titleNameplate.translationId = "ui.helper_testing.dialogs.title";
+            dialog.messageTranslate.id = "ui.helper_testing.dialogs.message";
+            dialog.primaryBtn.textId = "ui.helper_testing.buttons.close";
             dialog.primaryBtn.GetComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(dialog.Dismiss);
             Button(ui, "Dialog").onClick.AddPersistentListener<DialogControl>(screen.OpenDialog, dialog);
             return screen;

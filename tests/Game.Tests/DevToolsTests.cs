@@ -11,6 +11,9 @@ using UnityEngine.EventSystems;
 using AlvoNia;
 using AlvoNia.Utilities.Steam;
 using Agents.SettingsMenu;
+using Agents.UI.Components;
+using Agents.UI.ScreenHelpers;
+using CALRIVAN.Generics;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -23,11 +26,17 @@ namespace Game.Tests
     public class DevToolsTests
     {
         [Fact]
-        public void TheHelperTestingSceneOpensTheSteamPanelWhichTracksAnAchievement()
+        public void TheHelperTestingSceneOpensItsDialogAndTheSteamPanelWhichTracksAnAchievement()
         {
             using var run = new GameRun();
             var main = run.Start("helper-testing");
             run.Until(() => Time.frameCount > 3);
+            GameRun.Click(main.activeScreen.UI.transform.Find("Dialog"));
+            run.Until(() => run.Helper<DialogScreenHelper>() is { state: ScreenControl.State.Resumed });
+            var dialog = (MessageDialogControl)run.Helper<DialogScreenHelper>().dialog;
+            Assert.Equal(("Test dialog", "A dialog opened from the helper testing screen.", "Close"), (dialog.titleNameplate.text.text, dialog.messageTranslate.GetComponent<TextMeshProUGUI>().text, dialog.primaryBtn.GetComponentInChildren<TMP_Text>().text));
+            GameRun.Click(dialog.primaryBtn);
+            Assert.Empty(main.activeScreenHelpers);
             main.activeScreen.UI.transform.Find("SteamAchievements").GetComponent<Button>().onClick.Invoke();
             var panel = run.Helper<SteamAchievements>();
             panel.achievementIdText.text = "hardwired";
