@@ -32,6 +32,7 @@ namespace Start
             var holder = new GameObject("DevScene");
             holder.SetActive(false);
             control.development = true;
+            control.env = MainControl.Environment.Development;
             control.currentProgress = new SaveData();
             control.activeScreen = screen(control, holder.transform);
             control.activeScreen.gameObject.SetActive(false);

@@ -76,12 +76,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheDevHeistMapSceneBuildsTheTeamsAndOpensTheMap()
+        public void TheDevHeistMapSceneBuildsTheTeamsAndOpensTheMapAndLeavesThePlayersSavesAlone()
         {
             using var run = new GameRun();
+            MainMenuTests.SaveStartedSlot(0);
             var main = run.Start("dev-heist-map");
             Assert.IsType<HeistMapControl>(main.activeScreen);
             Assert.Equal(new[] { "start", "init_b" }, main.HeistProgress().teamStates.Select(team => team.lastNodeId));
+            run.Until(() => !main.savingScreen.gameObject.activeSelf);
+            Assert.True(((MainMenuControl)run.Start().activeScreen).profileSlotsList[0].save.gameObject.activeSelf);
             Assert.Empty(Engine.Errors);
         }
 

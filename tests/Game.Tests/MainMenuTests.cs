@@ -17,7 +17,7 @@ namespace Game.Tests
 
         private static void Click(GameObject parent, string name) => Click(parent.transform.Find(name));
 
-        private static void SaveStartedSlot(int slot)
+        internal static void SaveStartedSlot(int slot)
         {
             var save = new SaveData { slot = slot, started = true, currentIntermissionId = "intermission_1" };
             var path = SerializationManager.SaveDataPath(Agents.Main.MainControl.Environment.Production, slot);
