@@ -8,7 +8,16 @@ namespace Start
         public static int Main(string[] args)
         {
             var scene = args.Length > 0 ? args[0] : null;
-            var main = MainScene.Build(scene);
+            Agents.Main.MainControl main;
+            try
+            {
+                main = MainScene.Build(scene);
+            }
+            catch (ArgumentException e) when (scene != null && !MainScene.DevScreens.ContainsKey(scene))
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
             var screens = new ScreenLog(main);
             screens.Logged += Console.WriteLine;
             var opened = Engine.RunUntil(() =>

@@ -26,7 +26,7 @@ namespace Game.Tests
     public class DevToolsTests
     {
         [Fact]
-        public void TheHelperTestingSceneOpensItsDialogAndTheSteamPanelWhichTracksAnAchievement()
+        public void TheHelperTestingSceneOpensItsDialogAndTheSteamPanelWhichTracksAnAchievementAndAnUnknownSceneEndsTheStartWith1()
         {
             using var run = new GameRun();
             var main = run.Start("helper-testing");
@@ -43,6 +43,7 @@ namespace Game.Tests
             panel.UI.transform.Find("TrackAchievement").GetComponent<Button>().onClick.Invoke();
             Assert.True(SteamUserStats.GetAchievement("hardwired", out var achieved) && achieved);
             Assert.Equal("true", main.GetProgressState("TRACK_ACHIEVEMENT::hardwired", ""));
+            Assert.Equal(1, Start.Program.Main(new[] { "no-such-scene" }));
             Assert.Empty(Engine.Errors);
         }
 
