@@ -11,6 +11,9 @@ using UnityEngine.EventSystems;
 using AlvoNia;
 using AlvoNia.Utilities.Steam;
 using Agents.SettingsMenu;
+using Agents.UI.Components;
+using Agents.UI.ScreenHelpers;
+using CALRIVAN.Generics;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -23,17 +26,24 @@ namespace Game.Tests
     public class DevToolsTests
     {
         [Fact]
-        public void TheHelperTestingSceneOpensTheSteamPanelWhichTracksAnAchievement()
+        public void TheHelperTestingSceneOpensItsDialogAndTheSteamPanelWhichTracksAnAchievementAndAnUnknownSceneEndsTheStartWith1()
         {
             using var run = new GameRun();
             var main = run.Start("helper-testing");
             run.Until(() => Time.frameCount > 3);
+            GameRun.Click(main.activeScreen.UI.transform.Find("Dialog"));
+            run.Until(() => run.Helper<DialogScreenHelper>() is { state: ScreenControl.State.Resumed });
+            var dialog = (MessageDialogControl)run.Helper<DialogScreenHelper>().dialog;
+            Assert.Equal(("Test dialog", "A dialog opened from the helper testing screen.", "Close"), (dialog.titleNameplate.text.text, dialog.messageTranslate.GetComponent<TextMeshProUGUI>().text, dialog.primaryBtn.GetComponentInChildren<TMP_Text>().text));
+            GameRun.Click(dialog.primaryBtn);
+            Assert.Empty(main.activeScreenHelpers);
             main.activeScreen.UI.transform.Find("SteamAchievements").GetComponent<Button>().onClick.Invoke();
             var panel = run.Helper<SteamAchievements>();
             panel.achievementIdText.text = "hardwired";
             panel.UI.transform.Find("TrackAchievement").GetComponent<Button>().onClick.Invoke();
             Assert.True(SteamUserStats.GetAchievement("hardwired", out var achieved) && achieved);
             Assert.Equal("true", main.GetProgressState("TRACK_ACHIEVEMENT::hardwired", ""));
+            Assert.Equal(1, Start.Program.Main(new[] { "no-such-scene" }));
             Assert.Empty(Engine.Errors);
         }
 
@@ -67,12 +77,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheDevHeistMapSceneBuildsTheTeamsAndOpensTheMap()
+        public void TheDevHeistMapSceneBuildsTheTeamsAndOpensTheMapAndLeavesThePlayersSavesAlone()
         {
             using var run = new GameRun();
+            MainMenuTests.SaveStartedSlot(0);
             var main = run.Start("dev-heist-map");
             Assert.IsType<HeistMapControl>(main.activeScreen);
             Assert.Equal(new[] { "start", "init_b" }, main.HeistProgress().teamStates.Select(team => team.lastNodeId));
+            run.Until(() => !main.savingScreen.gameObject.activeSelf);
+            Assert.True(((MainMenuControl)run.Start().activeScreen).profileSlotsList[0].save.gameObject.activeSelf);
             Assert.Empty(Engine.Errors);
         }
 

@@ -17,7 +17,7 @@ namespace Game.Tests
 
         private static void Click(GameObject parent, string name) => Click(parent.transform.Find(name));
 
-        private static void SaveStartedSlot(int slot)
+        internal static void SaveStartedSlot(int slot)
         {
             var save = new SaveData { slot = slot, started = true, currentIntermissionId = "intermission_1" };
             var path = SerializationManager.SaveDataPath(Agents.Main.MainControl.Environment.Production, slot);
@@ -88,7 +88,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CreditsOpenAndExitGameQuitsThroughItsConfirmation()
+        public void CreditsOpenAndCloseTheGamepadHidesTheCursorAndExitGameQuitsThroughItsConfirmation()
         {
             using var run = new GameRun();
             var main = run.Start();
@@ -96,6 +96,9 @@ namespace Game.Tests
             Click(menu.menuButtonsGroup, "Credits");
             Assert.Equal("Credits(Clone)", main.activeScreenHelpers.Single().name);
             main.DismissHelperScreen();
+            UnityEngine.InputSystem.Gamepad.current = new UnityEngine.InputSystem.Gamepad();
+            main.MainPlayerInput().SwitchCurrentControlScheme("Gamepad");
+            Assert.False(Object.FindObjectsOfType<RectTransform>(true).First(t => t.name == "VirtualCursor").gameObject.activeSelf);
             Click(menu.menuButtonsGroup, "Exit");
             Assert.False(Engine.QuitRequested);
             Assert.NotNull(run.Helper<Agents.UI.ScreenHelpers.DialogScreenHelper>().GetDialog<MessageDialogControl>());

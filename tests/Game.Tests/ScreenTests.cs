@@ -50,7 +50,7 @@ namespace Game.Tests
             var screen = run.Helper<CharacterScreenControl>();
             var stats = screen.characterStatsControl;
             Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
-            Click(stats.cyberwareRowControls.Single().installBtn);
+            Click(stats.cyberwareRowControls.First().installBtn);
             Assert.Equal("45/45", Stat(stats, StatsRowControl.Type.Health));
             Assert.Equal("9", Stat(stats, StatsRowControl.Type.DeckSize));
             Assert.True(stats.invalidDeckConfigGameObject.activeSelf);
@@ -61,7 +61,7 @@ namespace Game.Tests
             Click(screen.backBtn);
             Click(run.Helper<DialogScreenHelper>().GetDialog<MessageDialogControl>().primaryBtn);
             Click(run.Helper<DeckBuilderControl>().backBtn);
-            Click(stats.cyberwareRowControls.Single().uninstallBtn);
+            Click(stats.cyberwareRowControls.First().uninstallBtn);
             Assert.Equal("40/40", Stat(stats, StatsRowControl.Type.Health));
             Click(screen.backBtn);
             Assert.Empty(run.Main.activeScreenHelpers);
@@ -69,7 +69,7 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void DeckBuilderAddsAndRemovesCardsSavesAValidDeckAndBackLeavesWithoutSaving()
+        public void DeckBuilderAddsAndRemovesCardsSavesAValidDeckOnSwitchingCharacterAndBackLeavesWithoutSaving()
         {
             using var run = new GameRun();
             var hub = Hub(run);
@@ -89,9 +89,9 @@ namespace Game.Tests
             Click(run.Helper<DialogScreenHelper>().GetDialog<DeckBuilderConfirmDialogControl>().confirmBtn);
             Assert.Equal(1, Count(run, "block"));
             Assert.Equal(3, Count(run, "dash"));
+            Assert.Equal((builder, "Werner"), (run.Main.activeScreenHelpers.Last(), builder.tabController.SelectedTab.tabTag));
 
-            hub.OpenDeckBuilder();
-            builder = run.Helper<DeckBuilderControl>();
+            Perform(run, "UI/Toggle", 1f);
             Select(Slot(builder, "dash").record.listItemControl);
             Perform(run, "DeckBuilder/RemoveCard");
             Click(builder.backBtn);
@@ -129,7 +129,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BlackMarketRefusesWithoutMoneySellsACardAndCyberwareInspectsAndSwitchesTabs()
+        public void BlackMarketRefusesWithoutMoneySellsACardAndCyberwareInspectsAndSwitchesTabsAndFourInstalledCyberwareEarnHardwired()
         {
             using var run = new GameRun();
             var hub = Hub(run);
@@ -139,6 +139,7 @@ namespace Game.Tests
             var cyberware = market.tabController.GetTab("Cyberware").tabScrollContent.GetComponentInChildren<MarketCyberwareSlotControl>();
             Assert.Equal("50", card.priceTag.text.text);
             Assert.Equal("40", cyberware.priceTag.text.text);
+            Assert.False(card.checkmark.activeSelf || cyberware.priceCheckmark.gameObject.activeSelf);
             Select(card);
             Perform(run, "UI/Submit");
             Assert.Equal(UnityEngine.Playables.PlayState.Playing, market.notEnoughMoneyTimeline.state);
@@ -154,11 +155,15 @@ namespace Game.Tests
             Select(cyberware);
             Perform(run, "UI/Submit");
             Assert.Equal(10, run.Main.CurrentProgressScope().GetMoney());
+            Assert.True(cyberware.priceCheckmark.gameObject.activeSelf);
             Click(market.backButton.transform);
             Assert.Empty(run.Main.activeScreenHelpers);
             Assert.Equal(1, run.Main.CurrentProgressScope().GetDeckData(Cards.Constants.AlexPrimaryDeckId).ById("overclock").limit);
             hub.OpenCharacterScreen();
-            Assert.Equal(2, run.Helper<CharacterScreenControl>().characterStatsControl.cyberwareRowControls.Count);
+            var rows = run.Helper<CharacterScreenControl>().characterStatsControl.cyberwareRowControls;
+            Assert.Equal(4, rows.Count);
+            rows.ForEach(row => Click(row.installBtn));
+            Assert.True(Steamworks.SteamUserStats.GetAchievement("hardwired", out var hardwired) && hardwired);
             Assert.Empty(Engine.Errors);
         }
     }
