@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Agents.Common;
 using Agents.Common.Cards;
 using Agents.Common.Cards.CardInstance;
@@ -30,7 +29,6 @@ using Agents.Misc;
 using AlvoNia.Logic.AI;
 using AlvoNia.Agents.Common.Cards;
 using Spine.Unity;
-using VisualMockup;
 using CALRIVAN.Interaction;
 using CALRIVAN.Queue;
 using CALRIVAN.Queue.CardItems.Combat.Misc;

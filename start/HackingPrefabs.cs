@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Agents.Common;
 using Agents.Common.Cards.CardInstance;
@@ -27,16 +26,11 @@ using CALRIVAN.Queue.CardItems.Common.Misc;
 using CALRIVAN.Queue.CardItems.Hacking.StatusEffect;
 using CALRIVAN.Queue.CardItems.Hacking.Targeting;
 using CALRIVAN.Serialization;
-using FMODUnity;
 using Agents.Misc;
 using Combat;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using UnityEngine.Playables;
-using UnityEngine.Timeline;
 using UnityEngine.UI;
-using VisualMockup;
 using static Start.MainScene;
 using LootType = Logic.Loot.LootType;
 
@@ -82,23 +76,10 @@ namespace Start
         private static void Card(string id, Action<GameObject> effect)
         {
             var card = Addressables.Prefabs["Card_" + id].GetComponent<CardInstanceControl>();
-            card.Model.userActivable = true;
-            card.View.activationLinePoint = Child(card.View.viewHolder.gameObject, "ActivationPoint").transform;
             var queue = card.transform.Find("Queue").gameObject;
             queue.AddComponent<SelectTargetNode>().targetKind = HackingNodeSelector.Kind.Interactible;
             effect(queue);
             queue.AddComponent<MoveCardToGarbage>();
-        }
-
-        private static PlayableDirector Director(GameObject parent, string name)
-        {
-            var director = Get<PlayableDirector>(parent, name, typeof(CanvasGroup));
-            director.playOnAwake = false;
-            director.extrapolationMode = DirectorWrapMode.None;
-            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
-            timeline.fixedDuration = 0.5;
-            director.playableAsset = timeline;
-            return director;
         }
 
         private static T LootDialog<T>(string name) where T : LootDialogControl
@@ -119,9 +100,7 @@ namespace Start
             hacking.playerModel.alive = true;
             (hacking.characterId, hacking.deckId, state.turnLimit) = (ScreenPrefabs.CharacterId, DeckId, 5);
 
-            hacking.scrollView = Get<ScrollRect>(ui, "ScrollView");
-            hacking.scrollView.viewport = (RectTransform)Child(hacking.scrollView.gameObject, "Viewport").transform;
-            hacking.scrollView.content = (RectTransform)Child(hacking.scrollView.viewport.gameObject, "Content").transform;
+            hacking.scrollView = Scroll(ui);
             var content = hacking.scrollView.content.gameObject;
             var nodes = Nodes.ToDictionary(n => n.name, n => Node(content, n.name, n.control, n.view, n.strength, n.state, n.x, n.y));
             (nodes["end"].objectiveType, nodes["bridge"].objectiveType) = (ObjectiveType.Primary, ObjectiveType.Secondary);
@@ -187,10 +166,7 @@ namespace Start
                 };
             }).ToList();
             (view.garbageGrid, view.deckGrid) = (screen.tabController.tabs[0].tabScrollContent, screen.tabController.tabs[1].tabScrollContent);
-            var slot = Get<CardSlotControl>(_prefabs.gameObject, "HackingDeckSlot", typeof(Selectable));
-            (slot.selectable, slot.pointer) = (slot.GetComponent<Selectable>(), Child(slot.gameObject, "Pointer").transform);
-            (slot.clickEmitter, slot.clickDisabledEmitter, slot.hoverEmitter) = (Get<StudioEventEmitter>(slot.gameObject, "Click"), Get<StudioEventEmitter>(slot.gameObject, "ClickDisabled"), Get<StudioEventEmitter>(slot.gameObject, "Hover"));
-            screen.cardSlotPrefab = slot;
+            screen.cardSlotPrefab = ScreenPrefabs.Slot(_prefabs.gameObject, "HackingDeckSlot");
             return screen;
         }
 
@@ -270,9 +246,7 @@ namespace Start
             list.contentExpanded = Child(go, "Expanded").transform;
             (list.headerMainObjectivesExpanded, list.headerOptionalObjectivesExpanded) = (Child(go, "MainHeader").transform, Child(go, "OptionalHeader").transform);
             var collapsed = Get<HackingObjectivesCollapsedListItemControl>(_prefabs.gameObject, "HackingObjectiveCollapsed");
-            collapsed.tooltip = Get<TooltipControl>(collapsed.gameObject, "Tooltip", typeof(Animator));
-            collapsed.tooltip.TooltipAnimator = collapsed.tooltip.GetComponent<Animator>();
-            (collapsed.tooltip.titleTranslate, collapsed.tooltip.bodyTranslate) = (Text(collapsed.tooltip.gameObject, "Title"), Text(collapsed.tooltip.gameObject, "Body"));
+            collapsed.tooltip = Tooltip(collapsed.gameObject, "Tooltip");
             (collapsed.checkboxImage, collapsed.emptySprite, collapsed.checkedSprite) = (Img(collapsed.gameObject, "Check"), Sprite("Empty"), Sprite("Checked"));
             list.listItemPrefabCollapsed = collapsed;
             var expanded = Get<HackingObjectivesExpandedListItemControl>(_prefabs.gameObject, "HackingObjectiveExpanded", typeof(Animator));

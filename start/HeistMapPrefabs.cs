@@ -19,7 +19,6 @@ using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
-using VisualMockup;
 using static Start.MainScene;
 
 namespace Start

@@ -22,12 +22,9 @@ using AlvoNia.Agents.UI.Components.Tabs;
 using CALRIVAN.Serialization;
 using FMODUnity;
 using ScriptableObjects;
-using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
-using UnityEngine.Playables;
-using UnityEngine.Timeline;
 using UnityEngine.UI;
 using VisualMockup;
 using static Start.MainScene;
@@ -96,16 +93,6 @@ namespace Start
             var emitter = Get<StudioEventEmitter>(parent, name);
             emitter.EventReference.Path = "event:/UI/" + name;
             return emitter;
-        }
-
-        private static PlayableDirector Director(GameObject parent, string name)
-        {
-            var director = Get<PlayableDirector>(parent, name);
-            director.playOnAwake = false;
-            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
-            timeline.fixedDuration = 0.5;
-            director.playableAsset = timeline;
-            return director;
         }
 
         private static TabController Tabs(GameObject parent, Func<TabController, UnityAction<string>> onClick, params string[] tags)
@@ -183,7 +170,7 @@ namespace Start
             return card;
         }
 
-        private static CardSlotControl Slot(GameObject parent, string name)
+        internal static CardSlotControl Slot(GameObject parent, string name)
         {
             var slot = Get<CardSlotControl>(parent, name, typeof(Selectable));
             slot.selectable = slot.GetComponent<Selectable>();

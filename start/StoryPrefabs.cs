@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Agents.Common;
 using Agents.HeistEvents.Choice;
 using Agents.HeistEvents.Choice.ChoicesList;
