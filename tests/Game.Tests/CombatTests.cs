@@ -92,7 +92,7 @@ namespace Game.Tests
             while (run.Helper<CombatSuccessScreen>() == null)
             {
                 PlayerTurn(run, combat);
-                var card = alex.combatCardsControl.Hand().Cards().FirstOrDefault(card => card.cardId.StartsWith("strike") && card.ObtainStats().APCost() <= alex.Model.AP);
+                var card = alex.combatCardsControl.Hand().Cards().OrderBy(card => !card.cardId.StartsWith("strike")).FirstOrDefault(card => card.ObtainStats().APCost() <= alex.Model.AP);
                 if (card != null) Play(run, combat, card);
                 else EndTurn(run, combat);
                 run.Until(() => combat.Model.CurrentState() != CardsBaseState.State.GameOver || run.Helper<CombatSuccessScreen>() != null);
@@ -150,6 +150,14 @@ namespace Game.Tests
             Assert.Equal(40, alex.Model.HP);
             Assert.Equal(18, guard.Model.HP);
             Assert.Empty(Engine.Errors);
+            var hands = Enumerable.Range(0, 4).Select(_ =>
+            {
+                var dev = EnterCombat(run);
+                PlayerTurn(run, dev);
+                return string.Join(",", dev.Model.humanCharacters[0].combatCardsControl.Hand().Cards().Select(card => card.cardId));
+            }).ToList();
+            Assert.NotEqual(1, hands.Distinct().Count());
+            Assert.Empty(Engine.Errors);
         }
 
         [Fact]
@@ -160,6 +168,7 @@ namespace Game.Tests
             PlayerTurn(run, combat);
             var alex = combat.Model.humanCharacters.Single();
             var guard = combat.Model.enemyCharacters.Single();
+            while (alex.combatCardsControl.Hand().Cards().All(card => card.cardId != "strike")) Play(run, combat, alex.combatCardsControl.Hand().Cards().First(card => card.cardId == "dash"));
             var strike = alex.combatCardsControl.Hand().Cards().First(card => card.cardId == "strike");
             Assert.True(Play(run, combat, strike));
             Assert.Equal(12, guard.Model.HP);
@@ -226,7 +235,7 @@ namespace Game.Tests
             Click(cost.increaseBtn);
             Click(cost.confirmBtn);
             run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl);
-            Assert.Equal((6, 4, 28), (alex.Model.Shield, alex.Model.AP, alex.Model.HP));
+            Assert.Equal((6, 5, 28), (alex.Model.Shield, alex.Model.AP, alex.Model.HP));
             EndTurn(run, combat);
             PlayerTurn(run, combat);
             Assert.Equal((0, 3, 28), (alex.Model.Shield, alex.Model.AP, alex.Model.HP));
