@@ -1,7 +1,6 @@
 using System.Linq;
 using Agents.BlackMarket;
 using Agents.DeckBuilder;
-using Agents.HeistEvents;
 using Agents.HeistEvents.Dialogue;
 using Agents.HeistMap;
 using Agents.Hub;
@@ -26,20 +25,10 @@ namespace Game.Tests
 {
     public class CampaignTests
     {
-        private static void Click(Component component) => GameRun.Click(component);
-
-        private static void Click(ScreenControl screen, string path) => Click(screen.UI.transform.Find(path));
-
         private static T Open<T>(GameRun run, string name = null) where T : ScreenControl
         {
             run.Until(() => run.Main.activeScreen is T screen && screen.state == ScreenControl.State.Resumed && (name == null || screen.name == name + "(Clone)"));
             return (T)run.Main.activeScreen;
-        }
-
-        private static HubControl NewGame(GameRun run)
-        {
-            Click(((MainMenuControl)run.Start().activeScreen).profileSlotsList[0].empty);
-            return Open<HubControl>(run);
         }
 
         private static MainMenuProfileSlot SavedSlot(MainMenuControl menu)
@@ -58,17 +47,19 @@ namespace Game.Tests
                 Click(Open<SimpleScreenControl>(run), "Finish");
             else
             {
-                Open<DialogueControl>(run);
+                var dialogue = Open<DialogueControl>(run);
+                var lines = dialogue.GetComponent<DialogueView>().textContent.transform;
+                Assert.Equal(("Contact", "We have a job. A bank, a vault and no questions."), (dialogue.rightActorTitleText.text, lines.GetChild(0).GetComponentInChildren<TMP_Text>(true).text));
                 Perform(run, "UI/Submit");
+                Assert.Equal("Count me in. I'll look at the map.", lines.GetChild(1).GetComponentInChildren<TMP_Text>(true).text);
                 Perform(run, "UI/Submit");
             }
             return Open<T>(run);
         }
 
-        private static void StartHeist(GameRun run, WorldMapControl map)
+        private static void StartHeist(GameRun run)
         {
-            Click(Content(map.scrollView, "heist_1").transform);
-            Click(run.Helper<MissionModalControl>().dialog.primaryBtn);
+            run.StartHeist();
             HeistMapTests.Event(run, "Cutscene").FinalizeNode();
             Open<HeistMapControl>(run);
         }
@@ -81,7 +72,8 @@ namespace Game.Tests
 
         private static WorldMapControl EndFirstHeist(GameRun run)
         {
-            StartHeist(run, PlayEvent<WorldMapControl>(run, NewGame(run), "contact"));
+            PlayEvent<WorldMapControl>(run, run.NewGame(), "contact");
+            StartHeist(run);
             HackingTests.Play(run, HackingTests.Hack(run), "capture", "end");
             Click(HackingTests.Dialog(run, "Objectives complete").primaryBtn);
             ExitHeist(run);
@@ -98,7 +90,7 @@ namespace Game.Tests
         public void NewGameRunsTheFirstIntermissionToTheHubWithItsObjectivesAndAchievement()
         {
             using var run = new GameRun();
-            var hub = NewGame(run);
+            var hub = run.NewGame();
             var main = run.Main;
             Assert.Equal("initial", main.CurrentProgressScope().GetCurrentMarketStateId());
             Assert.Equal("done", main.ProgressState("VARIABLE::intro"));
@@ -116,7 +108,7 @@ namespace Game.Tests
         public void TheHubButtonsOpenTheirScreensItsObjectivesToggleAndItsEnabledEventPlaysToTheWorldMap()
         {
             using var run = new GameRun();
-            var hub = NewGame(run);
+            var hub = run.NewGame();
             foreach (var (button, screen) in new[] { ("DeckBuilder", typeof(DeckBuilderControl)), ("CharacterScreen", typeof(CharacterScreenControl)), ("BlackMarket", typeof(BlackMarketControl)) })
             {
                 Click(hub, "Buttons/" + button);
@@ -142,7 +134,7 @@ namespace Game.Tests
         public void TheWorldMapFocusesOpensRivieraAndItsMissionModalStartsTheHeist()
         {
             using var run = new GameRun();
-            Click(NewGame(run), "Buttons/WorldMap");
+            Click(run.NewGame(), "Buttons/WorldMap");
             var map = Open<WorldMapControl>(run);
             Assert.Equal(new Vector2(0.25f, 0.25f), map.scrollView.normalizedPosition);
             Perform(run, "WorldMap/Focus");
@@ -155,7 +147,7 @@ namespace Game.Tests
             Click(Content(map.scrollView, "heist_1").transform);
             Click(run.Helper<MissionModalControl>().dialog.closingX);
             Assert.Empty(run.Main.activeScreenHelpers);
-            StartHeist(run, map);
+            StartHeist(run);
             Assert.Equal("heist_1", run.Main.HeistProgress().heistId);
             Assert.Equal("start", run.Main.HeistProgress().teamStates[0].lastNodeId);
             Assert.Empty(Engine.Errors);
@@ -212,7 +204,7 @@ namespace Game.Tests
         public void TheMasterplanOpensFromTheHubAndThePauseMenuSwitchesTabsAndCloses()
         {
             using var run = new GameRun();
-            var hub = NewGame(run);
+            var hub = run.NewGame();
             Click(hub, "Buttons/Masterplan");
             var masterplan = run.Helper<MasterplanControl>();
             Perform(run, "Masterplan/Database");
@@ -234,8 +226,8 @@ namespace Game.Tests
         public void ContinuingASlotSavedInTheHeistResumesTheHeistWithTheEventStillEnabled()
         {
             using var run = new GameRun();
-            Click(NewGame(run), "Buttons/WorldMap");
-            StartHeist(run, Open<WorldMapControl>(run));
+            run.NewGame();
+            StartHeist(run);
             run.Until(() => !run.Main.savingScreen.gameObject.activeSelf);
             var slot = SavedSlot((MainMenuControl)run.Start().activeScreen);
             Assert.Equal("The first job", slot.locationTranslate.GetComponent<TextMeshProUGUI>().text);

@@ -13,11 +13,9 @@ using Logic.Heist;
 using CALRIVAN.Generics;
 using CALRIVAN.Effects.Combat;
 using CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer;
-using Start;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.GameRun;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using Agents.Common.Utils;
 using Agents.MainMenu;
-using Agents.Main;
 using Agents.Common;
 using Agents.HeistEvents.Combat;
 using Agents.HeistEvents.Combat.Players;
@@ -10,7 +9,6 @@ using Agents.HeistMap;
 using UnityEngine.EventSystems;
 using AlvoNia;
 using AlvoNia.Utilities.Steam;
-using Agents.SettingsMenu;
 using Agents.UI.Components;
 using Agents.UI.ScreenHelpers;
 using CALRIVAN.Generics;
@@ -116,38 +114,22 @@ namespace Game.Tests
             using var run = new GameRun();
             var combat = (CombatControl)run.Start("dev-combat").activeScreen;
             var panel = combat.devCombatControl;
-            Press(panel, "Init");
+            GameRun.Click(panel.gameObject, "Init");
             run.Main.InputActions().FindAction("UI/Cancel").Perform();
             run.Until(() => combat.Model.CurrentState() == CardsBaseState.State.TurnControl && combat.Model.CurrentSideIsPlayer());
             var alex = combat.Model.humanCharacters[0];
             panel.hpInput.text = "12";
-            Press(panel, "SetHP");
+            GameRun.Click(panel.gameObject, "SetHP");
             Assert.Equal(12, alex.Model.HP);
             var hand = alex.combatCardsControl.Hand().CardsCount();
             panel.cardsSelector.value = panel.cardsSelector.options.FindIndex(option => option.text.StartsWith("taser"));
-            Press(panel, "AddCard");
+            GameRun.Click(panel.gameObject, "AddCard");
             Assert.Equal(hand + 1, alex.combatCardsControl.Hand().CardsCount());
             Assert.Equal("taser", alex.combatCardsControl.Hand().Cards().Last().cardId);
-            Press(panel, "AddHaste");
+            GameRun.Click(panel.gameObject, "AddHaste");
             Assert.Single(alex.GetComponent<CombatPlayerStats>().Effects().OfType<HasteDefinition>());
-            Press(panel, "RemoveHaste");
+            GameRun.Click(panel.gameObject, "RemoveHaste");
             Assert.Empty(alex.GetComponent<CombatPlayerStats>().Effects().OfType<HasteDefinition>());
-            Assert.Empty(Engine.Errors);
-        }
-
-        private static void Press(Component panel, string button) => panel.transform.Find(button).GetComponent<Button>().onClick.Invoke();
-
-        [Fact]
-        public void SwitchingTheLanguageInTheSettingsTranslatesTheOpenMainMenu()
-        {
-            using var run = new GameRun();
-            var main = run.Start();
-            var menu = (MainMenuControl)main.activeScreen;
-            var settingsButton = menu.menuButtonsGroup.transform.Find("Settings");
-            Assert.Equal("Settings", settingsButton.GetComponentInChildren<TextMeshProUGUI>().text);
-            settingsButton.GetComponent<Button>().onClick.Invoke();
-            run.Helper<SettingsMenuControl>().languageDropdown.value = 1;
-            Assert.Equal("Nastavení", settingsButton.GetComponentInChildren<TextMeshProUGUI>().text);
             Assert.Empty(Engine.Errors);
         }
     }

@@ -7,8 +7,6 @@ using Agents.Hub;
 using Agents.Main;
 using Agents.MainMenu;
 using Agents.PauseMenu;
-using Agents.WorldMap;
-using Agents.WorldMap.MissionModal;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using Logic.Heist;
@@ -24,27 +22,11 @@ namespace Game.Tests
     {
         internal static MainControl HeistMap(GameRun run)
         {
-            var main = NewGame(run);
-            StartHeist(run);
+            run.NewGame();
+            run.StartHeist();
             Event(run, "Cutscene").FinalizeNode();
-            run.Until(() => Map(main) is { interaction: true });
-            return main;
-        }
-
-        internal static MainControl NewGame(GameRun run)
-        {
-            var main = run.Start();
-            ((MainMenuControl)main.activeScreen).profileSlotsList[0].empty.GetComponent<Button>().onClick.Invoke();
-            run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
-            return main;
-        }
-
-        internal static void StartHeist(GameRun run)
-        {
-            ((HubControl)run.Main.activeScreen).UI.transform.Find("Buttons/WorldMap").GetComponent<Button>().onClick.Invoke();
-            run.Until(() => run.Main.activeScreen is WorldMapControl { state: ScreenControl.State.Resumed });
-            ((WorldMapControl)run.Main.activeScreen).scrollView.content.Find("heist_1").GetComponent<Button>().onClick.Invoke();
-            run.Helper<MissionModalControl>().dialog.primaryBtn.GetComponent<Button>().onClick.Invoke();
+            run.Until(() => Map(run.Main) is { interaction: true });
+            return run.Main;
         }
 
         internal static HeistMapControl Map(MainControl main) => main.activeScreen as HeistMapControl;
@@ -257,13 +239,15 @@ namespace Game.Tests
             Assert.False(main.currentProgress.activeHeist);
             Assert.Equal("done", main.ProgressState("HEIST::heist_1"));
             Assert.Equal("done", main.ProgressState("NODE::heist_1"));
-            StartHeist(run);
+            run.StartHeist();
             Event(run, "Cutscene").FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");
             Submit(run, "exit_demo");
             run.Until(() => main.activeScreen is ExitControl { state: ScreenControl.State.Resumed });
             Assert.False(main.currentProgress.activeHeist);
+            GameRun.Click(main.activeScreen, "MainMenu");
+            run.Until(() => main.activeScreen is MainMenuControl { state: ScreenControl.State.Resumed });
             Assert.Empty(Engine.Errors);
         }
 
@@ -271,10 +255,10 @@ namespace Game.Tests
         public void ContinuingASaveMadeDuringTheIntroOrOnTheMapResumesTheHeist()
         {
             using var run = new GameRun();
-            var main = NewGame(run);
-            StartHeist(run);
+            run.NewGame();
+            run.StartHeist();
             Event(run, "Cutscene");
-            main = Continue(run);
+            var main = Continue(run);
             Event(run, "Cutscene").FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");

@@ -5,7 +5,6 @@ using Agents.UI.Components;
 using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.GameRun;
 
@@ -13,10 +12,6 @@ namespace Game.Tests
 {
     public class MainMenuTests
     {
-        private static void Click(Component component) => GameRun.Click(component);
-
-        private static void Click(GameObject parent, string name) => Click(parent.transform.Find(name));
-
         internal static void SaveStartedSlot(int slot)
         {
             var save = new SaveData { slot = slot, started = true, currentIntermissionId = "intermission_1" };

@@ -1,4 +1,3 @@
-using Agents.Hub;
 using Agents.MainMenu;
 using Agents.PauseMenu;
 using CALRIVAN.Generics;
@@ -17,8 +16,7 @@ namespace Game.Tests
             var main = run.Start();
             main.InputActions().FindAction("UI/Pause").Perform();
             Assert.Empty(main.activeScreenHelpers);
-            ((MainMenuControl)main.activeScreen).profileSlotsList[0].empty.GetComponent<Button>().onClick.Invoke();
-            run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
+            run.NewGame();
 
             main.InputActions().FindAction("UI/Pause").Perform();
             var pause = run.Helper<PauseMenuControl>();

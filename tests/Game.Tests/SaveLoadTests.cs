@@ -1,11 +1,9 @@
 using System.IO;
 using System.IO.Compression;
-using Agents.Hub;
 using Agents.Main;
 using Agents.MainMenu;
 using CALRIVAN.Serialization;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -13,14 +11,6 @@ namespace Game.Tests
     public class SaveLoadTests
     {
         private static string SlotPath(int slot) => SerializationManager.SaveDataPath(MainControl.Environment.Production, slot);
-
-        private static MainControl StartedGame(GameRun run)
-        {
-            var main = run.Start();
-            ((MainMenuControl)main.activeScreen).profileSlotsList[0].empty.GetComponent<Button>().onClick.Invoke();
-            run.Until(() => main.activeScreen is HubControl && !main.savingScreen.gameObject.activeSelf);
-            return main;
-        }
 
         private static string ReadSlot(int slot)
         {
@@ -33,7 +23,8 @@ namespace Game.Tests
         public void SaveProgressWritesTheSlotInJsonUtilityFormAndLoadSavesReadsItBack()
         {
             using var run = new GameRun();
-            var main = StartedGame(run);
+            run.NewGame();
+            var main = run.Main;
             main.SetProgressState("VARIABLE::test", "42");
             main.SaveProgress();
             run.Until(() => !main.savingScreen.gameObject.activeSelf);

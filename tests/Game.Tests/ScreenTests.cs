@@ -4,17 +4,13 @@ using Agents.DeckBuilder;
 using Agents.DeckBuilder.CardSlot;
 using Agents.DeckBuilder.ConfirmDialog;
 using Agents.HeistEvents.Combat;
-using Agents.Hub;
-using Agents.MainMenu;
 using Agents.UI.Components;
 using Agents.UI.ScreenHelpers;
 using Agents.UI.ScreenHelpers.CardUpgrade;
 using AlvoNia.Agents.CharacterScreen;
-using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.GameRun;
 
@@ -22,14 +18,6 @@ namespace Game.Tests
 {
     public class ScreenTests
     {
-        private static HubControl Hub(GameRun run)
-        {
-            var main = run.Start();
-            Click(((MainMenuControl)main.activeScreen).profileSlotsList[0].empty);
-            run.Until(() => main.activeScreen is HubControl hub && hub.state == ScreenControl.State.Resumed);
-            return (HubControl)main.activeScreen;
-        }
-
         private static void Select(Component component) => EventSystem.current.SetSelectedGameObject(component.gameObject);
 
         private static DeckBuilderCardSlot Slot(DeckBuilderControl builder, string cardId) => builder.cardsGrid.content
@@ -45,7 +33,7 @@ namespace Game.Tests
         public void CharacterScreenInstallsCyberwareTogglesCharactersAndBackOffersTheDeckBuilderWhileTheDeckIsInvalid()
         {
             using var run = new GameRun();
-            var hub = Hub(run);
+            var hub = run.NewGame();
             hub.OpenCharacterScreen();
             var screen = run.Helper<CharacterScreenControl>();
             var stats = screen.characterStatsControl;
@@ -72,7 +60,7 @@ namespace Game.Tests
         public void DeckBuilderAddsAndRemovesCardsSavesAValidDeckOnSwitchingCharacterAndBackLeavesWithoutSaving()
         {
             using var run = new GameRun();
-            var hub = Hub(run);
+            var hub = run.NewGame();
             hub.OpenDeckBuilder();
             var builder = run.Helper<DeckBuilderControl>();
             Assert.Equal("8 / 8", builder.currentCountTMP.text);
@@ -105,7 +93,7 @@ namespace Game.Tests
         public void AnUpgradeLootLetsTheDeckBuilderReplaceACardByTheUpgradePickedAndADowngradeRevertsIt()
         {
             using var run = new GameRun();
-            var hub = Hub(run);
+            var hub = run.NewGame();
             run.Main.CurrentProgressScope().AddLootItem(new LootItemCardUpgrade(Cards.Constants.AlexPrimaryDeckId, "strike"));
             hub.OpenDeckBuilder();
             var builder = run.Helper<DeckBuilderControl>();
@@ -132,7 +120,7 @@ namespace Game.Tests
         public void BlackMarketRefusesWithoutMoneySellsACardAndCyberwareInspectsAndSwitchesTabsAndFourInstalledCyberwareEarnHardwired()
         {
             using var run = new GameRun();
-            var hub = Hub(run);
+            var hub = run.NewGame();
             hub.OpenBlackMarket();
             var market = run.Helper<BlackMarketControl>();
             var card = market.tabController.GetTab("Cards").tabScrollContent.GetComponentInChildren<BlackMarketCardSlot>();

@@ -15,7 +15,9 @@ namespace Game.Tests
             using var run = new GameRun();
             var main = run.Start();
             var menu = (MainMenuControl)main.activeScreen;
-            menu.menuButtonsGroup.transform.Find("Settings").GetComponent<Button>().onClick.Invoke();
+            var settingsButton = menu.menuButtonsGroup.transform.Find("Settings");
+            Assert.Equal("Settings", settingsButton.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            settingsButton.GetComponent<Button>().onClick.Invoke();
             var settings = run.Helper<SettingsMenuControl>();
             Assert.Equal(SettingsMenuControl.State.Resumed, settings.state);
             settings.audioVolumeMasterSlider.value = 0.25f;
@@ -26,6 +28,7 @@ namespace Game.Tests
             settings.subtitles.isOn = false;
             settings.autoadvanceDialoguesToggle.isOn = true;
             Assert.Equal("cs", I18n.language);
+            Assert.Equal("Nastavení", settingsButton.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
             Assert.Equal(vSync ? 1 : 0, QualitySettings.vSyncCount);
             settings.backButton.onClick.Invoke();
             Assert.Empty(main.activeScreenHelpers);

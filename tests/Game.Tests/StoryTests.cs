@@ -3,13 +3,9 @@ using Agents.HeistEvents.Choice;
 using Agents.HeistEvents.Combat.EncounterResult;
 using Agents.HeistEvents.Cutscene;
 using Agents.HeistEvents.Dialogue;
-using Agents.HeistEvents.Exit;
-using Agents.Hub;
 using Agents.Main;
-using Agents.MainMenu;
 using Agents.PauseMenu;
 using Agents.SettingsMenu;
-using Agents.WorldMap;
 using CALRIVAN.Generics;
 using TMPro;
 using UnityEngine;
@@ -123,8 +119,9 @@ namespace Game.Tests
         public void ACutscenePlaysToItsEndShowsSubtitlesAndEscapeOpensItsOwnPauseWhichSkipsItToTheNextEvent()
         {
             using var run = new GameRun();
-            var main = NewGame(run);
-            StartHeist(run);
+            run.NewGame();
+            run.StartHeist();
+            var main = run.Main;
             Event(run, "Cutscene");
             var opened = Time.time;
             run.Until(() => Map(main) is { interaction: true });
@@ -147,8 +144,9 @@ namespace Game.Tests
         public void ThePauseMenuSkipsACutsceneAtOnce()
         {
             using var run = new GameRun();
-            var main = NewGame(run);
-            StartHeist(run);
+            run.NewGame();
+            run.StartHeist();
+            var main = run.Main;
             Event(run, "Cutscene");
             Perform(run, "UI/Pause");
             var (skip, skipped) = (run.Helper<PauseMenuControl>().skipCutsceneBtn, Time.time);
@@ -156,36 +154,6 @@ namespace Game.Tests
             skip.GetComponent<Button>().onClick.Invoke();
             run.Until(() => Map(main) is { interaction: true });
             Assert.True(Time.time - skipped < Start.StoryPrefabs.CutsceneDuration - 1);
-            Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
-        public void TheContactEventFromTheHubRunsItsOwnDialogueWhoseEndFinishesTheEvent()
-        {
-            using var run = new GameRun();
-            var main = NewGame(run);
-            Mouse.current.position.value = ((HubControl)main.activeScreen).scrollView.content.Find("contact").position;
-            Perform(run, "UI/Click");
-            run.Until(() => main.activeScreen is DialogueControl { state: ScreenControl.State.Resumed });
-            var dialogue = (DialogueControl)main.activeScreen;
-            var lines = dialogue.GetComponent<DialogueView>().textContent.transform;
-            Assert.Equal(("Contact", "We have a job. A bank, a vault and no questions."), (dialogue.rightActorTitleText.text, Text(lines.GetChild(0))));
-            Perform(run, "UI/Submit");
-            Assert.Equal("Count me in. I'll look at the map.", Text(lines.GetChild(1)));
-            Perform(run, "UI/Submit");
-            run.Until(() => main.activeScreen is WorldMapControl { state: ScreenControl.State.Resumed });
-            Assert.Equal("done", main.ProgressState("EVENT::contact"));
-            Assert.Empty(Engine.Errors);
-        }
-
-        [Fact]
-        public void TheDemoExitShowsTheExitScreenWhoseButtonReturnsToTheMainMenu()
-        {
-            using var run = new GameRun();
-            var main = PastCombat(run);
-            var exit = Open<ExitControl>(run, "exit_demo");
-            exit.UI.transform.Find("MainMenu").GetComponent<Button>().onClick.Invoke();
-            run.Until(() => main.activeScreen is MainMenuControl { state: ScreenControl.State.Resumed });
             Assert.Empty(Engine.Errors);
         }
     }
