@@ -60,7 +60,7 @@ namespace Game.Tests
         private static void StartHeist(GameRun run)
         {
             run.StartHeist();
-            HeistMapTests.Event(run, "Cutscene").FinalizeNode();
+            HeistMapTests.SkipCutscene(run);
             Open<HeistMapControl>(run);
         }
 

@@ -28,7 +28,7 @@ namespace Game.Tests
         internal static HackingControl Hack(GameRun run)
         {
             HeistMapTests.Submit(run, "hacking");
-            HeistMapTests.Event(run, "Cutscene").FinalizeNode();
+            HeistMapTests.SkipCutscene(run);
             run.Until(() => run.Main.activeScreen is HackingControl hacking && hacking.Model.CurrentState() == CardsBaseState.State.TurnControl);
             return (HackingControl)run.Main.activeScreen;
         }

@@ -24,7 +24,7 @@ namespace Game.Tests
         {
             run.NewGame();
             run.StartHeist();
-            Event(run, "Cutscene").FinalizeNode();
+            SkipCutscene(run);
             run.Until(() => Map(run.Main) is { interaction: true });
             return run.Main;
         }
@@ -38,6 +38,13 @@ namespace Game.Tests
         {
             run.Until(() => run.Main.activeScreen is { state: ScreenControl.State.Resumed } screen && screen.name == name + "(Clone)");
             return run.Main.activeScreen as HeistEventScreenControl<Model, View>;
+        }
+
+        internal static void SkipCutscene(GameRun run)
+        {
+            Event(run, "Cutscene");
+            GameRun.Perform(run, "UI/Pause");
+            GameRun.Click(run.Helper<PauseMenuControl>().skipCutsceneBtn.transform);
         }
 
         internal static void Submit(GameRun run, string node)
@@ -145,7 +152,7 @@ namespace Game.Tests
             var main = HeistMap(run);
             main.HeistProgress().IncreaseAlertness(alertness);
             Submit(run, "hacking");
-            Event(run, "Cutscene").FinalizeNode();
+            SkipCutscene(run);
             run.Until(() => main.activeScreen is Agents.HeistEvents.Hacking.HackingControl { state: ScreenControl.State.Resumed } hacking && hacking.Model.CurrentState() == Agents.Common.CardsBaseState.State.TurnControl);
             ((Agents.HeistEvents.Hacking.HackingControl)main.activeScreen).FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
@@ -221,7 +228,7 @@ namespace Game.Tests
             Assert.Equal("break_1", TeamNode(main));
             Assert.False(main.HeistProgress().activeRun);
             Pause(run, "ResetHeist");
-            Event(run, "Cutscene").FinalizeNode();
+            SkipCutscene(run);
             run.Until(() => Map(main) is { interaction: true });
             Assert.Equal("start", TeamNode(main));
             Assert.Empty(main.HeistProgress().GetMapEvents());
@@ -240,7 +247,7 @@ namespace Game.Tests
             Assert.Equal("done", main.ProgressState("HEIST::heist_1"));
             Assert.Equal("done", main.ProgressState("NODE::heist_1"));
             run.StartHeist();
-            Event(run, "Cutscene").FinalizeNode();
+            SkipCutscene(run);
             run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");
             Submit(run, "exit_demo");
@@ -259,7 +266,7 @@ namespace Game.Tests
             run.StartHeist();
             Event(run, "Cutscene");
             var main = Continue(run);
-            Event(run, "Cutscene").FinalizeNode();
+            SkipCutscene(run);
             run.Until(() => Map(main) is { interaction: true });
             Run(run, "combat", "Combat");
             main = Continue(run);
