@@ -57,13 +57,6 @@ namespace Game.Tests
             return Open<T>(run);
         }
 
-        private static void StartHeist(GameRun run)
-        {
-            run.StartHeist();
-            HeistMapTests.SkipCutscene(run);
-            Open<HeistMapControl>(run);
-        }
-
         private static void ExitHeist(GameRun run)
         {
             run.Until(() => HeistMapTests.Map(run.Main) is { interaction: true });
@@ -73,7 +66,7 @@ namespace Game.Tests
         private static WorldMapControl EndFirstHeist(GameRun run)
         {
             PlayEvent<WorldMapControl>(run, run.NewGame(), "contact");
-            StartHeist(run);
+            HeistMapTests.EnterHeist(run);
             HackingTests.Play(run, HackingTests.Hack(run), "capture", "end");
             Click(HackingTests.Dialog(run, "Objectives complete").primaryBtn);
             ExitHeist(run);
@@ -147,7 +140,7 @@ namespace Game.Tests
             Click(Content(map.scrollView, "heist_1").transform);
             Click(run.Helper<MissionModalControl>().dialog.closingX);
             Assert.Empty(run.Main.activeScreenHelpers);
-            StartHeist(run);
+            HeistMapTests.EnterHeist(run);
             Assert.Equal("heist_1", run.Main.HeistProgress().heistId);
             Assert.Equal("start", run.Main.HeistProgress().teamStates[0].lastNodeId);
             Assert.Empty(Engine.Errors);
@@ -227,7 +220,7 @@ namespace Game.Tests
         {
             using var run = new GameRun();
             run.NewGame();
-            StartHeist(run);
+            HeistMapTests.EnterHeist(run);
             run.Until(() => !run.Main.savingScreen.gameObject.activeSelf);
             var slot = SavedSlot((MainMenuControl)run.Start().activeScreen);
             Assert.Equal("The first job", slot.locationTranslate.GetComponent<TextMeshProUGUI>().text);

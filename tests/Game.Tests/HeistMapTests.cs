@@ -23,6 +23,11 @@ namespace Game.Tests
         internal static MainControl HeistMap(GameRun run)
         {
             run.NewGame();
+            return EnterHeist(run);
+        }
+
+        internal static MainControl EnterHeist(GameRun run)
+        {
             run.StartHeist();
             SkipCutscene(run);
             run.Until(() => Map(run.Main) is { interaction: true });
@@ -151,10 +156,7 @@ namespace Game.Tests
         {
             var main = HeistMap(run);
             main.HeistProgress().IncreaseAlertness(alertness);
-            Submit(run, "hacking");
-            SkipCutscene(run);
-            run.Until(() => main.activeScreen is Agents.HeistEvents.Hacking.HackingControl { state: ScreenControl.State.Resumed } hacking && hacking.Model.CurrentState() == Agents.Common.CardsBaseState.State.TurnControl);
-            ((Agents.HeistEvents.Hacking.HackingControl)main.activeScreen).FinalizeNode();
+            HackingTests.Hack(run).FinalizeNode();
             run.Until(() => Map(main) is { interaction: true });
             return main;
         }
@@ -246,9 +248,7 @@ namespace Game.Tests
             Assert.False(main.currentProgress.activeHeist);
             Assert.Equal("done", main.ProgressState("HEIST::heist_1"));
             Assert.Equal("done", main.ProgressState("NODE::heist_1"));
-            run.StartHeist();
-            SkipCutscene(run);
-            run.Until(() => Map(main) is { interaction: true });
+            EnterHeist(run);
             Run(run, "combat", "Combat");
             Submit(run, "exit_demo");
             run.Until(() => main.activeScreen is ExitControl { state: ScreenControl.State.Resumed });
