@@ -335,8 +335,7 @@ namespace Start
             (hand.exactSlots, hand.flexibleSlots) = (Child(hand.gameObject, "ExactSlots"), Child(hand.gameObject, "FlexibleSlots"));
             (hand.SlotsTransform, hand.flexibleSlotsTransform) = (hand.exactSlots.transform, hand.flexibleSlots.transform);
             hand.cardSlotExactPrefab = hand.cardSlotFlexiblePrefab = Child(_prefabs.gameObject, "HandCardSelectorSlot", typeof(HandCardSelectorSlot)).GetComponent<HandCardSelectorSlot>();
-            hand.cardSlotExactPrefab.slot = Child(hand.cardSlotExactPrefab.gameObject, "Slot", typeof(Selectable), typeof(CardSlotControl)).GetComponent<CardSlotControl>();
-            (hand.cardSlotExactPrefab.slot.selectable, hand.cardSlotExactPrefab.slot.pointer) = (hand.cardSlotExactPrefab.slot.GetComponent<Selectable>(), Child(hand.cardSlotExactPrefab.slot.gameObject, "Pointer").transform);
+            hand.cardSlotExactPrefab.slot = ScreenPrefabs.Slot(hand.cardSlotExactPrefab.gameObject, "Slot");
             state.HPCostSelector = Child(selectors, "HPCostSelector", typeof(Canvas), typeof(HPCostSelector)).GetComponent<HPCostSelector>();
 
             combat.topPanelControl = Child(ui, "TopPanel", typeof(TopPanelControl)).GetComponent<TopPanelControl>();
