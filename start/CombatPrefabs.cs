@@ -101,13 +101,13 @@ namespace Start
             combat.transform.SetParent(null, false);
             combat.devCombatDefinition = Addressables.LoadAssetAsync<CombatDefinition>(definition).WaitForCompletion();
             combat.devGraph = Addressables.LoadAssetAsync<TextAsset>("DevCombatGraph").WaitForCompletion();
-            var dev = Child(combat.UI.gameObject, "DevCombat", typeof(DevCombatControl)).GetComponent<DevCombatControl>();
+            var dev = Get<DevCombatControl>(combat.UI.gameObject, "DevCombat");
             combat.devCombatControl = dev;
-            dev.playerSelector = Child(dev.gameObject, "Player", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
-            dev.cardsSelector = Child(dev.gameObject, "Card", typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
-            dev.apInput = Child(dev.gameObject, "AP", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-            dev.hpInput = Child(dev.gameObject, "HP", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-            dev.shieldInput = Child(dev.gameObject, "Shield", typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+            dev.playerSelector = Get<TMP_Dropdown>(dev.gameObject, "Player");
+            dev.cardsSelector = Get<TMP_Dropdown>(dev.gameObject, "Card");
+            dev.apInput = Get<TMP_InputField>(dev.gameObject, "AP");
+            dev.hpInput = Get<TMP_InputField>(dev.gameObject, "HP");
+            dev.shieldInput = Get<TMP_InputField>(dev.gameObject, "Shield");
             Button(dev.gameObject, "Init", combat.DebugInit);
             Button(dev.gameObject, "SuccessWithUpgrade", combat.SuccessWithUpgrade);
             foreach (var (name, action) in new (string, UnityAction)[]
@@ -155,10 +155,9 @@ namespace Start
 
         private static HudNotificationControl Notification(string type)
         {
-            var root = new GameObject("Notification " + type, typeof(RectTransform));
-            root.transform.SetParent(_prefabs, false);
+            var root = Child(_prefabs.gameObject, "Notification " + type);
             var notification = root.AddComponent<HudNotificationControl>();
-            notification.valueText = Child(root, "Value", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            notification.valueText = Tmp(root, "Value");
             notification.content = notification.valueText.gameObject;
             notification.animator = root.AddComponent<Animator>();
             return notification;
@@ -173,8 +172,7 @@ namespace Start
 
         private static CombatPlayerControl Player(string name, HudNotificationList notifications, CombatBottomPanelControl bottomPanel)
         {
-            var root = new GameObject(name, typeof(RectTransform));
-            root.transform.SetParent(_prefabs, false);
+            var root = Child(_prefabs.gameObject, name);
             var stats = root.AddComponent<CombatPlayerStats>();
             stats.alive = true;
             var view = root.AddComponent<CombatPlayerView>();
@@ -194,15 +192,15 @@ namespace Start
             Child(cards, "Grave", typeof(CombatGraveView), typeof(CombatGraveControl));
             Child(cards, "Equipment", typeof(CombatEquipmentView), typeof(CombatEquipmentControl));
 
-            var scene = Child(root, "Scene", typeof(SkeletonAnimation), typeof(MeshRenderer), typeof(BoxCollider2D), typeof(AvatarSceneView)).GetComponent<AvatarSceneView>();
+            var scene = Get<AvatarSceneView>(root, "Scene", typeof(SkeletonAnimation), typeof(MeshRenderer), typeof(BoxCollider2D));
             scene.avatarCollider = scene.GetComponent<BoxCollider2D>();
             scene.playerControl = player;
             scene.view = view;
             scene.skeleton = scene.GetComponent<SkeletonAnimation>();
-            scene.outlineRenderer = Child(scene.gameObject, "Outline", typeof(MeshRenderer)).GetComponent<Renderer>();
+            scene.outlineRenderer = Get<MeshRenderer>(scene.gameObject, "Outline");
             view.viewScene = scene;
 
-            var hud = Child(root, "HUD", typeof(AvatarSelectable), typeof(AvatarHUDView)).GetComponent<AvatarHUDView>();
+            var hud = Get<AvatarHUDView>(root, "HUD", typeof(AvatarSelectable));
             hud.playerControl = player;
             hud.playerView = view;
             view.viewHUD = hud;
@@ -210,10 +208,10 @@ namespace Start
             var ui = hud.gameObject;
             hud.targetting = Child(ui, "Targetting");
             hud.activeIndicator = Child(ui, "ActiveIndicator");
-            hud.HPText = Child(ui, "HP", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            hud.ShieldText = Child(ui, "Shield", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            hud.healthImage = Child(ui, "HealthBar", typeof(Image)).GetComponent<Image>();
-            hud.shieldImage = Child(ui, "ShieldBar", typeof(Image)).GetComponent<Image>();
+            hud.HPText = Tmp(ui, "HP");
+            hud.ShieldText = Tmp(ui, "Shield");
+            hud.healthImage = Get<Image>(ui, "HealthBar");
+            hud.shieldImage = Get<Image>(ui, "ShieldBar");
             hud.statAnimator = ui.AddComponent<Animator>();
             var effects = Child(ui, "StatusEffects");
             hud.StatusEffectsTransform = effects.transform;
@@ -230,7 +228,7 @@ namespace Start
             hud.effectBurn = Effect(effects, "Burn"); hud.effectBurnTooltip = Tooltip(tooltips, "BurnTooltip");
             hud.effectBleed = Effect(effects, "Bleed"); hud.effectBleedTooltip = Tooltip(tooltips, "BleedTooltip");
             hud.effectMark = Effect(effects, "Mark"); hud.effectMarkTooltip = Tooltip(tooltips, "MarkTooltip");
-            hud.indicatorsGroup = Child(ui, "Intents", typeof(HorizontalLayoutGroup)).GetComponent<HorizontalLayoutGroup>();
+            hud.indicatorsGroup = Get<HorizontalLayoutGroup>(ui, "Intents");
             hud.indicatorsTooltipsParent = Child(ui, "IntentsTooltips").transform;
             hud.stunIndicator = Intent(ui, "StunIndicator");
             hud.notificationPrefabs = notifications;
@@ -240,7 +238,7 @@ namespace Start
 
         private static IntentControl Intent(GameObject parent, string name)
         {
-            var intent = Child(parent, name, typeof(IntentControl)).GetComponent<IntentControl>();
+            var intent = Get<IntentControl>(parent, name);
             intent.tooltip = Tooltip(intent.gameObject, "Tooltip");
             return intent;
         }
@@ -257,16 +255,15 @@ namespace Start
 
         private static CombatBottomPanelControl BottomPanel(CombatBottomPanelControl.Mode mode = CombatBottomPanelControl.Mode.CardType)
         {
-            var root = new GameObject("BottomPanel " + mode, typeof(RectTransform), typeof(CanvasGroup));
-            root.transform.SetParent(_prefabs, false);
+            var root = Child(_prefabs.gameObject, "BottomPanel " + mode, typeof(CanvasGroup));
             var panel = root.AddComponent<CombatBottomPanelControl>();
             panel.mainCanvasGroup = root.GetComponent<CanvasGroup>();
             panel.lastUsedMode = mode;
             panel.apIndicator = Child(root, "AP", typeof(Animator));
             panel.apAnimator = panel.apIndicator.GetComponent<Animator>();
-            panel.stateAP = Child(panel.apIndicator, "Text", typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-            panel.captionBarAnimator = Child(root, "CaptionBar", typeof(Animator)).GetComponent<Animator>();
-            panel.lastUsedType = Child(root, "LastUsedType", typeof(Animator)).GetComponent<Animator>();
+            panel.stateAP = Tmp(panel.apIndicator, "Text");
+            panel.captionBarAnimator = Get<Animator>(root, "CaptionBar");
+            panel.lastUsedType = Get<Animator>(root, "LastUsedType");
             if (mode == CombatBottomPanelControl.Mode.CardType) return panel;
             panel.equipmentNameTranslate = Text(root, "EquipmentName");
             panel.equipmentDefaultTooltipControl = Tooltip(root, "EquipmentDefaultTooltip");
@@ -289,7 +286,7 @@ namespace Start
             combat.AIWaitTime = 0.1f;
             combat.tutorialTag = "TUTORIAL::COMBAT";
 
-            var avatars = Child(root, "Avatars", typeof(AvatarsControl)).GetComponent<AvatarsControl>();
+            var avatars = Get<AvatarsControl>(root, "Avatars");
             avatars.sceneAvatarsParent = combat.sceneTransform;
             avatars.playerInitPositions = Positions(combat.sceneTransform.gameObject, "Player", 6);
             avatars.enemyInitPositions = Positions(combat.sceneTransform.gameObject, "Enemy", 6);
@@ -313,32 +310,32 @@ namespace Start
             tableControl.endTurnAnimator = tableControl.endTurnBtn.gameObject.AddComponent<Animator>();
             tableControl.deckBtn = Button(table, "Deck", tableControl.DeckClicked);
             tableControl.garbageBtn = Button(table, "Garbage", tableControl.GarbageClicked);
-            tableView.stateDeckTMP = Child(tableControl.deckBtn.gameObject, "Count", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-            tableView.stateGarbageTMP = Child(tableControl.garbageBtn.gameObject, "Count", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            tableView.stateDeckTMP = Tmp(tableControl.deckBtn.gameObject, "Count");
+            tableView.stateGarbageTMP = Tmp(tableControl.garbageBtn.gameObject, "Count");
             tableView.playerBottomPanels = Child(table, "BottomPanels").transform;
             tableView.messageTurnPlayer = Director(table, "MessageTurnPlayer");
             tableView.messageTurnEnemy = Director(table, "MessageTurnEnemy");
             tableView.messageNotEnoughAP = Director(table, "MessageNotEnoughAP");
 
             var selectors = Child(ui, "Selectors");
-            state.PlayerSelector = Child(selectors, "PlayerSelector", typeof(Canvas), typeof(LineRenderer), typeof(PlayerSelector)).GetComponent<PlayerSelector>();
-            state.HandCardSelector = Child(selectors, "HandCardSelector", typeof(Canvas), typeof(HandCardSelector)).GetComponent<HandCardSelector>();
-            state.CardTypeSelector = Child(selectors, "CardTypeSelector", typeof(Canvas), typeof(CardTypeSelector)).GetComponent<CardTypeSelector>();
-            state.DeckCardSelector = Child(selectors, "DeckCardSelector", typeof(Canvas), typeof(DeckCardSelector)).GetComponent<DeckCardSelector>();
-            state.APCostSelector = Child(selectors, "APCostSelector", typeof(Canvas), typeof(APCostSelector)).GetComponent<APCostSelector>();
+            state.PlayerSelector = Get<PlayerSelector>(selectors, "PlayerSelector", typeof(Canvas), typeof(LineRenderer));
+            state.HandCardSelector = Get<HandCardSelector>(selectors, "HandCardSelector", typeof(Canvas));
+            state.CardTypeSelector = Get<CardTypeSelector>(selectors, "CardTypeSelector", typeof(Canvas));
+            state.DeckCardSelector = Get<DeckCardSelector>(selectors, "DeckCardSelector", typeof(Canvas));
+            state.APCostSelector = Get<APCostSelector>(selectors, "APCostSelector", typeof(Canvas));
             var apCost = state.APCostSelector;
-            apCost.apCostTMP = Child(apCost.gameObject, "Value", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            apCost.apCostTMP = Tmp(apCost.gameObject, "Value");
             (apCost.increaseBtn, apCost.decreaseBtn, apCost.confirmBtn) = (Button(apCost.gameObject, "Increase", apCost.Increase), Button(apCost.gameObject, "Decrease", apCost.Decrease), Button(apCost.gameObject, "Confirm", apCost.SetValue));
             var hand = state.HandCardSelector;
             hand.confirmButton = Button(hand.gameObject, "Confirm", hand.ConfirmSelection);
             hand.titleTranslate = Text(hand.gameObject, "Title");
             (hand.exactSlots, hand.flexibleSlots) = (Child(hand.gameObject, "ExactSlots"), Child(hand.gameObject, "FlexibleSlots"));
             (hand.SlotsTransform, hand.flexibleSlotsTransform) = (hand.exactSlots.transform, hand.flexibleSlots.transform);
-            hand.cardSlotExactPrefab = hand.cardSlotFlexiblePrefab = Child(_prefabs.gameObject, "HandCardSelectorSlot", typeof(HandCardSelectorSlot)).GetComponent<HandCardSelectorSlot>();
+            hand.cardSlotExactPrefab = hand.cardSlotFlexiblePrefab = Get<HandCardSelectorSlot>(_prefabs.gameObject, "HandCardSelectorSlot");
             hand.cardSlotExactPrefab.slot = ScreenPrefabs.Slot(hand.cardSlotExactPrefab.gameObject, "Slot");
-            state.HPCostSelector = Child(selectors, "HPCostSelector", typeof(Canvas), typeof(HPCostSelector)).GetComponent<HPCostSelector>();
+            state.HPCostSelector = Get<HPCostSelector>(selectors, "HPCostSelector", typeof(Canvas));
 
-            combat.topPanelControl = Child(ui, "TopPanel", typeof(TopPanelControl)).GetComponent<TopPanelControl>();
+            combat.topPanelControl = Get<TopPanelControl>(ui, "TopPanel");
             combat.combatTutorialControl = Tutorial(ui);
             combat.OverrideEscape = true;
             combat.cardInspectPrefab = Addressables.Prefabs["CardInspect"].GetComponent<CardInspectControl>();
@@ -358,14 +355,14 @@ namespace Start
             success.lootItemList = ScriptableObject.CreateInstance<LootItemList>();
             foreach (var key in new[] { "money--positive", "cardupgrade--positive" })
             {
-                var item = Child(_prefabs.gameObject, "Loot " + key, typeof(LootItemControl)).GetComponent<LootItemControl>();
+                var item = Get<LootItemControl>(_prefabs.gameObject, "Loot " + key);
                 item.valueTranslate = Text(item.gameObject, "Value");
                 item.actionBtn = Button(item.gameObject, "Action");
                 success.lootItemList.items.Add(key, item);
             }
-            success.contentScrollRect = Child(ui, "Content", typeof(ScrollRect)).GetComponent<ScrollRect>();
+            success.contentScrollRect = Get<ScrollRect>(ui, "Content");
             success.contentItemList = Child(success.contentScrollRect.gameObject, "List").transform;
-            success.outcomeListItemPrefab = Child(_prefabs.gameObject, "Outcome", typeof(OutcomeListItemControl)).GetComponent<OutcomeListItemControl>();
+            success.outcomeListItemPrefab = Get<OutcomeListItemControl>(_prefabs.gameObject, "Outcome");
             success.continueBtn = Button(ui, "Continue");
             success.deckbuilderBtn = Button(ui, "Deckbuilder");
             success.upgradeHelper = Addressables.Prefabs["CardUpgrade"].GetComponent<CardUpgradeScreenHelper>();
@@ -378,20 +375,20 @@ namespace Start
             var inspect = Screen<EnemyInspectControl>("EnemyInspect");
             var ui = inspect.UI.gameObject;
             (inspect.cardSlotPrefab, inspect.cardInspectPrefab) = (slot, cardInspect);
-            inspect.tabController = Child(ui, "Tabs", typeof(TabController)).GetComponent<TabController>();
+            inspect.tabController = Get<TabController>(ui, "Tabs");
             foreach (var tag in new[] { "Deck", "Garbage" })
             {
-                var content = Child(inspect.tabController.gameObject, tag + "Content", typeof(ScrollRect)).GetComponent<ScrollRect>();
+                var content = Get<ScrollRect>(inspect.tabController.gameObject, tag + "Content");
                 content.viewport = (RectTransform)Child(content.gameObject, "Viewport", typeof(RectMask2D)).transform;
                 inspect.tabController.tabs.Add(new TabController.TabItem
                 {
-                    tabTag = tag, tabAnimator = Child(inspect.tabController.gameObject, tag, typeof(Animator)).GetComponent<Animator>(), tabContent = (RectTransform)content.transform, tabScrollContent = (RectTransform)Child(content.viewport.gameObject, "Grid").transform
+                    tabTag = tag, tabAnimator = Get<Animator>(inspect.tabController.gameObject, tag), tabContent = (RectTransform)content.transform, tabScrollContent = (RectTransform)Child(content.viewport.gameObject, "Grid").transform
                 });
             }
             (inspect.leftArrow, inspect.rightArrow) = (Button(ui, "Left", inspect.SwipeEnemyLeft), Button(ui, "Right", inspect.SwipeEnemyRight));
             Button(ui, "Close", inspect.OnCloseBtnClick);
-            (inspect.corporationImage, inspect.characterImage) = (Child(ui, "Corporation", typeof(Image)).GetComponent<Image>(), Child(ui, "Character", typeof(Image)).GetComponent<Image>());
-            TMP_Text State(string name) => Child(ui, name, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+            (inspect.corporationImage, inspect.characterImage) = (Get<Image>(ui, "Corporation"), Get<Image>(ui, "Character"));
+            TMP_Text State(string name) => Tmp(ui, name);
             (inspect.characterHealthState, inspect.characterShieldState, inspect.characterAPState) = (State("HP"), State("Shield"), State("AP"));
             (inspect.characterCardsInHandState, inspect.characterDeckSizeState, inspect.tabCardsCount, inspect.tabGarbageCount) = (State("Hand"), State("DeckSize"), State("CardsCount"), State("GarbageCount"));
             return inspect;
@@ -399,7 +396,7 @@ namespace Start
 
         private static CombatTutorialControl Tutorial(GameObject ui)
         {
-            var tutorial = Child(ui, "Tutorial", typeof(Canvas), typeof(CombatTutorialControl)).GetComponent<CombatTutorialControl>();
+            var tutorial = Get<CombatTutorialControl>(ui, "Tutorial", typeof(Canvas));
             var root = tutorial.gameObject;
             tutorial.step1 = TutorialStep(root, 1, tutorial.ToStep2);
             tutorial.step2 = TutorialStep(root, 2, tutorial.ToStep3);
@@ -415,7 +412,7 @@ namespace Start
 
         private static DialogControl TutorialStep(GameObject parent, int step, UnityAction next)
         {
-            var dialog = Child(parent, "Step" + step, typeof(DialogControl)).GetComponent<DialogControl>();
+            var dialog = Get<DialogControl>(parent, "Step" + step);
             Text(dialog.gameObject, "Message").id = "ui.combat.dialogs.tutorial_step_" + step;
             dialog.primaryBtn = Button(dialog.gameObject, "Next", next).GetComponent<HGButton>();
             dialog.primaryBtn.textId = step == 6 ? "ui.combat.buttons.tutorial_finish" : "ui.combat.buttons.tutorial_next";
