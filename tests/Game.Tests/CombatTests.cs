@@ -31,12 +31,6 @@ namespace Game.Tests
             return control;
         }
 
-        private static void Submit(GameRun run, GameObject target)
-        {
-            EventSystem.current.SetSelectedGameObject(target);
-            Perform(run, "UI/Submit");
-        }
-
         private static void PlayerTurn(GameRun run, CombatControl combat)
         {
             if (combat.combatTutorialControl.isActiveAndEnabled) Perform(run, "UI/Cancel");

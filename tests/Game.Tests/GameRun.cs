@@ -10,6 +10,7 @@ using Agents.WorldMap.MissionModal;
 using CALRIVAN.Generics;
 using Start;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -69,6 +70,12 @@ namespace Game.Tests
         public static void Click(ScreenControl screen, string path) => Click(screen.UI.gameObject, path);
 
         public static void Perform(GameRun run, string action, object value = null) => run.Main.InputActions().FindAction(action).Perform(value);
+
+        public static void Submit(GameRun run, GameObject target)
+        {
+            EventSystem.current.SetSelectedGameObject(target);
+            Perform(run, "UI/Submit");
+        }
 
         public T Helper<T>() where T : ScreenControl => Main.activeScreenHelpers.OfType<T>().LastOrDefault();
 

@@ -9,7 +9,6 @@ using Agents.UI.ScreenHelpers;
 using AlvoNia.Agents.HeistEvents.Hacking.Nodes;
 using CALRIVAN.Generics;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -35,8 +34,7 @@ namespace Game.Tests
 
         internal static void Play(GameRun run, HackingControl hacking, string card, string node, System.Action<HackingNodeControl> hovered = null, bool played = true)
         {
-            EventSystem.current.SetSelectedGameObject(hacking.cardsControl.Hand().Cards().First(c => c.cardId == card).ObtainView().gameObject);
-            run.Main.InputActions().FindAction("UI/Submit").Perform();
+            Submit(run, hacking.cardsControl.Hand().Cards().First(c => c.cardId == card).ObtainView().gameObject);
             Mouse.current.position.value = new Vector2(1800, 1000);
             run.Until(() => hacking.Model.nodeSelector.IsSelecting());
             var target = Node(hacking, node);

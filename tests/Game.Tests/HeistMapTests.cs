@@ -11,7 +11,6 @@ using CALRIVAN.Generics;
 using CALRIVAN.Serialization;
 using Logic.Heist;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
@@ -52,11 +51,7 @@ namespace Game.Tests
             GameRun.Click(run.Helper<PauseMenuControl>().skipCutsceneBtn.transform);
         }
 
-        internal static void Submit(GameRun run, string node)
-        {
-            EventSystem.current.SetSelectedGameObject(Node(run.Main, node).gameObject);
-            run.Main.InputActions().FindAction("UI/Submit").Perform();
-        }
+        internal static void Submit(GameRun run, string node) => GameRun.Submit(run, Node(run.Main, node).gameObject);
 
         private static void Run(GameRun run, string node, string screen)
         {

@@ -9,7 +9,6 @@ using Agents.SettingsMenu;
 using CALRIVAN.Generics;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.Playables;
 using UnityEngine.UI;
@@ -75,8 +74,7 @@ namespace Game.Tests
             Assert.Equal((false, "Keycard"), (options[1].button.interactable, options[1].prerequisiteNameplate.text.text));
             Assert.Equal(("DialogueSpecialChoice(Clone)", "Combat"), (options[2].name, options[2].outcomeEventNameplate.text.text));
             var money = main.CurrentProgressScope().GetMoney();
-            EventSystem.current.SetSelectedGameObject(options[2].gameObject);
-            Perform(run, "UI/Submit");
+            Submit(run, options[2].gameObject);
             Assert.Equal(money + 100, main.CurrentProgressScope().GetMoney());
             run.Until(() => Map(main) is { interaction: true });
             Assert.Equal("1", main.ProgressState("VARIABLE::guard_alerted"));
