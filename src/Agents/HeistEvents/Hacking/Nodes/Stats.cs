@@ -33,6 +33,7 @@ namespace AlvoNia.Agents.HeistEvents.Hacking.Nodes
             strength = stats.strength;
             state = stats.state;
             virusId = stats.virusId;
+            additional = stats.additional;
 
             foreach (HackingNodeEffect effect in stats.appliedEffects)
             {
