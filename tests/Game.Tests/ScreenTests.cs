@@ -113,6 +113,17 @@ namespace Game.Tests
             Perform(run, "DeckBuilder/SlotAction");
             Assert.Equal(3, Slot(builder, "strike").record.cardDefinition.Count);
             Assert.False(heavy.gameObject.activeSelf);
+
+            var strike = Slot(builder, "strike");
+            Select(strike.slot);
+            Perform(run, "DeckBuilder/SlotAction");
+            Click(run.Helper<CardUpgradeScreenHelper>().upgradeLeftPlaceholder.Find("Pick"));
+            run.Until(() => run.Main.activeScreenHelpers.Last() == builder);
+            Perform(run, "UI/Toggle", 1f);
+            Click(run.Helper<DialogScreenHelper>().GetDialog<DeckBuilderConfirmDialogControl>().discardBtn);
+            Perform(run, "UI/Toggle", 1f);
+            Assert.True(strike.gameObject.activeSelf);
+            Assert.False(heavy.gameObject.activeSelf);
             Assert.Empty(Engine.Errors);
         }
 

@@ -412,7 +412,10 @@ namespace Agents.DeckBuilder
                         screenRecord.cardDefinition.Count = deckDefintion.ById(screenRecord.cardDefinition.cardPrefab.cardId).Count;
                         screenRecord.cardDefinition.Limit = deckDefintion.ById(screenRecord.cardDefinition.cardPrefab.cardId).Limit;
                         screenRecord.cardDefinition.UpgradedToId = deckDefintion.ById(screenRecord.cardDefinition.cardPrefab.cardId).UpgradedToId;
+                        screenRecord.cardDefinition.Visible = deckDefintion.ById(screenRecord.cardDefinition.cardPrefab.cardId).Visible;
                     }
+
+                    RefreshRecords();
 
                     MainControl.DismissHelperScreen();
                     SetCharacter(newCharacterId, false);
