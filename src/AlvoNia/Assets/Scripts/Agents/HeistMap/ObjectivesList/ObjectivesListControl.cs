@@ -31,8 +31,10 @@ namespace Agents.HeistMap.ObjectivesList
             //destroy current objective control
             foreach (Transform item in list)
             {
+                if (item == headerMainObjectives || item == headerOptionalbjectives) continue;
                 Destroy(item.gameObject);
             }
+            objectiveListItems.Clear();
 
             _mainObjectives = objectives.FindAll(o => o.kind == HeistObjectiveKind.Main);
             _mainObjectives.Sort((x,y) => x.order.CompareTo(y.order));
