@@ -14,6 +14,12 @@ namespace AlvoNia.Gamepad
         public void OnEnable()
         {
             MainControl.MainPlayerInput().onControlsChanged += UpdateControllerIcon;
+            UpdateControllerIcon();
+        }
+
+        public void OnDisable()
+        {
+            MainControl.MainPlayerInput().onControlsChanged -= UpdateControllerIcon;
         }
 
         public void OnDestroy()
