@@ -168,7 +168,7 @@ namespace Agents.UI.ScreenHelpers.CardUpgrade
         
         private void OnCancelAction(UnityEngine.InputSystem.InputAction.CallbackContext callbackContext)
         {
-            if (!callbackContext.action.WasPressedThisFrame())
+            if (!callbackContext.action.WasPressedThisFrame() || _side != UpgradeSide.None)
             {
                 return;
             }
