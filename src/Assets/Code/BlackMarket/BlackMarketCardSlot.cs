@@ -17,13 +17,13 @@ namespace Agents.BlackMarket
 		{
 			for (int i = 0; i < CardLimit; i++)
 			{
-				var state = AlvoNia.Agents.Common.IndicatorsControl.IndicatorState.Empty;
-				if (deckItem.Limit <= i)
+				var state = AlvoNia.Agents.Common.IndicatorsControl.IndicatorState.None;
+				if (i < deckItem.Limit)
 				{
 					if (deckItem.Count >= i + 1)
 						state = AlvoNia.Agents.Common.IndicatorsControl.IndicatorState.Full;
 					else
-						state = AlvoNia.Agents.Common.IndicatorsControl.IndicatorState.None;
+						state = AlvoNia.Agents.Common.IndicatorsControl.IndicatorState.Empty;
 				}
 
 				indicatorsControl.SetIndicator(i, state);
