@@ -242,6 +242,12 @@ namespace Agents.HeistEvents.Dialogue
             _currentLineAudio.stop(STOP_MODE.ALLOWFADEOUT);
             _currentLineAudio.release();
 
+            if (_currentLineWait != null)
+            {
+                StopCoroutine(_currentLineWait);
+                _currentLineWait = null;
+            }
+
             var lineEventName = $"event:/Voiceover/Dialogues/{dialogueId}/{textId}";
             RuntimeManager.StudioSystem.getEvent(lineEventName, out var eventDescription);
             if (eventDescription.isValid())
