@@ -32,6 +32,12 @@ namespace Agents.HeistEvents.Hacking.Table
             messageNodeAlreadyHasVirus.stopped += NodeAlreadyHasVirusMessageCallback;
         }
 
+        private void OnDisable()
+        {
+            messageTurn.stopped -= TurnInitMessageCallback;
+            messageNodeAlreadyHasVirus.stopped -= NodeAlreadyHasVirusMessageCallback;
+        }
+
         public override void AnimateTurnInit(Animation.Callback callback, CardsBaseState cardsBaseState = null)
         {
             _turnInitAnimationCallback = callback;
