@@ -39,12 +39,12 @@ namespace Agents.Hub.Character
         public void OnPointerClick(PointerEventData eventData)
         {
             if (!enabled) { return; }
-            MainControl.ScreenChange(dialoguePrefabReference);
+            MainControl.ScreenChange(dialoguePrefabReference, new DialogLoader(dialogueGraph));
         }
 
         public void OnSubmit(BaseEventData eventData)
         {
-            MainControl.ScreenChange(dialoguePrefabReference);
+            MainControl.ScreenChange(dialoguePrefabReference, new DialogLoader(dialogueGraph));
         }
 
         public void OnSelect(BaseEventData eventData)

@@ -668,7 +668,7 @@ namespace Agents.Main
             PauseActiveScreen();
         }
 
-        public void ScreenChange(AssetReference sceneReference)
+        public void ScreenChange(AssetReference sceneReference, ScreenLoadedCallback screenLoadedCallback = null)
         {
             SentrySdk.AddBreadcrumb(
                 $"Screen change {sceneReference.OperationHandle.DebugName}",
@@ -684,6 +684,7 @@ namespace Agents.Main
                 var cb = new Animation.Callback((() =>
                 {
                     _screenAssetToOpen = sceneReference;
+                    _screenLoadedCallback = screenLoadedCallback;
                     OpenActiveScreen();
                 }));
                 if (_screenChangeInitiated)
