@@ -47,6 +47,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.BladeDancer
 			
             private void InsertCardQueueHook(ICardsControl cardsControl, UpdateQueue<ICardsControl, CardInstanceControl> updateQueue, CardInstanceControl newCard)
             {
+                newCard.updateModifiersQueue.AddHook(_updateHook);
                 CreateModifier(newCard);
                 updateQueue.Next(newCard);
             }
