@@ -59,8 +59,8 @@ namespace Agents.HeistEvents.Combat.DeckScreen
         public void Hide()
         {
             canvasGroup.alpha = 0;
-            canvasGroup.interactable = true;
-            canvasGroup.blocksRaycasts = true;
+            canvasGroup.interactable = false;
+            canvasGroup.blocksRaycasts = false;
         }
 
         public void SetCharacterClass(string characterClass)
