@@ -29,6 +29,8 @@ namespace CALRIVAN.Queue.CardItems.Combat.StatusEffect
                     points = points
                 }.Init(target, state, new Animation.Callback(Drawn));
             }
+            if (_cardsToDraw == 0)
+                state.QueueItemCompleted();
         }
 
         public void Drawn()
