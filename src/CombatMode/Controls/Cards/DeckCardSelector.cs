@@ -327,7 +327,7 @@ namespace CALRIVAN.Interaction.DeckCardSelector
         case "Gamepad":
           confirmButton.Hide();
 
-          if (EventSystem.current.currentSelectedGameObject == null)
+          if (EventSystem.current.currentSelectedGameObject == null && cardSlots.Count > 0)
             RootControl.SetSelected(cardSlots.First().gameObject);
 
           RootControl.GetGamepadLayout().AddState(_gamepadBarState);
