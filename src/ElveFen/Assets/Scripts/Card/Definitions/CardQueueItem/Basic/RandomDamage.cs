@@ -38,9 +38,12 @@ namespace CALRIVAN.Queue.CardItems.Combat.Basic {
                     values.Add(minInclusive + i);
                 }
 
-                values.Sort((a, b) => Random.Range(-1, 1));
+                for (int i = count - 1; i > 0; i--) {
+                    int j = Random.Range(0, i + 1);
+                    (values[i], values[j]) = (values[j], values[i]);
+                }
 
-                if (values[0] == lastValue) {
+                if (count > 1 && values[0] == lastValue) {
                     int newIndex = Random.Range(1, count);
                     values[0] = values[newIndex];
                     values[newIndex] = lastValue;
