@@ -14,7 +14,7 @@ namespace CALRIVAN.Serialization
             FileStream fileStream = null;
             try
             {
-                using (fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                using (fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                 using (var compressor = new GZipStream(fileStream, CompressionMode.Compress))
                 using (var writer = new StreamWriter(compressor))
                 {
@@ -74,7 +74,7 @@ namespace CALRIVAN.Serialization
             FileStream fileStream = null;
             try
             {
-                using (fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                using (fileStream = new FileStream(path, FileMode.Create, FileAccess.Write))
                 using (var compressor = new GZipStream(fileStream, CompressionMode.Compress))
                 using (var writer = new StreamWriter(compressor))
                 {
