@@ -926,7 +926,7 @@ namespace Agents.Main
 
         public bool HasActiveHelper()
         {
-            return activeScreenHelpers.Count == 0;
+            return activeScreenHelpers.Count > 0;
         }
 
         public T GetActiveScreen<T>() where T : CALRIVAN.Generics.ScreenControl
@@ -1074,7 +1074,7 @@ namespace Agents.Main
 
         public void TempCursorType(CursorType tmpType)
         {
-            SetCursorType(tmpType);
+            _virtualCursor.ChangeCursor(cursors[tmpType]);
         }
 
         public void ResetCursorType()
