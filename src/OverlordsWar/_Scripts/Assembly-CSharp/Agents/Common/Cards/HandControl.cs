@@ -524,7 +524,7 @@ namespace Agents.Common.Cards
             {
                 var drawing = _cardsToDraw.Dequeue();
 
-                Debug.Log("Drawing card " + drawing.Item1.name);
+                Debug.Log("Drawing card " + (drawing.Item1 != null ? drawing.Item1.name : "null"));
                 var card = drawing.Item1;
                 if (card == null)
                 {
