@@ -418,7 +418,9 @@ namespace Agents.Common {
                     _reshuffleCount = 0;
 
                     if (count == 0) {
-                        throw new InvalidOperationException("Empty garbage!");
+                        _reshuffling = false;
+                        hand.Reshuffling(false);
+                        return;
                     }
                 }
 
