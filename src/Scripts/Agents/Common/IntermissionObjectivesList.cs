@@ -32,6 +32,7 @@ namespace Agents.Common
                 }
                 else
                 {
+                    Destroy(items[currentKey].gameObject);
                     items.Remove(currentKey);
                 }
             }
