@@ -210,6 +210,7 @@ namespace Agents.Common
                 oldDisplayedControl.SetDisplayed(false, true, new Animation.Callback(() =>
                 {
                     displayedCardsControl.CardManipulationSubscribe(DisplayedCardsManipulated);
+                    displayedCardsControl.CardCountersUpdateSubscribe(DisplayedCardsCountersUpdated);
                     displayedCardsControl.SetDisplayed(true, true, null);
                 }));
             }
