@@ -70,7 +70,7 @@ namespace CALRIVAN.Interaction
 
             if (MainControl.IsGamepadOn())
             {
-                RootControl.SetSelected(buttons.First().Value.gameObject);
+                RootControl.SetSelected(buttons.First(button => currentSelection.Contains(button.Key)).Value.gameObject);
             }
 
             // Update the gamepad bar
@@ -110,7 +110,7 @@ namespace CALRIVAN.Interaction
                     break;
 
                 case "Gamepad":
-                    RootControl.SetSelected(buttons.First().Value.gameObject);
+                    RootControl.SetSelected(buttons.First(button => currentSelection.Contains(button.Key)).Value.gameObject);
                     break;
 
                 default:
