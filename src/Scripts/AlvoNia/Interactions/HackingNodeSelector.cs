@@ -367,7 +367,7 @@ namespace CALRIVAN.Interaction
 
         public bool IsSelectionComplete()
         {
-            return (SelectedNodes.Count == 1);
+            return (SelectedNodes.Count >= Math.Max(1, _selectionSize));
         }
 
         void EndSelection()
