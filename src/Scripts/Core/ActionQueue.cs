@@ -23,6 +23,7 @@ namespace CALRIVAN {
         private Coroutine _coordinatorCoroutine;
 
         private IEnumerator _runningCoroutine;
+        private Coroutine _runningWrapper;
 
         public ActionQueue(string queueName, MonoBehaviour owner) {
             this._name = queueName;
@@ -98,16 +99,20 @@ namespace CALRIVAN {
                     } else {
                         Debug.Log(_name + " - queue empty");
                         _coordinatorCoroutine = null;
-                        _state = QueueState.Idle;
+                        if (_state != QueueState.Paused) _state = QueueState.Idle;
                         yield break;
                     }
                 }
 
-                yield return StartThrowingCoroutine(owner, _runningCoroutine,
+                var wrapper = StartThrowingCoroutine(owner, _runningCoroutine,
                     delegate(Exception exception) {
                         ActionEnded();
                     }
                 );
+                lock (_lock) {
+                    if (_runningCoroutine != null) _runningWrapper = wrapper;
+                }
+                yield return wrapper;
             }
         }
 
@@ -175,7 +180,8 @@ namespace CALRIVAN {
                 }
 
                 if (_runningCoroutine != null) {
-                    owner.StopCoroutine(_runningCoroutine);
+                    if (_runningWrapper != null) owner.StopCoroutine(_runningWrapper);
+                    _runningWrapper = null;
                     _runningCoroutine = null;
                 } else {
                     if (_coroutineQueue.Count > 0) {
@@ -189,7 +195,8 @@ namespace CALRIVAN {
             lock (_lock) {
                 _coroutineQueue.Remove(item);
                 if (_runningCoroutine == item) {
-                    owner.StopCoroutine(_runningCoroutine);
+                    if (_runningWrapper != null) owner.StopCoroutine(_runningWrapper);
+                    _runningWrapper = null;
                     _runningCoroutine = null;
                 }
             }
@@ -210,6 +217,7 @@ namespace CALRIVAN {
         private void ActionEnded() {
             lock (_lock) {
                 _runningCoroutine = null;
+                _runningWrapper = null;
             }
         }
     }
