@@ -101,6 +101,15 @@ namespace Game.Tests
             Assert.Equal("xbox_buttonSouth", select.sprite.name);
             Assert.True(select.gameObject.activeSelf);
             Assert.NotNull(EventSystem.current.currentSelectedGameObject);
+            var scroll = ((HeistMapControl)map).scrollView;
+            var pan = run.Main.InputActions().FindAction("UI/PanView");
+            var start = scroll.normalizedPosition;
+            pan.Perform(new Vector2(1, 0), true);
+            run.Until(() => scroll.normalizedPosition != start);
+            pan.Reset();
+            var released = scroll.normalizedPosition;
+            for (var i = 0; i < 10; i++) Engine.RunFrame();
+            Assert.Equal(released, scroll.normalizedPosition);
             run.Main.MainPlayerInput().SwitchCurrentControlScheme("Keyboard&Mouse");
             run.Until(() => bar.barLayoutElement.preferredHeight == 0);
             Assert.False(select.gameObject.activeSelf);

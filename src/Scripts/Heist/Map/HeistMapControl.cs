@@ -154,6 +154,7 @@ namespace Agents.HeistMap
 
             InputActions().FindAction("UI/PanView").Enable();
             InputActions().FindAction("UI/PanView").performed += OnPanView;
+            InputActions().FindAction("UI/PanView").canceled += OnPanView;
 
             InputActions().FindAction("UI/Toggle").Enable();
             InputActions().FindAction("UI/Toggle").performed += OnTeamToggle;
@@ -182,6 +183,7 @@ namespace Agents.HeistMap
 
             InputActions().FindAction("UI/PanView").Disable();
             InputActions().FindAction("UI/PanView").performed -= OnPanView;
+            InputActions().FindAction("UI/PanView").canceled -= OnPanView;
 
             InputActions().FindAction("UI/Toggle").Disable();
             InputActions().FindAction("UI/Toggle").performed -= OnTeamToggle;
@@ -832,7 +834,7 @@ namespace Agents.HeistMap
         {
             var activableNodes = GetActivableNodes(teamState.lastDataNode);
             var lastPosition = UiNodeForId(teamState.positionNodeId);
-            lastPosition.LastPosition();
+            if (lastPosition) lastPosition.LastPosition();
             foreach (var activableNode in activableNodes)
             {
                 var visualNode = _uiNodes.FirstOrDefault(visualNode =>
