@@ -104,6 +104,9 @@ namespace Agents.HeistEvents.Combat.Tutorial
         {
             InputActions().FindAction("UI/Cancel").performed -= OnCancel;
             GetComponent<Canvas>().sortingOrder = ABOVE_ALL_ORDER;
+            if (_currentDialog == step3) RemoveCanvas(RootControl.combatTableControl.View.currentBottomPanel.apIndicator);
+            else if (_currentDialog == step4) RemoveCanvas(step4_focus);
+            else if (_currentDialog == step5) RemoveCanvas(step5_focus);
             if (_currentDialog != null)
             {
                 CloseDialog(_currentDialog);
