@@ -61,7 +61,7 @@ namespace Logic.Graph.Nodes.Progress {
     }
 
     public void OnLoadNode(MainControl mainControl, SaveData saveData, ILoadNode.OnLoadNodeCallback callback) {
-      if (mainControl.ProgressState("HEIST::" + name, "") == "active") {
+      if (mainControl.ProgressState("HEIST::" + targetId, "") == "active") {
         saveData.redirection = true;
 
         mainControl.PreloadHeist(targetId, new Animation.Callback(() => {
