@@ -20,6 +20,11 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
             _currentHandSize = _cardsToDiscard.Count;
             _discardedCardsCount = 0;
             _drawnCardsCount = 0;
+            if (_currentHandSize == 0)
+            {
+                state.QueueItemCompleted();
+                return;
+            }
             foreach (var card in _cardsToDiscard)
             {
                 cardsControl.EvtMoveCardToGarbage(card, new Animation.Callback(
