@@ -50,7 +50,7 @@ namespace Agents.UI.Components
 
         private void RemoveNotification(HudNotificationControl notificationControl)
         {
-            Destroy(notificationControl);
+            Destroy(notificationControl.gameObject);
         }
     }
 }
