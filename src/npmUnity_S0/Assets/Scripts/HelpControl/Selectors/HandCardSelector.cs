@@ -363,7 +363,7 @@ namespace CALRIVAN.Interaction
             }
             else
             {
-                for (int i = 0; i < _setup.size; i++)
+                for (int i = 0; i < (_setup.cardinality == Cardinality.ALL ? _selectableCards.Count : _setup.size); i++)
                 {
                     var cardSlot = Instantiate(cardSlotExactPrefab, SlotsTransform);
                     cardSlots.Add(cardSlot);
