@@ -137,6 +137,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
                     UpdateQueue<ICardsControl, CardInstanceControl> updateQueue,
                     CardInstanceControl newCard)
             {
+                newCard.updateModifiersQueue.AddHook(_updateHook);
                 CreateModifier(newCard);
                 updateQueue.Next(newCard);
             }
