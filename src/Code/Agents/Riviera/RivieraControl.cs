@@ -30,6 +30,7 @@ namespace AlvoNia.Agents.Riviera
             
             InputActions().FindAction("UI/PanView").Enable();
             InputActions().FindAction("UI/PanView").performed += OnPanView;
+            InputActions().FindAction("UI/PanView").canceled += OnPanView;
             InputActions().FindAction("Hub/ToggleObjectives").performed += ToggleObjectives;
             InputActions().FindActionMap("Hub").Enable();
         }
@@ -42,6 +43,7 @@ namespace AlvoNia.Agents.Riviera
             
             InputActions().FindAction("UI/PanView").Disable();
             InputActions().FindAction("UI/PanView").performed -= OnPanView;
+            InputActions().FindAction("UI/PanView").canceled -= OnPanView;
             InputActions().FindAction("Hub/ToggleObjectives").performed -= ToggleObjectives;
             InputActions().FindActionMap("Hub").Disable();
             

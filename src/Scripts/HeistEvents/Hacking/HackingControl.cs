@@ -137,6 +137,7 @@ namespace Agents.HeistEvents.Hacking
             InputActions().FindAction("UI/RightClick").performed += OnRightClickDeselectCard;
             InputActions().FindAction("UI/PanView").Enable();
             InputActions().FindAction("UI/PanView").performed += OnPanView;
+            InputActions().FindAction("UI/PanView").canceled += OnPanView;
             InputActions().FindAction("Hacking/InspectMode").performed += OnInspectMode;
             InputActions().FindAction("Hacking/ObjectivesPanelToggle").performed += OnObjetivesPanelToggle;
             InputActions().FindAction("Hacking/ObjectivesNavigate").performed += OnObjectivesNavigate;
@@ -153,6 +154,7 @@ namespace Agents.HeistEvents.Hacking
             InputActions().FindAction("UI/RightClick").performed -= OnRightClickDeselectCard;
             InputActions().FindAction("UI/PanView").Disable();
             InputActions().FindAction("UI/PanView").performed -= OnPanView;
+            InputActions().FindAction("UI/PanView").canceled -= OnPanView;
             InputActions().FindAction("Hacking/InspectMode").performed -= OnInspectMode;
             InputActions().FindAction("Hacking/ObjectivesPanelToggle").performed -= OnObjetivesPanelToggle;
             InputActions().FindAction("Hacking/ObjectivesNavigate").performed -= OnObjectivesNavigate;

@@ -51,6 +51,7 @@ namespace Agents.Hub
             UpdateCursor();
             InputActions().FindAction("UI/PanView").Enable();
             InputActions().FindAction("UI/PanView").performed += OnPanView;
+            InputActions().FindAction("UI/PanView").canceled += OnPanView;
             InputActions().FindAction("Hub/ToggleObjectives").performed += ToggleObjectives;
 
             InputActions().FindActionMap("Hub").Enable();
@@ -63,6 +64,7 @@ namespace Agents.Hub
             MainControl.MainPlayerInput().onControlsChanged -= OnControlsChanged;
             InputActions().FindAction("UI/PanView").Disable();
             InputActions().FindAction("UI/PanView").performed -= OnPanView;
+            InputActions().FindAction("UI/PanView").canceled -= OnPanView;
             InputActions().FindAction("Hub/ToggleObjectives").performed -= ToggleObjectives;
             InputActions().FindActionMap("Hub").Disable();
             _lastMoveVector = Vector2.zero;

@@ -91,6 +91,7 @@ protected void OnScroll(InputAction.CallbackContext ctx) {
 
             InputActions().FindAction("UI/PanView").Enable();
             InputActions().FindAction("UI/PanView").performed += OnScroll;
+            InputActions().FindAction("UI/PanView").canceled += OnScroll;
             UpdateCursor();
         }
 
@@ -100,6 +101,7 @@ protected void OnScroll(InputAction.CallbackContext ctx) {
             
             InputActions().FindAction("UI/PanView").Disable();
             InputActions().FindAction("UI/PanView").performed -= OnScroll;
+            InputActions().FindAction("UI/PanView").canceled -= OnScroll;
             _lastScrollValue = Vector2.zero;
         }
 

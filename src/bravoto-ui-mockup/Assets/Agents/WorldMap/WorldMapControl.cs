@@ -63,6 +63,7 @@ namespace Agents.WorldMap
             InputActions().FindAction("UI/PanView", false).Enable();
             
             InputActions().FindAction("UI/PanView", false).performed += OnPanView;
+            InputActions().FindAction("UI/PanView", false).canceled += OnPanView;
             InputActions().FindAction("WorldMap/ToggleObjectives", false).performed += ToggleObjectives;
             InputActions().FindAction("WorldMap/Focus", false).performed += OnFocus;
         }
@@ -76,6 +77,7 @@ namespace Agents.WorldMap
             InputActions().FindAction("UI/PanView", false).Disable();
             
             InputActions().FindAction("UI/PanView", false).performed -= OnPanView;
+            InputActions().FindAction("UI/PanView", false).canceled -= OnPanView;
             InputActions().FindAction("WorldMap/ToggleObjectives", false).performed -= ToggleObjectives;
             InputActions().FindAction("WorldMap/Focus", false).performed -= OnFocus;
 

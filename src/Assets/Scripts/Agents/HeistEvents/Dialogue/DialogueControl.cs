@@ -99,6 +99,7 @@ namespace Agents.HeistEvents.Dialogue
 
             InputActions().FindAction("UI/Submit").performed += OnSubmit;
             InputActions().FindAction("UI/PanView").performed += OnPanView;
+            InputActions().FindAction("UI/PanView").canceled += OnPanView;
             InputActions().FindAction("UI/PanView").Enable();
 
             ResumeCurrentNode();
@@ -112,6 +113,7 @@ namespace Agents.HeistEvents.Dialogue
 
             InputActions().FindAction("UI/Submit").performed -= OnSubmit;
             InputActions().FindAction("UI/PanView").performed -= OnPanView;
+            InputActions().FindAction("UI/PanView").canceled -= OnPanView;
             InputActions().FindAction("UI/PanView").Disable();
 
             PauseCurrentNode();
