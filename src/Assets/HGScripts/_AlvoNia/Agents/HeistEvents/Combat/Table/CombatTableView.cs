@@ -37,6 +37,12 @@ namespace Agents.HeistEvents.Combat.Table
             messageTurnEnemy.stopped += TurnInitMessageCallback;
         }
 
+        private void OnDisable()
+        {
+            messageTurnPlayer.stopped -= TurnInitMessageCallback;
+            messageTurnEnemy.stopped -= TurnInitMessageCallback;
+        }
+
         private CombatPlayerControl _currentMainPlayer;
 
         //-
