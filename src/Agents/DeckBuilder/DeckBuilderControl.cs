@@ -415,8 +415,6 @@ namespace Agents.DeckBuilder
                         screenRecord.cardDefinition.Visible = deckDefintion.ById(screenRecord.cardDefinition.cardPrefab.cardId).Visible;
                     }
 
-                    RefreshRecords();
-
                     MainControl.DismissHelperScreen();
                     SetCharacter(newCharacterId, false);
                 };
