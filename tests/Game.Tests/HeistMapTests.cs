@@ -163,6 +163,7 @@ namespace Game.Tests
             var main = PastHacking(run, 0);
             Assert.Equal("1", main.ProgressState("VARIABLE::route"));
             Assert.Equal("heist_1", main.CurrentProgressScope().GetCurrentCharacterStateId());
+            Assert.Same(main.characterStateRegistry.states["heist_1"], main.CharacterState());
             Steamworks.SteamUserStats.GetAchievement("all_part_of_a_plan", out var achieved);
             Assert.True(achieved);
             Assert.Equal("break_2", main.HeistProgress().GetTeamState(HeistTeam.TeamA).lastNodeId);

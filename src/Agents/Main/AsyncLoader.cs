@@ -16,6 +16,7 @@ namespace Agents.Main
         private readonly List<AssetReference> _references = new();
 
         private static readonly Dictionary<string, List<String>> _globalSoundReferences = new Dictionary<string, List<string>>();
+        private static readonly Dictionary<string, Action> _pendingSounds = new Dictionary<string, Action>();
         private readonly List<AssetReference> _sounds = new();
 
         private readonly List<AsyncOperationHandle> _handles = new();
@@ -89,14 +90,26 @@ namespace Agents.Main
                 if (_globalSoundReferences.ContainsKey(reference.AssetGUID))
                 {
                     _globalSoundReferences[reference.AssetGUID].Add(id);
-                    OnSoundLoaded(reference);
+                    if (_pendingSounds.ContainsKey(reference.AssetGUID))
+                    {
+                        _pendingSounds[reference.AssetGUID] += () => OnSoundLoaded(reference);
+                    }
+                    else
+                    {
+                        OnSoundLoaded(reference);
+                    }
                 }
                 else
                 {
                     _globalSoundReferences[reference.AssetGUID] = new List<string> { id };
+                    _pendingSounds[reference.AssetGUID] = () => OnSoundLoaded(reference);
                     RuntimeManager.LoadBank(reference, true, () =>
                     {
-                        OnSoundLoaded(reference);
+                        lock (_globalAssetReferences)
+                        {
+                            _pendingSounds.Remove(reference.AssetGUID, out var loaded);
+                            loaded();
+                        }
                     });
                 }
             }

@@ -1251,7 +1251,7 @@ namespace Agents.Main
 
         public Logic.Heist.CharacterStateDefinition CharacterState()
         {
-            return characterStateRegistry.states[CurrentProgressScope().GetCurrentMarketStateId()];
+            return characterStateRegistry.states[CurrentProgressScope().GetCurrentCharacterStateId()];
         }
 
         private void ShowLoadingScreen(string initiator, bool visible = false)

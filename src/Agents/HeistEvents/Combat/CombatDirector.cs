@@ -482,6 +482,8 @@ namespace Agents.HeistEvents.Combat
                         AttackAnimationMoveToNext();
                     });
                             
+                    hitCallback?.Invoke();
+                    
                     PlayShieldAnimation(targetPlayer, isShield, shieldDestroyed);
                     PlayHitVFX(targetPlayer, hitProperties.vfx, isShield);
                             
@@ -514,8 +516,6 @@ namespace Agents.HeistEvents.Combat
                 PlayShieldAnimation(targetPlayer, isShield, shieldDestroyed);
                 PlayHitVFX(targetPlayer, hitProperties.vfx, isShield);
             }
-            
-            hitCallback?.Invoke();
         }
         
         public void MoveToTargetAnimation(float duration)

@@ -16,11 +16,13 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
             private UpdateQueue<Agents.Common.ICardsControl, Agents.Common.Cards.CardInstance.CardInstanceControl>.UpdateHook _unequipHook;
             private CombatState _state;
             private Agents.Common.Cards.CardInstance.CardInstanceControl _cardPlayed;
+            private Agents.Common.Cards.CardInstance.CardInstanceControl _gunCard;
 
-            public void Init(CombatPlayerControl owner, CombatState state)
+            public void Init(Agents.Common.Cards.CardInstance.CardInstanceControl gunCard, CombatPlayerControl owner, CombatState state)
             {
                 Init(owner);
                 _state = state;
+                _gunCard = gunCard;
                 _turnInitHook = new UpdateQueue<CombatPlayerControl, CombatState>.UpdateHook(CombatPlayerControl.TurnInitFletcherId, CombatPlayerControl.TurnInitFletcherPriority, TurnInitQueueHook);
                 _unequipHook = new UpdateQueue<Agents.Common.ICardsControl, Agents.Common.Cards.CardInstance.CardInstanceControl>.UpdateHook(Agents.Common.ICardsControl.UnequipCardFletcherId, Agents.Common.ICardsControl.UnequipCardFletcherPriority, UnequipCardQueueHook);
                 owner.turnInitQueue.AddHook(_turnInitHook);
@@ -39,6 +41,11 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
             private void UnequipCardQueueHook(Agents.Common.ICardsControl cardsControl, UpdateQueue<Agents.Common.ICardsControl, Agents.Common.Cards.CardInstance.CardInstanceControl> updateQueue,
                 Agents.Common.Cards.CardInstance.CardInstanceControl unequippedCard)
             {
+                if (unequippedCard != _gunCard)
+                {
+                    updateQueue.Next(unequippedCard);
+                    return;
+                }
                 _owner.turnInitQueue.RemoveHook(_turnInitHook);
                 _owner.combatCardsControl.UnequipCardQueue().RemoveHook(_unequipHook);
                 updateQueue.Next(unequippedCard);
@@ -49,7 +56,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
         {
             var effect = new FletcherDefinition();
             state.currentCombatPlayerControl.Model.AddEffect(effect);
-            effect.Init(state.currentCombatPlayerControl, state);
+            effect.Init(CardControl(), state.currentCombatPlayerControl, state);
             
             state.QueueItemCompleted();
         }

@@ -14,7 +14,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
         {
             var effect = new GaussGunDefinition();
             state.currentCombatPlayerControl.Model.AddEffect(effect);
-            effect.Init(state.currentCombatPlayerControl);
+            effect.Init(CardControl(), state.currentCombatPlayerControl);
             state.QueueItemCompleted();
         }
 
@@ -40,10 +40,12 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
                 _unequipHook;
 
             public bool playedAmmoThisTurn;
+            private CardInstanceControl _gunCard;
 
-            public void Init(Agents.HeistEvents.Combat.Players.CombatPlayerControl owner)
+            public void Init(CardInstanceControl gunCard, Agents.HeistEvents.Combat.Players.CombatPlayerControl owner)
             {
                 base.Init(owner);
+                _gunCard = gunCard;
                 _cardPlayedHook =
                     new UpdateQueue<Agents.HeistEvents.Combat.Players.CombatPlayerControl, CardInstanceControl>.
                         UpdateHook(
@@ -89,6 +91,11 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
                 UpdateQueue<ICardsControl, CardInstanceControl> updateQueue,
                 CardInstanceControl unequippedCard)
             {
+                if (unequippedCard != _gunCard)
+                {
+                    updateQueue.Next(unequippedCard);
+                    return;
+                }
                 foreach (var cardInstanceControl in _owner.CardsControl().AllCards())
                 {
                     cardInstanceControl.updateModifiersQueue.RemoveHook(_updateHook);

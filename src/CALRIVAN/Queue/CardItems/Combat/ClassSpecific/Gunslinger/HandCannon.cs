@@ -18,7 +18,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
         {
             var effect = new HandCannonDefinition();
             state.currentCombatPlayerControl.Model.AddEffect(effect);
-            effect.Init(state.currentCombatPlayerControl, state);
+            effect.Init(CardControl(), state.currentCombatPlayerControl, state);
             state.QueueItemCompleted();
         }
 
@@ -37,11 +37,13 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
 
             private CardInstanceControl _cardPlayed;
             private CombatState _state;
+            private CardInstanceControl _gunCard;
 
-            public void Init(CombatPlayerControl owner, CombatState state)
+            public void Init(CardInstanceControl gunCard, CombatPlayerControl owner, CombatState state)
             {
                 Init(owner);
                 _state = state;
+                _gunCard = gunCard;
                 _cardPlayedHook =
                     new UpdateQueue<CombatPlayerControl, CardInstanceControl>.UpdateHook(
                         CombatPlayerControl.CardPlayedHandCannonId,
@@ -86,6 +88,11 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
                     UpdateQueue<ICardsControl, CardInstanceControl> updateQueue,
                     CardInstanceControl unequippedCard)
             {
+                if (unequippedCard != _gunCard)
+                {
+                    updateQueue.Next(unequippedCard);
+                    return;
+                }
                 _owner.cardPlayedQueue.RemoveHook(_cardPlayedHook);
 
                 var combatCardsControl = cardsControl as CombatCardsControl;
