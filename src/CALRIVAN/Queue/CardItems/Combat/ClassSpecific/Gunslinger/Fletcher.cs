@@ -16,13 +16,11 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
             private UpdateQueue<Agents.Common.ICardsControl, Agents.Common.Cards.CardInstance.CardInstanceControl>.UpdateHook _unequipHook;
             private CombatState _state;
             private Agents.Common.Cards.CardInstance.CardInstanceControl _cardPlayed;
-            private Agents.Common.Cards.CardInstance.CardInstanceControl _gunCard;
 
-            public void Init(Agents.Common.Cards.CardInstance.CardInstanceControl gunCard, CombatPlayerControl owner, CombatState state)
+            public void Init(CombatPlayerControl owner, CombatState state)
             {
                 Init(owner);
                 _state = state;
-                _gunCard = gunCard;
                 _turnInitHook = new UpdateQueue<CombatPlayerControl, CombatState>.UpdateHook(CombatPlayerControl.TurnInitFletcherId, CombatPlayerControl.TurnInitFletcherPriority, TurnInitQueueHook);
                 _unequipHook = new UpdateQueue<Agents.Common.ICardsControl, Agents.Common.Cards.CardInstance.CardInstanceControl>.UpdateHook(Agents.Common.ICardsControl.UnequipCardFletcherId, Agents.Common.ICardsControl.UnequipCardFletcherPriority, UnequipCardQueueHook);
                 owner.turnInitQueue.AddHook(_turnInitHook);
@@ -41,7 +39,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
             private void UnequipCardQueueHook(Agents.Common.ICardsControl cardsControl, UpdateQueue<Agents.Common.ICardsControl, Agents.Common.Cards.CardInstance.CardInstanceControl> updateQueue,
                 Agents.Common.Cards.CardInstance.CardInstanceControl unequippedCard)
             {
-                if (unequippedCard != _gunCard)
+                if (unequippedCard != card)
                 {
                     updateQueue.Next(unequippedCard);
                     return;
@@ -54,9 +52,9 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
 
         public override void Process(CombatState state)
         {
-            var effect = new FletcherDefinition();
+            var effect = new FletcherDefinition { card = CardControl() };
             state.currentCombatPlayerControl.Model.AddEffect(effect);
-            effect.Init(CardControl(), state.currentCombatPlayerControl, state);
+            effect.Init(state.currentCombatPlayerControl, state);
             
             state.QueueItemCompleted();
         }

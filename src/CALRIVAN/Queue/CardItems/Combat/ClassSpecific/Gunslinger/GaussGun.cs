@@ -12,9 +12,9 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
     {
         public override void Process(Agents.HeistEvents.Combat.CombatState state)
         {
-            var effect = new GaussGunDefinition();
+            var effect = new GaussGunDefinition { card = CardControl() };
             state.currentCombatPlayerControl.Model.AddEffect(effect);
-            effect.Init(CardControl(), state.currentCombatPlayerControl);
+            effect.Init(state.currentCombatPlayerControl);
             state.QueueItemCompleted();
         }
 
@@ -40,12 +40,10 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
                 _unequipHook;
 
             public bool playedAmmoThisTurn;
-            private CardInstanceControl _gunCard;
 
-            public void Init(CardInstanceControl gunCard, Agents.HeistEvents.Combat.Players.CombatPlayerControl owner)
+            public void Init(Agents.HeistEvents.Combat.Players.CombatPlayerControl owner)
             {
                 base.Init(owner);
-                _gunCard = gunCard;
                 _cardPlayedHook =
                     new UpdateQueue<Agents.HeistEvents.Combat.Players.CombatPlayerControl, CardInstanceControl>.
                         UpdateHook(
@@ -91,7 +89,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
                 UpdateQueue<ICardsControl, CardInstanceControl> updateQueue,
                 CardInstanceControl unequippedCard)
             {
-                if (unequippedCard != _gunCard)
+                if (unequippedCard != card)
                 {
                     updateQueue.Next(unequippedCard);
                     return;

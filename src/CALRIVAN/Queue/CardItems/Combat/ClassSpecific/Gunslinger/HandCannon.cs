@@ -16,9 +16,9 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
     {
         public override void Process(CombatState state)
         {
-            var effect = new HandCannonDefinition();
+            var effect = new HandCannonDefinition { card = CardControl() };
             state.currentCombatPlayerControl.Model.AddEffect(effect);
-            effect.Init(CardControl(), state.currentCombatPlayerControl, state);
+            effect.Init(state.currentCombatPlayerControl, state);
             state.QueueItemCompleted();
         }
 
@@ -37,13 +37,11 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
 
             private CardInstanceControl _cardPlayed;
             private CombatState _state;
-            private CardInstanceControl _gunCard;
 
-            public void Init(CardInstanceControl gunCard, CombatPlayerControl owner, CombatState state)
+            public void Init(CombatPlayerControl owner, CombatState state)
             {
                 Init(owner);
                 _state = state;
-                _gunCard = gunCard;
                 _cardPlayedHook =
                     new UpdateQueue<CombatPlayerControl, CardInstanceControl>.UpdateHook(
                         CombatPlayerControl.CardPlayedHandCannonId,
@@ -88,7 +86,7 @@ namespace CALRIVAN.Queue.CardItems.Combat.ClassSpecific.Gunslinger
                     UpdateQueue<ICardsControl, CardInstanceControl> updateQueue,
                     CardInstanceControl unequippedCard)
             {
-                if (unequippedCard != _gunCard)
+                if (unequippedCard != card)
                 {
                     updateQueue.Next(unequippedCard);
                     return;
